@@ -1,0 +1,31 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Globalization;
+using System.Runtime.InteropServices;
+
+namespace ObroVik.VSTO.Design
+{
+    /// <summary>
+    /// Shows a fixed "(Task Panes)" summary in the property grid in place of the collection's
+    /// items.
+    /// </summary>
+    [ComVisible(false)]
+    public class OBDELIXTaskPaneCollectionConverter : CollectionConverter
+    {
+        public OBDELIXTaskPaneCollectionConverter()
+        {
+        }
+
+        /// <summary>
+        /// Non-collection values or non-string targets fall through to the base converter.
+        /// </summary>
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        {
+            if (destinationType == typeof(string) && value is ICollection)
+                return "(Task Panes)";
+            return base.ConvertTo(context, culture, value, destinationType);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace ObroVik.OL
+{
+    /// <summary>
+    /// Visual Studio project item kind GUIDs, compared against ProjectItem.Kind strings.
+    /// </summary>
+    class ProjectItemKinds
+    {
+        public static string PhysicalFile = "{6BB5F8EE-4483-11D3-8BCF-00C04F8EC28C}";
+        public static string PhysicalFolder = "{6BB5F8EF-4483-11D3-8BCF-00C04F8EC28C}";
+        public static string VirtualFolder = "{6BB5F8F0-4483-11D3-8BCF-00C04F8EC28C}";
+        public static string Subproject = "{EA6618E8-6E24-4528-94BE-6889FE16485C}";
+    }
+}
