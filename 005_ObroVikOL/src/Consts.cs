@@ -6,7 +6,7 @@ namespace ObroVik.OL
 /// Shared names and strings for the setup steps. Static field initializers run once, in declaration
 /// order, so any field built from another must come after it.
 /// </summary>
-internal class Consts
+internal partial class Consts
 {
 	/// <summary>
 	/// These are const, unlike the fields below, so they can be used as switch case labels. Their

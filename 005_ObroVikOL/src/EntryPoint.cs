@@ -6,12 +6,22 @@ using System.Runtime.InteropServices.Expando;
 
 namespace ObroVik.OL
 {
+  [Flags]
+  internal enum VisualStudioVersion
+  {
+    v2005 = 1,
+    v2008 = 2
+  }
+
   /// <summary>
   /// Command-line entry for setup: args[0] is the product, args[1] the operation, args[2] the
   /// object type, and later args depend on the object type.
   /// </summary>
   internal class EntryPoint
   {
+    /// <summary>The Visual Studio versions Macroses installs for, as a bit set.</summary>
+    internal static VisualStudioVersion VisualStudioVersion;
+
     private static void VSTOPRE_Install()
     {
     }
@@ -27,7 +37,7 @@ namespace ObroVik.OL
     /// STA thread is needed for the Windows Forms message boxes shown from here.
     /// </summary>
     [STAThread]
-    static int Main(string[] args)
+    internal static int Main(string[] args)
     {
       // Set just before throwing for checks whose failure the user must see; only then does Main
       // return 1, which lets setup stop.
@@ -133,7 +143,7 @@ namespace ObroVik.OL
               // an empty add-in ProgID.
               if (vsVersion == Consts.index_VB2005Express || vsVersion == Consts.index_VCS2005Express)
               {
-                ObroVik.OL.InstallerUtils.AddADXMSOCommand(vsVersion, string.Empty);
+                ObroVik.OL.InstallerUtils.AddADXOlFormsManagerCommandToAddinModule(vsVersion, string.Empty);
               }
               ObroVik.OL.WizardInstaller.CreateWizards(vsVersion, targetFolder, targetIDEFolder);
             }
@@ -194,7 +204,7 @@ namespace ObroVik.OL
               string tmpIndexOperation = args[1];
               string vsVersion =args[3];
               string addinProgId = args[4];
-              ObroVik.OL.InstallerUtils.AddADXMSOCommand(vsVersion, addinProgId);
+              ObroVik.OL.InstallerUtils.AddADXOlFormsManagerCommandToAddinModule(vsVersion, addinProgId);
             }
 
             if (args[2].ToUpper() == Consts.typeObjectRegisterPackage.ToUpper())
@@ -223,7 +233,7 @@ namespace ObroVik.OL
               string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               UtilsParams param = new UtilsParams();
-              ObroVik.OL.InstallerUtils.RegisterADXOLUtils(vsVersion, param);
+              ObroVik.OL.InstallerUtils.RegisterADXUtils(vsVersion, param);
             }
 
            }
@@ -256,7 +266,7 @@ namespace ObroVik.OL
               ObroVik.OL.WizardInstaller.DeleteWizards(vsVersion);
               if (vsVersion == Consts.index_VB2005Express || vsVersion == Consts.index_VCS2005Express)
               {
-                ObroVik.OL.InstallerUtils.DeleteADXMSOCommand(vsVersion);
+                ObroVik.OL.InstallerUtils.DeleteADXOlFormsManagerCommand(vsVersion);
               }
             }
 
@@ -283,7 +293,7 @@ namespace ObroVik.OL
               string tmpIndexProduct = args[0];
               string tmpIndexOperation = args[1];
               string vsVersion =args[3];
-              ObroVik.OL.InstallerUtils.DeleteADXMSOCommand(vsVersion);
+              ObroVik.OL.InstallerUtils.DeleteADXOlFormsManagerCommand(vsVersion);
             }
 
             if (args[2].ToUpper() == Consts.typeObjectRegisterPackage.ToUpper())
@@ -315,7 +325,7 @@ namespace ObroVik.OL
               string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               UtilsParams param = new UtilsParams();
-              ObroVik.OL.InstallerUtils.UnregisterADXOLUtils(param);
+              ObroVik.OL.InstallerUtils.UnregisterADXUtils(param);
             }
           }
         }

@@ -79,6 +79,15 @@ namespace ObroVik.OL
 
 		}
 
+		/// <summary>
+		/// Runs a setup tool with the given command line and waits until it ends.
+		/// </summary>
+		internal static void Execute(string fileName, string arguments)
+		{
+			using (Process proc = Process.Start(new ProcessStartInfo(fileName, arguments) { WindowStyle = ProcessWindowStyle.Hidden }))
+				proc.WaitForExit();
+		}
+
 		internal static void DeleteFile(string file)
 		{
 			try

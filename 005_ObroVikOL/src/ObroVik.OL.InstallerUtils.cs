@@ -42,7 +42,7 @@ namespace ObroVik.OL
 			}
 
 			//  --  2005 EXPRESS--
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				r = CheckObroVikMSO_CompatibleVersion(index, MinADXMSOVersion);
 				if(!r) exceptionMessage = string.Format(Consts.msgNotCompatibleVersion_ADXMSO2005Express, MinADXMSOVersion);
@@ -87,7 +87,7 @@ namespace ObroVik.OL
 				return CompareVersions(MajorVersion, MinorVersion, Revision, BuildNumber, MinMajorVersion, MinMinorVersion, MinRevision, MinBuildNumber);
 			}
 			// Check 2005 Express (VB or C#)
-			else if(index == Consts.index_2005EXRPESS)
+			else if(index == Consts.index_VS2005Express)
 			{
 				bool VB_Result, CS_Result;
 				// Check VB 2005 Express
@@ -102,7 +102,7 @@ namespace ObroVik.OL
 				return VB_Result || CS_Result;
 			}
 			// Check 2008 Express (VB or C#)
-			else if(index == Consts.index_2008EXRPESS)
+			else if(index == Consts.index_VS2008Express)
 			{
 				bool VB_Result, CS_Result;
 				// Check VB   2008 Express
@@ -151,29 +151,29 @@ namespace ObroVik.OL
 			{
 				RegisterADXOlFormsManager(Consts.ObroVikKey, InstallDir);
 			}
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				RegisterADXOlFormsManager(Consts.ObroVikVB2005ExpressKey, InstallDir);
 				RegisterADXOlFormsManager(Consts.ObroVikVCS2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_2008EXRPESS)
+			if(index == Consts.index_VS2008Express)
 			{
 				RegisterADXOlFormsManager(Consts.ObroVikVB2008ExpressKey, InstallDir);
 				RegisterADXOlFormsManager(Consts.ObroVikVCS2008ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VB2005EXRPESS)
+			if(index == Consts.index_VB2005Express)
 			{
 				RegisterADXOlFormsManager(Consts.ObroVikVB2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VCS2005EXRPESS)
+			if(index == Consts.index_VCS2005Express)
 			{
 				RegisterADXOlFormsManager(Consts.ObroVikVCS2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VB2008EXRPESS)
+			if(index == Consts.index_VB2008Express)
 			{
 				RegisterADXOlFormsManager(Consts.ObroVikVB2008ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VCS2008EXRPESS)
+			if(index == Consts.index_VCS2008Express)
 			{
 				RegisterADXOlFormsManager(Consts.ObroVikVCS2008ExpressKey, InstallDir);
 			}
@@ -192,29 +192,29 @@ namespace ObroVik.OL
 			{
 				RegisterADXXlFormsManager(Consts.ObroVikKey, InstallDir);
 			}
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				RegisterADXXlFormsManager(Consts.ObroVikVB2005ExpressKey, InstallDir);
 				RegisterADXXlFormsManager(Consts.ObroVikVCS2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_2008EXRPESS)
+			if(index == Consts.index_VS2008Express)
 			{
 				RegisterADXXlFormsManager(Consts.ObroVikVB2008ExpressKey, InstallDir);
 				RegisterADXXlFormsManager(Consts.ObroVikVCS2008ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VB2005EXRPESS)
+			if(index == Consts.index_VB2005Express)
 			{
 				RegisterADXXlFormsManager(Consts.ObroVikVB2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VCS2005EXRPESS)
+			if(index == Consts.index_VCS2005Express)
 			{
 				RegisterADXXlFormsManager(Consts.ObroVikVCS2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VB2008EXRPESS)
+			if(index == Consts.index_VB2008Express)
 			{
 				RegisterADXXlFormsManager(Consts.ObroVikVB2008ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VCS2008EXRPESS)
+			if(index == Consts.index_VCS2008Express)
 			{
 				RegisterADXXlFormsManager(Consts.ObroVikVCS2008ExpressKey, InstallDir);
 			}
@@ -233,29 +233,29 @@ namespace ObroVik.OL
 			{
 				RegisterADXWdFormsManager(Consts.ObroVikKey, InstallDir);
 			}
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				RegisterADXWdFormsManager(Consts.ObroVikVB2005ExpressKey, InstallDir);
 				RegisterADXWdFormsManager(Consts.ObroVikVCS2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_2008EXRPESS)
+			if(index == Consts.index_VS2008Express)
 			{
 				RegisterADXWdFormsManager(Consts.ObroVikVB2008ExpressKey, InstallDir);
 				RegisterADXWdFormsManager(Consts.ObroVikVCS2008ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VB2005EXRPESS)
+			if(index == Consts.index_VB2005Express)
 			{
 				RegisterADXWdFormsManager(Consts.ObroVikVB2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VCS2005EXRPESS)
+			if(index == Consts.index_VCS2005Express)
 			{
 				RegisterADXWdFormsManager(Consts.ObroVikVCS2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VB2008EXRPESS)
+			if(index == Consts.index_VB2008Express)
 			{
 				RegisterADXWdFormsManager(Consts.ObroVikVB2008ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VCS2008EXRPESS)
+			if(index == Consts.index_VCS2008Express)
 			{
 				RegisterADXWdFormsManager(Consts.ObroVikVCS2008ExpressKey, InstallDir);
 			}
@@ -274,29 +274,29 @@ namespace ObroVik.OL
 			{
 				RegisterADXPpFormsManager(Consts.ObroVikKey, InstallDir);
 			}
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				RegisterADXPpFormsManager(Consts.ObroVikVB2005ExpressKey, InstallDir);
 				RegisterADXPpFormsManager(Consts.ObroVikVCS2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_2008EXRPESS)
+			if(index == Consts.index_VS2008Express)
 			{
 				RegisterADXPpFormsManager(Consts.ObroVikVB2008ExpressKey, InstallDir);
 				RegisterADXPpFormsManager(Consts.ObroVikVCS2008ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VB2005EXRPESS)
+			if(index == Consts.index_VB2005Express)
 			{
 				RegisterADXPpFormsManager(Consts.ObroVikVB2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VCS2005EXRPESS)
+			if(index == Consts.index_VCS2005Express)
 			{
 				RegisterADXPpFormsManager(Consts.ObroVikVCS2005ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VB2008EXRPESS)
+			if(index == Consts.index_VB2008Express)
 			{
 				RegisterADXPpFormsManager(Consts.ObroVikVB2008ExpressKey, InstallDir);
 			}
-			if(index == Consts.index_VCS2008EXRPESS)
+			if(index == Consts.index_VCS2008Express)
 			{
 				RegisterADXPpFormsManager(Consts.ObroVikVCS2008ExpressKey, InstallDir);
 			}
@@ -322,29 +322,29 @@ namespace ObroVik.OL
 			{
 				UnregisterADXOlFormsManager(Consts.ObroVikKey);
 			}
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				UnregisterADXOlFormsManager(Consts.ObroVikVB2005ExpressKey);
 				UnregisterADXOlFormsManager(Consts.ObroVikVCS2005ExpressKey);
 			}
-			if(index == Consts.index_2008EXRPESS)
+			if(index == Consts.index_VS2008Express)
 			{
 				UnregisterADXOlFormsManager(Consts.ObroVikVB2008ExpressKey);
 				UnregisterADXOlFormsManager(Consts.ObroVikVCS2008ExpressKey);
 			}
-			if(index == Consts.index_VB2005EXRPESS)
+			if(index == Consts.index_VB2005Express)
 			{
 				UnregisterADXOlFormsManager(Consts.ObroVikVB2005ExpressKey);
 			}
-			if(index == Consts.index_VCS2005EXRPESS)
+			if(index == Consts.index_VCS2005Express)
 			{
 				UnregisterADXOlFormsManager(Consts.ObroVikVCS2005ExpressKey);
 			}
-			if(index == Consts.index_VB2008EXRPESS)
+			if(index == Consts.index_VB2008Express)
 			{
 				UnregisterADXOlFormsManager(Consts.ObroVikVB2008ExpressKey);
 			}
-			if(index == Consts.index_VCS2008EXRPESS)
+			if(index == Consts.index_VCS2008Express)
 			{
 				UnregisterADXOlFormsManager(Consts.ObroVikVCS2008ExpressKey);
 			}
@@ -363,29 +363,29 @@ namespace ObroVik.OL
 			{
 				UnregisterADXXlFormsManager(Consts.ObroVikKey);
 			}
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				UnregisterADXXlFormsManager(Consts.ObroVikVB2005ExpressKey);
 				UnregisterADXXlFormsManager(Consts.ObroVikVCS2005ExpressKey);
 			}
-			if(index == Consts.index_2008EXRPESS)
+			if(index == Consts.index_VS2008Express)
 			{
 				UnregisterADXXlFormsManager(Consts.ObroVikVB2008ExpressKey);
 				UnregisterADXXlFormsManager(Consts.ObroVikVCS2008ExpressKey);
 			}
-			if(index == Consts.index_VB2005EXRPESS)
+			if(index == Consts.index_VB2005Express)
 			{
 				UnregisterADXXlFormsManager(Consts.ObroVikVB2005ExpressKey);
 			}
-			if(index == Consts.index_VCS2005EXRPESS)
+			if(index == Consts.index_VCS2005Express)
 			{
 				UnregisterADXXlFormsManager(Consts.ObroVikVCS2005ExpressKey);
 			}
-			if(index == Consts.index_VB2008EXRPESS)
+			if(index == Consts.index_VB2008Express)
 			{
 				UnregisterADXXlFormsManager(Consts.ObroVikVB2008ExpressKey);
 			}
-			if(index == Consts.index_VCS2008EXRPESS)
+			if(index == Consts.index_VCS2008Express)
 			{
 				UnregisterADXXlFormsManager(Consts.ObroVikVCS2008ExpressKey);
 			}
@@ -405,29 +405,29 @@ namespace ObroVik.OL
 			{
 				UnregisterADXWdFormsManager(Consts.ObroVikKey);
 			}
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				UnregisterADXWdFormsManager(Consts.ObroVikVB2005ExpressKey);
 				UnregisterADXWdFormsManager(Consts.ObroVikVCS2005ExpressKey);
 			}
-			if(index == Consts.index_2008EXRPESS)
+			if(index == Consts.index_VS2008Express)
 			{
 				UnregisterADXWdFormsManager(Consts.ObroVikVB2008ExpressKey);
 				UnregisterADXWdFormsManager(Consts.ObroVikVCS2008ExpressKey);
 			}
-			if(index == Consts.index_VB2005EXRPESS)
+			if(index == Consts.index_VB2005Express)
 			{
 				UnregisterADXWdFormsManager(Consts.ObroVikVB2005ExpressKey);
 			}
-			if(index == Consts.index_VCS2005EXRPESS)
+			if(index == Consts.index_VCS2005Express)
 			{
 				UnregisterADXWdFormsManager(Consts.ObroVikVCS2005ExpressKey);
 			}
-			if(index == Consts.index_VB2008EXRPESS)
+			if(index == Consts.index_VB2008Express)
 			{
 				UnregisterADXWdFormsManager(Consts.ObroVikVB2008ExpressKey);
 			}
-			if(index == Consts.index_VCS2008EXRPESS)
+			if(index == Consts.index_VCS2008Express)
 			{
 				UnregisterADXWdFormsManager(Consts.ObroVikVCS2008ExpressKey);
 			}
@@ -446,29 +446,29 @@ namespace ObroVik.OL
 			{
 				UnregisterADXPpFormsManager(Consts.ObroVikKey);
 			}
-			if(index == Consts.index_2005EXRPESS)
+			if(index == Consts.index_VS2005Express)
 			{
 				UnregisterADXPpFormsManager(Consts.ObroVikVB2005ExpressKey);
 				UnregisterADXPpFormsManager(Consts.ObroVikVCS2005ExpressKey);
 			}
-			if(index == Consts.index_2008EXRPESS)
+			if(index == Consts.index_VS2008Express)
 			{
 				UnregisterADXPpFormsManager(Consts.ObroVikVB2008ExpressKey);
 				UnregisterADXPpFormsManager(Consts.ObroVikVCS2008ExpressKey);
 			}
-			if(index == Consts.index_VB2005EXRPESS)
+			if(index == Consts.index_VB2005Express)
 			{
 				UnregisterADXPpFormsManager(Consts.ObroVikVB2005ExpressKey);
 			}
-			if(index == Consts.index_VCS2005EXRPESS)
+			if(index == Consts.index_VCS2005Express)
 			{
 				UnregisterADXPpFormsManager(Consts.ObroVikVCS2005ExpressKey);
 			}
-			if(index == Consts.index_VB2008EXRPESS)
+			if(index == Consts.index_VB2008Express)
 			{
 				UnregisterADXPpFormsManager(Consts.ObroVikVB2008ExpressKey);
 			}
-			if(index == Consts.index_VCS2008EXRPESS)
+			if(index == Consts.index_VCS2008Express)
 			{
 				UnregisterADXPpFormsManager(Consts.ObroVikVCS2008ExpressKey);
 			}
@@ -1956,19 +1956,19 @@ namespace ObroVik.OL
 			{
 				ver = "9.0";
 			}
-			if(index == Consts.index_VB2005EXRPESS) 
+			if(index == Consts.index_VB2005Express) 
 			{
 				ver = "8.0";
 			}
-			if(index == Consts.index_VCS2005EXRPESS) 
+			if(index == Consts.index_VCS2005Express) 
 			{
 				ver = "8.0";
 			}
-			if(index == Consts.index_VB2008EXRPESS) 
+			if(index == Consts.index_VB2008Express) 
 			{
 				ver = "9.0";
 			}
-			if(index == Consts.index_VCS2008EXRPESS) 
+			if(index == Consts.index_VCS2008Express) 
 			{
 				ver = "9.0";
 			}
@@ -1990,13 +1990,13 @@ namespace ObroVik.OL
 						key = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft").
 							OpenSubKey("VisualStudio").OpenSubKey(ver).OpenSubKey("Packages", true);
 						break;
-					case Consts.index_VB2005EXRPESS:
-					case Consts.index_VB2008EXRPESS:
+					case Consts.index_VB2005Express:
+					case Consts.index_VB2008Express:
 						key = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft").
 							OpenSubKey("VBExpress").OpenSubKey(ver).OpenSubKey("Packages", true);
 						break;
-					case Consts.index_VCS2005EXRPESS:
-					case Consts.index_VCS2008EXRPESS:
+					case Consts.index_VCS2005Express:
+					case Consts.index_VCS2008Express:
 						key = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft").
 							OpenSubKey("VCSExpress").OpenSubKey(ver).OpenSubKey("Packages", true);
 						break;
@@ -2050,19 +2050,19 @@ namespace ObroVik.OL
 			{
 				ver = "9.0";
 			}
-			if(index == Consts.index_VB2005EXRPESS) 
+			if(index == Consts.index_VB2005Express) 
 			{
 				ver = "8.0";
 			}
-			if(index == Consts.index_VCS2005EXRPESS) 
+			if(index == Consts.index_VCS2005Express) 
 			{
 				ver = "8.0";
 			}
-			if(index == Consts.index_VB2008EXRPESS) 
+			if(index == Consts.index_VB2008Express) 
 			{
 				ver = "9.0";
 			}
-			if(index == Consts.index_VCS2008EXRPESS) 
+			if(index == Consts.index_VCS2008Express) 
 			{
 				ver = "9.0";
 			}
@@ -2080,13 +2080,13 @@ namespace ObroVik.OL
 						key = Registry.LocalMachine.OpenSubKey(Consts.SWKey).OpenSubKey("Microsoft").
 							OpenSubKey("VisualStudio").OpenSubKey(ver).OpenSubKey("Packages", true);
 						break;
-					case Consts.index_VB2005EXRPESS:
-					case Consts.index_VB2008EXRPESS:
+					case Consts.index_VB2005Express:
+					case Consts.index_VB2008Express:
 						key = Registry.LocalMachine.OpenSubKey(Consts.SWKey).OpenSubKey("Microsoft").
 							OpenSubKey("VBExpress").OpenSubKey(ver).OpenSubKey("Packages", true);
 						break;
-					case Consts.index_VCS2005EXRPESS:
-					case Consts.index_VCS2008EXRPESS:
+					case Consts.index_VCS2005Express:
+					case Consts.index_VCS2008Express:
 						key = Registry.LocalMachine.OpenSubKey(Consts.SWKey).OpenSubKey("Microsoft").
 							OpenSubKey("VCSExpress").OpenSubKey(ver).OpenSubKey("Packages", true);
 						break;

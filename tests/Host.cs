@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ObroVik.Tests
+{
+    /// <summary>
+    /// What the tests share: a temp folder that holds the Mono registry (HKCU under HOME, the
+    /// rest under MONO_REGISTRY_PATH), an STA thread for the code that shows forms, and a user
+    /// who answers the dialogs that come up.
+    /// </summary>
+    internal static class Host
+    {
+        internal static readonly string Root = Path.Combine(Path.GetTempPath(), "obrovik-tests-" + Guid.NewGuid().ToString("N"));
+
+        static Host()
+        {
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("HOME", Root);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
+        }
+
+        internal static string NewDir(string name)
+        {
+            string dir = Path.Combine(Root, name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// Runs the action on an STA thread; every dialog that opens meanwhile is recorded and
+        /// answered by pressing the button with the given caption (the first button otherwise).
+        /// </summary>
+        internal static T Run<T>(Func<T> action, string answer, System.Collections.Generic.List<string> dialogs = null)
+        {
+            T result = default(T);
+            Exception error = null;
+            bool done = false;
+            Thread thread = new Thread(() =>
+            {
+                try { result = action(); }
+                catch (Exception e) { error = e; }
+                finally { done = true; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            while (!done)
+            {
+                Thread.Sleep(100);
+                Form form = null;
+                try { form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible); } catch { }
+                if (form == null) continue;
+                try
+                {
+                    form.Invoke(new Action(() =>
+                    {
+                        if (dialogs != null) dialogs.Add(form.Text + ": " + string.Join(" | ", All(form).OfType<TextBoxBase>().Select(t => t.Text)));
+                        Button button = All(form).OfType<Button>().Where(b => b.Visible)
+                            .OrderBy(b => b.Text.Replace("&", "") == answer ? 0 : 1).First();
+                        button.PerformClick();
+                        if (form.Visible && form.Modal == false) form.Close();
+                    }));
+                }
+                catch (ObjectDisposedException) { }
+                catch (InvalidOperationException) { }
+                Thread.Sleep(200);
+            }
+            thread.Join();
+            if (error != null) throw new Exception(error.Message, error);
+            return result;
+        }
+
+        internal static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control child in All(c)) yield return child;
+            }
+        }
+    }
+}
