@@ -143,10 +143,9 @@ namespace ObroVik.OL
                         OBDELIXExceptionManager.DoError(new Exception("Version has not defined."), null, "CreateWizards");
                         break;
                 }
-                // Passing true makes GetTypeFromProgID throw if the ProgID is not registered. No
+                // CreateObject throws if the ProgID is not registered. No
                 // files are written in that case.
-                Type typeADXXVSTOPREUtils = Type.GetTypeFromProgID("ADXXNETOL1VSTOPREUtils.ADXOLWizardGenerator", true);
-                objADXXVSTOPREUtils = Activator.CreateInstance(typeADXXVSTOPREUtils);
+                objADXXVSTOPREUtils = Microsoft.VisualBasic.Interaction.CreateObject("ADXXNETOL1VSTOPREUtils.ADXOLWizardGenerator");
 
                 // A result of 2 from IsRegistered stops the install after showing a message box.
                 // The exception then propagates to the caller.
@@ -281,8 +280,7 @@ namespace ObroVik.OL
                         OBDELIXExceptionManager.DoError(new Exception("Version has not defined."), null, "CreateWizards");
                         break;
                 }
-                Type typeADXXVSTOPREUtils = Type.GetTypeFromProgID("ADXXNETOL1VSTOPREUtils.ADXOLWizardGenerator", true);
-                objADXXVSTOPREUtils = Activator.CreateInstance(typeADXXVSTOPREUtils);
+                objADXXVSTOPREUtils = Microsoft.VisualBasic.Interaction.CreateObject("ADXXNETOL1VSTOPREUtils.ADXOLWizardGenerator");
 
 
                 if (Convert.ToInt32(objADXXVSTOPREUtils.GetType().InvokeMember("IsRegistered", BindingFlags.InvokeMethod, null, objADXXVSTOPREUtils, null)) == 2)
