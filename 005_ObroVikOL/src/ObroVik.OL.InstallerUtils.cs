@@ -1124,7 +1124,7 @@ namespace ObroVik.OL
 				key.Close();
 				for(int Index= 0; Index < subKeys.Length; Index++)
 				{
-					if(subKeys[Index].IndexOf("ObroVik.MSO.2005,") > -1)
+					if(subKeys[Index].IndexOf("ObroVik.MSO.2005,", StringComparison.OrdinalIgnoreCase) > -1)
 					{
 						ExtractVersion(subKeys[Index], out prodMajorVersion, out prodMinorVersion, out prodRevision, out prodBuildNumber);
 						if(prodMajorVersion > _MajorVersion_ || (prodMajorVersion == _MajorVersion_ && 
@@ -1182,7 +1182,7 @@ namespace ObroVik.OL
 				{
 					// The prefixes passed in end with a comma, so "ObroVik.MSO," does not match
 					// "ObroVik.MSO.2005, ...". The 2003 and 2005 names stay apart.
-					if(subKeys[Index].IndexOf(AssemblyPrefix) > -1)
+					if(subKeys[Index].IndexOf(AssemblyPrefix, StringComparison.OrdinalIgnoreCase) > -1)
 					{
 						ExtractVersion(subKeys[Index], out prodMajorVersion, out prodMinorVersion, out prodRevision, out prodBuildNumber);
 						// The running best starts at 0.0.0, so a matching name whose version fails

@@ -252,7 +252,7 @@ namespace ObroVik.OL
             }
             finally
             {
-                if (objADXXVSTOPREUtils != null)
+                if (objADXXVSTOPREUtils != null && System.Runtime.InteropServices.Marshal.IsComObject(objADXXVSTOPREUtils))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(objADXXVSTOPREUtils);
                 }
@@ -343,7 +343,7 @@ namespace ObroVik.OL
             }
             finally
             {
-                if (objADXXVSTOPREUtils != null)
+                if (objADXXVSTOPREUtils != null && System.Runtime.InteropServices.Marshal.IsComObject(objADXXVSTOPREUtils))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(objADXXVSTOPREUtils);
                 }
