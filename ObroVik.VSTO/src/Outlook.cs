@@ -1,0 +1,112 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace ObroVik.VSTO
+{
+	/// <summary>
+	/// A page the module adds to the Properties dialog of Outlook folders. PageType names the
+	/// page's control, an OBDELIXOlPropertyPage of the add-in; no two pages share one.
+	/// </summary>
+	[ToolboxItem(false)]
+	[DesignTimeVisible(false)]
+	public class OBDELIXOlFolderPage : Component
+	{
+		private string pageType = string.Empty;
+
+		public OBDELIXOlFolderPage() { }
+
+		public OBDELIXOlFolderPage(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+
+		[Editor(Design.Name + "OBDELIXProgIdEditor" + Design.Assembly, Design.UITypeEditor)]
+		[TypeConverter(Design.Name + "OBDELIXForCheckingPurposesConverter" + Design.Assembly)]
+		[DefaultValue("")]
+		public string PageType
+		{
+			get { return pageType; }
+			set { pageType = value == null ? string.Empty : value; }
+		}
+	}
+
+	public class OBDELIXOlFolderPageCollection : CollectionBase
+	{
+		private OBDELIXOutlookModule owner;
+
+		public OBDELIXOlFolderPageCollection(OBDELIXOutlookModule owner)
+		{
+			this.owner = owner;
+		}
+
+		public OBDELIXOutlookModule Owner
+		{
+			get { return owner; }
+		}
+
+		public OBDELIXOlFolderPage this[int index]
+		{
+			get { return (OBDELIXOlFolderPage)List[index]; }
+		}
+
+		public int Add(OBDELIXOlFolderPage page)
+		{
+			return List.Add(page);
+		}
+
+		public void Remove(OBDELIXOlFolderPage page)
+		{
+			List.Remove(page);
+		}
+
+		public int IndexOf(OBDELIXOlFolderPage page)
+		{
+			return List.IndexOf(page);
+		}
+
+		protected override void OnValidate(object value)
+		{
+			if (!(value is OBDELIXOlFolderPage))
+				throw new ArgumentException("Only folder pages can be added to the collection.");
+		}
+	}
+
+	/// <summary>
+	/// The base of the controls shown as Outlook folder property pages.
+	/// </summary>
+	public class OBDELIXOlPropertyPage : UserControl
+	{
+	}
+
+	/// <summary>
+	/// A keyboard shortcut the add-in handles in the host.
+	/// </summary>
+	[Designer(Design.Name + "ADXShortcutsDesigner" + Design.Assembly)]
+	[ToolboxItem(false)]
+	public class OBDELIXKeyboardShortcut : Component
+	{
+		public OBDELIXKeyboardShortcut() { }
+
+		public OBDELIXKeyboardShortcut(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+	}
+
+	/// <summary>
+	/// Manages the add-in's groups and shortcuts on the Outlook bar.
+	/// </summary>
+	[Designer(Design.Name + "ADXShortcutsDesigner" + Design.Assembly)]
+	[ToolboxItem(false)]
+	public class OBDELIXOlBarShortcutManager : Component
+	{
+		public OBDELIXOlBarShortcutManager() { }
+
+		public OBDELIXOlBarShortcutManager(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+	}
+}
