@@ -331,7 +331,7 @@ namespace ObroVik.VSTO.Install
                     
                     if (r.NodeType == XmlNodeType.Element)
                     {
-                        if (Globals.CompareADXStrings(r.Name, "assemblyIdentity"))
+                        if (Globals.CompareOBDELIXStrings(r.Name, "assemblyIdentity"))
                         {
                             if (r.AttributeCount > 0)
                             {
@@ -343,7 +343,7 @@ namespace ObroVik.VSTO.Install
                             continue;
                         }
                         
-                        if (Globals.CompareADXStrings(r.Name, "asmv2:clrClassInvocation"))
+                        if (Globals.CompareOBDELIXStrings(r.Name, "asmv2:clrClassInvocation"))
                         {
                             if (r.AttributeCount > 0)
                             {
@@ -388,13 +388,13 @@ namespace ObroVik.VSTO.Install
             string adxModuleBaseTypeFullName = adxModuleType.BaseType.FullName;
             ADXOfficeHostApp ohApp = ADXOfficeHostApp.ohaUnknown;
 
-            if (Globals.CompareADXStrings(
+            if (Globals.CompareOBDELIXStrings(
                 adxModuleBaseTypeFullName,
                 "Microsoft.Office.Tools.Outlook.Application"))
             {
                 ohApp = ADXOfficeHostApp.ohaOutlook;
             }
-            else if (Globals.CompareADXStrings(
+            else if (Globals.CompareOBDELIXStrings(
                 adxModuleBaseTypeFullName,
                 "Microsoft.Office.Tools.AddIn"))
             {
@@ -419,31 +419,31 @@ namespace ObroVik.VSTO.Install
 				if (types[i].BaseType == null)
 					continue;
 
-				if (Globals.CompareADXStrings(types[i].BaseType.FullName, 
+				if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
 		    		"ObroVik.VSTO.ADXOutlookModule"))
 					ohApp = ADXOfficeHostApp.ohaOutlook;
 
-				else if (Globals.CompareADXStrings(types[i].BaseType.FullName, 
+				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
 		    		"ObroVik.VSTO.ADXOutlookAddin"))
 					ohApp = ADXOfficeHostApp.ohaOutlook;
 
-				else if (Globals.CompareADXStrings(types[i].BaseType.FullName, 
+				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
 		    		"ObroVik.VSTO.ADXExcelAddin"))
 					ohApp = ADXOfficeHostApp.ohaExcel;
 
-				else if (Globals.CompareADXStrings(types[i].BaseType.FullName, 
+				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
 		    		"ObroVik.VSTO.ADXWordAddin"))
 					ohApp = ADXOfficeHostApp.ohaWord;
 
-				else if (Globals.CompareADXStrings(types[i].BaseType.FullName, 
+				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
 		    		"ObroVik.VSTO.ADXPowerPointAddin"))
 					ohApp = ADXOfficeHostApp.ohaPowerPoint;
 
-				else if (Globals.CompareADXStrings(types[i].BaseType.FullName, 
+				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
 		    		"ObroVik.VSTO.ADXVisioAddin"))
 					ohApp = ADXOfficeHostApp.ohaVisio;
 
-				else if (Globals.CompareADXStrings(types[i].BaseType.FullName, 
+				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
 		    		"ObroVik.VSTO.ADXInfoPathAddin"))
 					ohApp = ADXOfficeHostApp.ohaInfoPath;
 				
