@@ -61,10 +61,10 @@ namespace ObroVik.VSTO.Design
                 // Unlike the other converters, this one matches substrings rather than whole
                 // tokens. Separators do not matter, and a word that contains "EXPLORERS" also sets
                 // the flag.
-                if (Globals.IndexOfOBDELIXString(commandBars, "EXPLORERS") >= 0)
+                if (Globals.IndexOfADXString(commandBars, "EXPLORERS") >= 0)
                     result |= ADXCTPOutlookWindow.FromExplorers;
 
-                if (Globals.IndexOfOBDELIXString(commandBars, "INSPECTORS") >= 0)
+                if (Globals.IndexOfADXString(commandBars, "INSPECTORS") >= 0)
                     result |= ADXCTPOutlookWindow.FromInspectors;
 
                 return result;

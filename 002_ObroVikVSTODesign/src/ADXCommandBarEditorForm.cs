@@ -211,7 +211,7 @@ namespace ObroVik.VSTO.Design {
 			this.topPanel.Name = "topPanel";
 			this.topPanel.Size = new System.Drawing.Size(665, 28);
 			this._ilImages.ImageSize = new System.Drawing.Size(16, 16);
-			this._ilImages.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			this._ilImages.Images.AddStrip(System.Drawing.Image.FromStream(resources.GetStream("imageList1.ImageStrip")));
 			this._ilImages.TransparentColor = System.Drawing.Color.Fuchsia;
 			this.contextMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																						this.buttonMenuItem,
@@ -376,7 +376,7 @@ namespace ObroVik.VSTO.Design {
 			// ADXCommandBarEditorForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+			this.Icon = new System.Drawing.Icon(resources.GetStream("$this.Icon"));
 			this.Name = "ADXCommandBarEditorForm";
 			this.Load += new System.EventHandler(this.ADXTreeViewEditorForm_Load);
 			this.topPanel.ResumeLayout(false);
@@ -480,11 +480,11 @@ namespace ObroVik.VSTO.Design {
 		internal override void CreateDesigner() {
 			if(this._commandbarDesigner == null) {
 				try {
-					// With throwOnError false, an unregistered ProgID yields null and the editor
-					// goes on without a preview.
-					System.Type type = System.Type.GetTypeFromProgID("ADXVSTODesign.AdxCommandBar", false);
+					// CreateObject throws for an unregistered ProgID; the catch below shows why and
+					// the editor goes on without a preview.
+					object type = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTODesign.AdxCommandBar");
 					if(type != null) {
-						this._commandbarDesigner = System.Activator.CreateInstance(type) as IADXCommandBar;
+						this._commandbarDesigner = type as IADXCommandBar;
 						// The preview bar is created inside topPanel through its window handle.
 						this._commandbarDesigner.CreateCommandBar(this.topPanel.Handle.ToInt32(), ADXDockingStyle.dsNone);
 						this._designerEvents = new DesignerEvents_SinkHelper(this);

@@ -232,7 +232,7 @@ namespace ObroVik.VSTO.Design
 			// imageList1
 			// 
 			this.imageList1.ImageSize = new System.Drawing.Size(16, 16);
-			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			this.imageList1.Images.AddStrip(System.Drawing.Image.FromStream(resources.GetStream("imageList1.ImageStrip")));
 			this.imageList1.TransparentColor = System.Drawing.Color.Fuchsia;
 			// 
 			// contextMenu
@@ -529,7 +529,7 @@ namespace ObroVik.VSTO.Design
 			// ADXCommandBarEditorForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+			this.Icon = new System.Drawing.Icon(resources.GetStream("$this.Icon"));
 			this.Name = "ADXCommandBarEditorForm";
 			this.Load += new System.EventHandler(this.ADXTreeViewEditorForm_Load);
 			this.leftPanel.ResumeLayout(false);
@@ -687,8 +687,8 @@ namespace ObroVik.VSTO.Design
 		}
 		
 		/// <summary>
-		/// This runs only when no preview exists yet. If the ProgID is not registered, the type is
-		/// null and the panels stay as they are. The preview window is created inside leftPanel,
+		/// This runs only when no preview exists yet. If the ProgID is not registered, CreateObject
+		/// throws and the catch below hides both panels. The preview window is created inside leftPanel,
 		/// whose handle is passed to it. On any failure, both panels are hidden and the COM object
 		/// is released, so the form falls back to the plain editor.
 		/// </summary>
@@ -698,10 +698,10 @@ namespace ObroVik.VSTO.Design
 			{
 				try
 				{
-					Type type = Type.GetTypeFromProgID("AdxVSTODesign.AdxContextMenu", false); 
+					object type = Microsoft.VisualBasic.Interaction.CreateObject("AdxVSTODesign.AdxContextMenu"); 
 					if (type != null)
 					{
-						commandbarDesigner = Activator.CreateInstance(type) as IADXContextMenu;
+						commandbarDesigner = type as IADXContextMenu;
 						commandbarDesigner.CreateMenu((int)leftPanel.Handle);
 						designerEvents = new DesignerEvents_SinkHelper(this);
 						designerEvents.ConnectTo(commandbarDesigner);

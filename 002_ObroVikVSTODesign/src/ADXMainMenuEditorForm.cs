@@ -181,7 +181,7 @@ namespace ObroVik.VSTO.Design
 			this.topPanel.Size = new System.Drawing.Size(665, 28);
 
 			this.imageList1.ImageSize = new System.Drawing.Size(16, 16);
-			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			this.imageList1.Images.AddStrip(System.Drawing.Image.FromStream(resources.GetStream("imageList1.ImageStrip")));
 			this.imageList1.TransparentColor = System.Drawing.Color.Fuchsia;
 
 			this.contextMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
@@ -387,7 +387,7 @@ namespace ObroVik.VSTO.Design
 			this.timerSize.Tick += new System.EventHandler(this.timerSize_Tick);
 						
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+			this.Icon = new System.Drawing.Icon(resources.GetStream("$this.Icon"));
 			this.Name = "ADXCommandBarEditorForm";
 			this.Load += new System.EventHandler(this.ADXTreeViewEditorForm_Load);
 			this.topPanel.ResumeLayout(false);
@@ -511,13 +511,14 @@ namespace ObroVik.VSTO.Design
 			{
 				try
 				{
-					// A missing ProgID returns null instead of throwing, and the form then runs
-					// without a preview. Every later call checks commandbarDesigner for null.
-					Type type = Type.GetTypeFromProgID("AdxVSTODesign.AdxCommandBar", false);
+					// CreateObject throws for a missing ProgID; the catch below shows why and the
+					// form then runs without a preview. Every later call checks commandbarDesigner
+					// for null.
+					object type = Microsoft.VisualBasic.Interaction.CreateObject("AdxVSTODesign.AdxCommandBar");
 
 					if (type != null)
 					{
-						commandbarDesigner = Activator.CreateInstance(type) as IADXCommandBar;
+						commandbarDesigner = type as IADXCommandBar;
 						commandbarDesigner.CreateCommandBar((long)(int)topPanel.Handle, ADXDockingStyle.ADXMainMenu);
                         
 						designerEvents = new DesignerEvents_SinkHelper(this);

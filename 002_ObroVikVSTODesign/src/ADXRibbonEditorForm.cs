@@ -240,7 +240,7 @@ namespace ObroVik.VSTO.Design
 			// imageList1
 			// 
 			this.imageList1.ImageSize = new System.Drawing.Size(16, 16);
-			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			this.imageList1.Images.AddStrip(System.Drawing.Image.FromStream(resources.GetStream("imageList1.ImageStrip")));
 			this.imageList1.TransparentColor = System.Drawing.Color.Fuchsia;
 			// 
 			// contextMenu
@@ -657,7 +657,7 @@ namespace ObroVik.VSTO.Design
 			// ADXRibbonEditorForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+			this.Icon = new System.Drawing.Icon(resources.GetStream("$this.Icon"));
 			this.Name = "ADXRibbonEditorForm";
 			this.Load += new System.EventHandler(this.ADXTreeViewEditorForm_Load);
 			this.topPanel.ResumeLayout(false);
@@ -774,12 +774,12 @@ namespace ObroVik.VSTO.Design
 			{
 				try
 				{
-					// With throwOnError false, an unregistered ProgID yields null, and the editor
-					// then runs without a preview.
-					Type ribbonType = Type.GetTypeFromProgID("ADXVSTODesign.AdxRibbon", false);
+					// CreateObject throws for an unregistered ProgID; the catch below shows why, and
+					// the editor then runs without a preview.
+					object ribbonType = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTODesign.AdxRibbon");
 					if (ribbonType != null)
 					{
-						this.ribbonDesigner = Activator.CreateInstance(ribbonType) as IADXRibbon;
+						this.ribbonDesigner = ribbonType as IADXRibbon;
 						// The preview draws into topPanel. Reading Handle creates the panel's
 						// window if it doesn't exist yet.
 						this.ribbonDesigner.CreateRibbon(this.topPanel.Handle.ToInt32());

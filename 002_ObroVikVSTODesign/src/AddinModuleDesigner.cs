@@ -129,7 +129,7 @@ namespace ObroVik.VSTO.Design
                     rot.GetObject(monikers[0], out dteObj);
                     return;
                 }
-                else if (Path.HasExtension(name) && Globals.CompareOBDELIXStrings(Path.GetExtension(name),".sln"))
+                else if (Path.HasExtension(name) && Globals.CompareADXStrings(Path.GetExtension(name),".sln"))
                 {
                     rot.GetObject(monikers[0], out dteObj);
                     object _parent, mainWindow;
@@ -224,7 +224,7 @@ namespace ObroVik.VSTO.Design
                 for (int i = 1; i <= attrs.Count; i++)
                 {
                     attr = attrs.Item(i) as CodeAttribute;
-                    if (Globals.CompareOBDELIXStrings(attr.FullName.Replace("::", "."), "System.Runtime.InteropServices.ProgIdAttribute"))
+                    if (Globals.CompareADXStrings(attr.FullName.Replace("::", "."), "System.Runtime.InteropServices.ProgIdAttribute"))
                     {
                         declid = attr.Value;
                         declid = declid.Replace("\"", String.Empty);
@@ -353,8 +353,8 @@ namespace ObroVik.VSTO.Design
                     lProject = lProjects.Item(iIndex);
                     // A project counts as a shim when its name contains the add-in project's name
                     // and contains "Shim" anywhere but at the very start.
-                    if (Globals.IndexOfOBDELIXString(lProject.Name, addinName) >= 0 &&
-                        Globals.IndexOfOBDELIXString(lProject.Name, "Shim") > 0)
+                    if (Globals.IndexOfADXString(lProject.Name, addinName) >= 0 &&
+                        Globals.IndexOfADXString(lProject.Name, "Shim") > 0)
                     {
                         FindRGSFiles(lProject, listBox);
                     }
@@ -744,15 +744,15 @@ namespace ObroVik.VSTO.Design
                         reader.Read();
                         reader.MoveToContent();
                         if (reader.NodeType == XmlNodeType.Element &&
-                            Globals.CompareOBDELIXStrings(reader.Name, "ProjectExtensions"))
+                            Globals.CompareADXStrings(reader.Name, "ProjectExtensions"))
                         {
                             if (reader.ReadToFollowing("VSTO_CompatibleProducts") &&
                             reader.ReadToDescendant("Product"))
                             {
                                 ln = reader.GetAttribute("Code");
                                 if (ln != null && ln != string.Empty &&
-                                    Globals.IndexOfOBDELIXString(ln, "12") == 3 &&
-                                    Globals.IndexOfOBDELIXString(ln, "000000FF1CE") == 26)
+                                    Globals.IndexOfADXString(ln, "12") == 3 &&
+                                    Globals.IndexOfADXString(ln, "000000FF1CE") == 26)
                                 {
                                     return true;
                                 }
@@ -1170,7 +1170,7 @@ namespace ObroVik.VSTO.Design
                                     string rName = Convert.ToString(reference0.GetType().InvokeMember("Name",
                                         BindingFlags.GetProperty, null,
                                         reference0, null));
-                                    if (Globals.CompareOBDELIXStrings(rName, lAssembly.GetName().Name))
+                                    if (Globals.CompareADXStrings(rName, lAssembly.GetName().Name))
                                     {
                                         addReference = reference0;
                                     }
@@ -1180,7 +1180,7 @@ namespace ObroVik.VSTO.Design
                                     // For one kind of project the assembly's folder is appended to
                                     // AssemblyReferenceSearchPaths before the reference is added
                                     // by file name, so the project can resolve it.
-                                    if (Globals.CompareOBDELIXStrings(kind, "{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}"))
+                                    if (Globals.CompareADXStrings(kind, "{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}"))
                                     {
                                         string referencePaths = Convert.ToString(vsproj.GetType().InvokeMember("AssemblyReferenceSearchPaths",
                                             BindingFlags.GetProperty, null,
@@ -1205,7 +1205,7 @@ namespace ObroVik.VSTO.Design
                                 addReference.GetType().InvokeMember("CopyLocal",
                                     BindingFlags.SetProperty, null, addReference, new object[] { false });
 
-                                if (Globals.CompareOBDELIXStrings(kind, "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}") || Globals.CompareOBDELIXStrings(kind, "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}"))
+                                if (Globals.CompareADXStrings(kind, "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}") || Globals.CompareADXStrings(kind, "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}"))
                                 {
                                     addReference.GetType().InvokeMember("SpecificVersion",
                                         BindingFlags.SetProperty, null, addReference, new object[] { false });
@@ -1417,7 +1417,7 @@ namespace ObroVik.VSTO.Design
                 else if (e.Component is OBDELIXOlFolderPage)
                 {
                     // Check if an item with the same ProgId was not already added to the collection:
-                    if (Globals.CompareOBDELIXStrings(e.Member.Name, "PageType"))
+                    if (Globals.CompareADXStrings(e.Member.Name, "PageType"))
                     {
                         OBDELIXProgIdEditor pidEditor = null;
                         OBDELIXForCheckingPurposesConverter fcpConverter = null;
@@ -1439,9 +1439,9 @@ namespace ObroVik.VSTO.Design
                             }
                             // Setting the same ProgId again is allowed. Only a different value
                             // that already belongs to another folder page is rejected, with a case
-                            // rule set by CompareOBDELIXStrings.
+                            // rule set by CompareADXStrings.
                             if (newValue != string.Empty &&
-                                !Globals.CompareOBDELIXStrings((e.Component as OBDELIXOlFolderPage).PageType, newValue))
+                                !Globals.CompareADXStrings((e.Component as OBDELIXOlFolderPage).PageType, newValue))
                             {
                                 // This assumes the designed module is an Outlook module whenever
                                 // it holds folder pages.
@@ -1449,7 +1449,7 @@ namespace ObroVik.VSTO.Design
                                 for (int i = 0; i < module.FolderPages.Count; i++)
                                 {
                                     OBDELIXOlFolderPage fp = module.FolderPages[i];
-                                    if (Globals.CompareOBDELIXStrings(fp.PageType, newValue))
+                                    if (Globals.CompareADXStrings(fp.PageType, newValue))
                                     {
                                         throw new System.ApplicationException("An item with the '" + newValue + "' ProgID was already added to the collection.");
                                     }
@@ -1473,7 +1473,7 @@ namespace ObroVik.VSTO.Design
                 }
                 else if (e.Component is OBDELIXCommandBar)
                 {
-                    if (Globals.CompareOBDELIXStrings(e.Member.Name, "CommandBarName"))
+                    if (Globals.CompareADXStrings(e.Member.Name, "CommandBarName"))
                     {
                     }
                 }
@@ -1486,7 +1486,7 @@ namespace ObroVik.VSTO.Design
             {
                 return;
             }
-            if (instance.Equals(e.Component) && Globals.CompareOBDELIXStrings(e.Member.Name,"Images"))
+            if (instance.Equals(e.Component) && Globals.CompareADXStrings(e.Member.Name,"Images"))
             {
                 for (int i = 0; i < instance.Container.Components.Count; i++)
                 {
@@ -1563,7 +1563,7 @@ namespace ObroVik.VSTO.Design
             }
             else if (e.Component is IADXRibbonComponent)
             {
-                if (Globals.CompareOBDELIXStrings(e.Member.Name, "Ribbons"))
+                if (Globals.CompareADXStrings(e.Member.Name, "Ribbons"))
                 {
                     // The locked flag stops re-entry. Every child Ribbons value set by
                     // UpdateRibbonsProperty raises ComponentChanged again, and without the flag
@@ -1588,7 +1588,7 @@ namespace ObroVik.VSTO.Design
                         }
                     }
                 }
-                else if (Globals.CompareOBDELIXStrings(e.Member.Name, "Tag"))
+                else if (Globals.CompareADXStrings(e.Member.Name, "Tag"))
                 {
                     // The flag is skipped while the code itself is restoring the old Tag further
                     // down. That write raises ComponentChanged again and would be checked a second
@@ -1739,7 +1739,7 @@ namespace ObroVik.VSTO.Design
             // Control adapters are recognised by their ToString text. HostType is read by
             // reflection, including non-public members, because the adapter type is not referenced
             // here. Only one adapter per host kind may exist in the container.
-            if (Globals.IndexOfOBDELIXString(e.Component.ToString(), "OBDELIXControlAdapter") >= 0)
+            if (Globals.IndexOfADXString(e.Component.ToString(), "OBDELIXControlAdapter") >= 0)
             {
                 IComponent acntl;
                 int iF = 0;
@@ -1751,7 +1751,7 @@ namespace ObroVik.VSTO.Design
                 for (int i = 0; i < instance.Container.Components.Count; i++)
                 {
                     acntl = instance.Container.Components[i];
-                    if (Globals.IndexOfOBDELIXString(acntl.ToString(), "OBDELIXControlAdapter") >= 0 &&
+                    if (Globals.IndexOfADXString(acntl.ToString(), "OBDELIXControlAdapter") >= 0 &&
                         h_ == (OBDELIXOfficeHostApp)Convert.ToInt32(acntl.GetType().InvokeMember("HostType",
                                                                 BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty,
                                                                 null, acntl, null)))
@@ -1773,13 +1773,13 @@ namespace ObroVik.VSTO.Design
                 string xmlType = (e.Component as IADXRibbonComponent).XmlType;
                 // Only the "qat" and "officeMenu" XML types are limited to one per module. Other
                 // ribbon types may repeat, and iF then stays 0.
-                if (Globals.CompareOBDELIXStrings(xmlType, "qat") || Globals.CompareOBDELIXStrings(xmlType, "officeMenu"))
+                if (Globals.CompareADXStrings(xmlType, "qat") || Globals.CompareADXStrings(xmlType, "officeMenu"))
                 {
                     for (int i = 0; i < instance.Container.Components.Count; i++)
                     {
                         component = instance.Container.Components[i];
                         if ((component is IADXRibbonComponent) &&
-                            Globals.CompareOBDELIXStrings(xmlType, (component as IADXRibbonComponent).XmlType))
+                            Globals.CompareADXStrings(xmlType, (component as IADXRibbonComponent).XmlType))
                         {
                             iF++;
                         }
@@ -1808,7 +1808,7 @@ namespace ObroVik.VSTO.Design
                     component = instance.Container.Components[i];
                     if (component is OBDELIXCommandBar &&
                         !component.Equals((object)bar) &&
-                        Globals.CompareOBDELIXStrings(tag, (component as OBDELIXCommandBar).CommandBarTag))
+                        Globals.CompareADXStrings(tag, (component as OBDELIXCommandBar).CommandBarTag))
                     {
                         bar.CommandBarTag = System.Guid.NewGuid().ToString();
                         bar.CommandBarName = bar.Site.Name;
@@ -1828,7 +1828,7 @@ namespace ObroVik.VSTO.Design
                     component_ = instance.Container.Components[i];
                     if (component_ is OBDELIXCommandBarControl &&
                         !component_.Equals((object)ctrl) &&
-                        Globals.CompareOBDELIXStrings(tag, (component_ as OBDELIXCommandBarControl).ControlTag))
+                        Globals.CompareADXStrings(tag, (component_ as OBDELIXCommandBarControl).ControlTag))
                     {
                         ctrl.ControlTag = System.Guid.NewGuid().ToString();
                         break;

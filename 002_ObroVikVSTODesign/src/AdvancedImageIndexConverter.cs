@@ -25,7 +25,7 @@ namespace ObroVik.VSTO.Design
             if (value is string)
             {
                 // "(none)" and the empty string both map to -1 without parsing.
-                if (!Globals.CompareOBDELIXStrings((string)value, "(none)") && ((string)value) != string.Empty)
+                if (!Globals.CompareADXStrings((string)value, "(none)") && ((string)value) != string.Empty)
                 {
                     int iImageIndex = -1;
                     // Text that is not a number leaves the index at -1 instead of throwing.

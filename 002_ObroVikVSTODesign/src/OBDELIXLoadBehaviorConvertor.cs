@@ -72,13 +72,13 @@ namespace ObroVik.VSTO.Design
                     {
                         // Tokens are trimmed and compared with the upper-case names. A token that
                         // is not recognised is ignored without an error.
-                        if (Globals.CompareOBDELIXStrings(behaviors[i].Trim(), "CONNECTED"))
+                        if (Globals.CompareADXStrings(behaviors[i].Trim(), "CONNECTED"))
                             result |= OBDELIXLoadBehavior._Connected;
-                        else if (Globals.CompareOBDELIXStrings(behaviors[i].Trim(), "LOADATSTARTUP"))
+                        else if (Globals.CompareADXStrings(behaviors[i].Trim(), "LOADATSTARTUP"))
                             result |= OBDELIXLoadBehavior._LoadAtStartup;
-                        else if (Globals.CompareOBDELIXStrings(behaviors[i].Trim(), "LOADONDEMAND"))
+                        else if (Globals.CompareADXStrings(behaviors[i].Trim(), "LOADONDEMAND"))
                             result |= OBDELIXLoadBehavior._LoadOnDemand;
-                        else if (Globals.CompareOBDELIXStrings(behaviors[i].Trim(), "CONNECTFIRSTTIME"))
+                        else if (Globals.CompareADXStrings(behaviors[i].Trim(), "CONNECTFIRSTTIME"))
                             result |= OBDELIXLoadBehavior._ConnectFirstTime;
                     }
                 }

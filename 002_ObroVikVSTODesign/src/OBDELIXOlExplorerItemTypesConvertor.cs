@@ -76,28 +76,28 @@ namespace ObroVik.VSTO.Design
                 {
                     for (int i = 0; i < items.Length; i++)
                     {
-                        if (Globals.CompareOBDELIXStrings(items[i].Trim(), "MAIL"))
+                        if (Globals.CompareADXStrings(items[i].Trim(), "MAIL"))
                             retVal |= OBDELIXOlExplorerItemTypes.Mail;
                         else
-                            if (Globals.CompareOBDELIXStrings(items[i].Trim(), "APPOINTMENT"))
+                            if (Globals.CompareADXStrings(items[i].Trim(), "APPOINTMENT"))
                             retVal |= OBDELIXOlExplorerItemTypes.Appointment;
                         else
-                            if (Globals.CompareOBDELIXStrings(items[i].Trim(), "CONTACT"))
+                            if (Globals.CompareADXStrings(items[i].Trim(), "CONTACT"))
                             retVal |= OBDELIXOlExplorerItemTypes.Contact;
                         else
-                            if (Globals.CompareOBDELIXStrings(items[i].Trim(), "TASK"))
+                            if (Globals.CompareADXStrings(items[i].Trim(), "TASK"))
                             retVal |= OBDELIXOlExplorerItemTypes.Task;
                         else
-                            if (Globals.CompareOBDELIXStrings(items[i].Trim(), "JOURNAL"))
+                            if (Globals.CompareADXStrings(items[i].Trim(), "JOURNAL"))
                             retVal |= OBDELIXOlExplorerItemTypes.Journal;
                         else
-                            if (Globals.CompareOBDELIXStrings(items[i].Trim(), "NOTE"))
+                            if (Globals.CompareADXStrings(items[i].Trim(), "NOTE"))
                             retVal |= OBDELIXOlExplorerItemTypes.Note;
                         else
-                            if (Globals.CompareOBDELIXStrings(items[i].Trim(), "POST"))
+                            if (Globals.CompareADXStrings(items[i].Trim(), "POST"))
                             retVal |= OBDELIXOlExplorerItemTypes.Post;
                         else
-                            if (Globals.CompareOBDELIXStrings(items[i].Trim(), "DISTRIBUTIONLIST"))
+                            if (Globals.CompareADXStrings(items[i].Trim(), "DISTRIBUTIONLIST"))
                             retVal |= OBDELIXOlExplorerItemTypes.DistributionList;
                     }
                 }

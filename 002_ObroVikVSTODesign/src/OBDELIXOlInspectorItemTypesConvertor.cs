@@ -87,39 +87,39 @@ namespace ObroVik.VSTO.Design
                 {
                     for (int i = 0; i < items.Length; i++)
                     {
-                        if (Globals.CompareOBDELIXStrings(items[i].Trim(), "RECIPIENT"))
+                        if (Globals.CompareADXStrings(items[i].Trim(), "RECIPIENT"))
                             retVal |= OBDELIXOlInspectorItemTypes.Recipient;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "APPOINTMENT"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "APPOINTMENT"))
                             retVal |= OBDELIXOlInspectorItemTypes.Appointment;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "MEETINGREQUEST"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "MEETINGREQUEST"))
                             retVal |= OBDELIXOlInspectorItemTypes.MeetingRequest;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "MEETINGCANCELLATION"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "MEETINGCANCELLATION"))
                             retVal |= OBDELIXOlInspectorItemTypes.MeetingCancellation;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "MEETINGRESPONSENEGATIVE"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "MEETINGRESPONSENEGATIVE"))
                             retVal |= OBDELIXOlInspectorItemTypes.MeetingResponseNegative;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "MEETINGRESPONSEPOSITIVE"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "MEETINGRESPONSEPOSITIVE"))
                             retVal |= OBDELIXOlInspectorItemTypes.MeetingResponsePositive;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "MEETINGRESPONSETENTATIVE"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "MEETINGRESPONSETENTATIVE"))
                             retVal |= OBDELIXOlInspectorItemTypes.MeetingResponseTentative;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "CONTACT"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "CONTACT"))
                             retVal |= OBDELIXOlInspectorItemTypes.Contact;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "JOURNAL"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "JOURNAL"))
                             retVal |= OBDELIXOlInspectorItemTypes.Journal;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "MAIL"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "MAIL"))
                             retVal |= OBDELIXOlInspectorItemTypes.Mail;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "POST"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "POST"))
                             retVal |= OBDELIXOlInspectorItemTypes.Post;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "TASK"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "TASK"))
                             retVal |= OBDELIXOlInspectorItemTypes.Task;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "TASKREQUEST"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "TASKREQUEST"))
                             retVal |= OBDELIXOlInspectorItemTypes.TaskRequest;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "TASKREQUESTUPDATE"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "TASKREQUESTUPDATE"))
                             retVal |= OBDELIXOlInspectorItemTypes.TaskRequestUpdate;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "TASKREQUESTACCEPT"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "TASKREQUESTACCEPT"))
                             retVal |= OBDELIXOlInspectorItemTypes.TaskRequestAccept;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "TASKREQUESTDECLINE"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "TASKREQUESTDECLINE"))
                             retVal |= OBDELIXOlInspectorItemTypes.TaskRequestDecline;
-                        else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "DISTRIBUTIONLIST"))
+                        else if (Globals.CompareADXStrings(items[i].Trim(), "DISTRIBUTIONLIST"))
                             retVal |= OBDELIXOlInspectorItemTypes.DistributionList;
                     }
                 }

@@ -111,60 +111,60 @@ namespace ObroVik.VSTO.Design
                             // are ignored.
                             if (host.RootComponent is OBDELIXExcelAddin)
                             {
-                                if (Globals.CompareOBDELIXStrings(items[i].Trim(), "EXCELWORKBOOK"))
+                                if (Globals.CompareADXStrings(items[i].Trim(), "EXCELWORKBOOK"))
                                     retVal |= OBDELIXRibbons.ExcelWorkbook;
                             }
                             else if (host.RootComponent is OBDELIXWordAddin)
                             {
-                                if (Globals.CompareOBDELIXStrings(items[i].Trim(), "WORDDOCUMENT"))
+                                if (Globals.CompareADXStrings(items[i].Trim(), "WORDDOCUMENT"))
                                     retVal |= OBDELIXRibbons.WordDocument;
                             }
                             else if (host.RootComponent is OBDELIXPowerPointAddin)
                             {
-                                if (Globals.CompareOBDELIXStrings(items[i].Trim(), "POWERPOINTPRESENTATION"))
+                                if (Globals.CompareADXStrings(items[i].Trim(), "POWERPOINTPRESENTATION"))
                                     retVal |= OBDELIXRibbons.PowerPointPresentation;
                             }
                             else if (host.RootComponent is OBDELIXOutlookAddin)
                             {
                                 // Names are matched whole after trimming, so "OutlookMailRead" and
                                 // "OutlookMailCompose" set different flags.
-                                if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKMAILREAD"))
+                                if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKMAILREAD"))
                                     retVal |= OBDELIXRibbons.OutlookMailRead;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKMAILCOMPOSE"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKMAILCOMPOSE"))
                                     retVal |= OBDELIXRibbons.OutlookMailCompose;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKMEETINGREQUESTREAD"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKMEETINGREQUESTREAD"))
                                     retVal |= OBDELIXRibbons.OutlookMeetingRequestRead;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKMEETINGREQUESTSEND"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKMEETINGREQUESTSEND"))
                                     retVal |= OBDELIXRibbons.OutlookMeetingRequestSend;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKAPPOINTMENT"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKAPPOINTMENT"))
                                     retVal |= OBDELIXRibbons.OutlookAppointment;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKCONTACT"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKCONTACT"))
                                     retVal |= OBDELIXRibbons.OutlookContact;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKJOURNAL"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKJOURNAL"))
                                     retVal |= OBDELIXRibbons.OutlookJournal;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKTASK"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKTASK"))
                                     retVal |= OBDELIXRibbons.OutlookTask;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKDISTRIBUTIONLIST"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKDISTRIBUTIONLIST"))
                                     retVal |= OBDELIXRibbons.OutlookDistributionList;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKREPORT"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKREPORT"))
                                     retVal |= OBDELIXRibbons.OutlookReport;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKRESEND"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKRESEND"))
                                     retVal |= OBDELIXRibbons.OutlookResend;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKRESPONSEREAD"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKRESPONSEREAD"))
                                     retVal |= OBDELIXRibbons.OutlookResponseRead;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKRESPONSECOMPOSE"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKRESPONSECOMPOSE"))
                                     retVal |= OBDELIXRibbons.OutlookResponseCompose;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKRESPONSECOUNTERPROPOSE"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKRESPONSECOUNTERPROPOSE"))
                                     retVal |= OBDELIXRibbons.OutlookResponseCounterPropose;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKRSS"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKRSS"))
                                     retVal |= OBDELIXRibbons.OutlookRSS;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKPOSTREAD"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKPOSTREAD"))
                                     retVal |= OBDELIXRibbons.OutlookPostRead;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKPOSTCOMPOSE"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKPOSTCOMPOSE"))
                                     retVal |= OBDELIXRibbons.OutlookPostCompose;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKSHARINGREAD"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKSHARINGREAD"))
                                     retVal |= OBDELIXRibbons.OutlookSharingRead;
-                                else if (Globals.CompareOBDELIXStrings(items[i].Trim(), "OUTLOOKSHARINGCOMPOSE"))
+                                else if (Globals.CompareADXStrings(items[i].Trim(), "OUTLOOKSHARINGCOMPOSE"))
                                     retVal |= OBDELIXRibbons.OutlookSharingCompose;
                             }
                         }

@@ -66,7 +66,7 @@ namespace ObroVik.VSTO.Design
                     {
                         // Only this flag is ever set, so parsing clears any other ribbon bits the
                         // property held.
-                        if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "EXCELWORKBOOK"))
+                        if (Globals.CompareADXStrings(ribs[i].Trim(), "EXCELWORKBOOK"))
                             result |= OBDELIXRibbons.FromExcelWorkbook;
 
                     }

@@ -88,43 +88,43 @@ namespace ObroVik.VSTO.Design
                     {
                         // The chain is else-if, so each token sets at most one flag. Duplicates
                         // are harmless because OR is idempotent.
-                        if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKMAILREAD"))
+                        if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKMAILREAD"))
                             result |= OBDELIXRibbons.FromOlMailRead;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKMAILCOMPOSE"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKMAILCOMPOSE"))
                             result |= OBDELIXRibbons.FromOlMailCompose;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKMEETINGREQUESTREAD"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKMEETINGREQUESTREAD"))
                             result |= OBDELIXRibbons.FromOlMeetingRequestRead;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKMEETINGREQUESTSEND"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKMEETINGREQUESTSEND"))
                             result |= OBDELIXRibbons.FromOlMeetingRequestSend;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKAPPOINTMENT"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKAPPOINTMENT"))
                             result |= OBDELIXRibbons.FromOlAppointment;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKCONTACT"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKCONTACT"))
                             result |= OBDELIXRibbons.FromOlContact;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKJOURNAL"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKJOURNAL"))
                             result |= OBDELIXRibbons.FromOlJournal;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKTASK"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKTASK"))
                             result |= OBDELIXRibbons.FromOlTask;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKDISTRIBUTIONLIST"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKDISTRIBUTIONLIST"))
                             result |= OBDELIXRibbons.FromOlDistributionList;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKREPORT"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKREPORT"))
                             result |= OBDELIXRibbons.FromOlReport;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKRESEND"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKRESEND"))
                             result |= OBDELIXRibbons.FromOlResend;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKRESPONSEREAD"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKRESPONSEREAD"))
                             result |= OBDELIXRibbons.FromOlResponseRead;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKRESPONSECOMPOSE"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKRESPONSECOMPOSE"))
                             result |= OBDELIXRibbons.FromOlResponseCompose;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKRESPONSECOUNTERPROPOSE"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKRESPONSECOUNTERPROPOSE"))
                             result |= OBDELIXRibbons.FromOlResponseCounterPropose;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKRSS"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKRSS"))
                             result |= OBDELIXRibbons.FromOlRSS;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKPOSTREAD"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKPOSTREAD"))
                             result |= OBDELIXRibbons.FromOlPostRead;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKPOSTCOMPOSE"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKPOSTCOMPOSE"))
                             result |= OBDELIXRibbons.FromOlPostCompose;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKSHARINGREAD"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKSHARINGREAD"))
                             result |= OBDELIXRibbons.FromOlSharingRead;
-                        else if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "OUTLOOKSHARINGCOMPOSE"))
+                        else if (Globals.CompareADXStrings(ribs[i].Trim(), "OUTLOOKSHARINGCOMPOSE"))
                             result |= OBDELIXRibbons.FromOlSharingCompose;
                     }
                 }

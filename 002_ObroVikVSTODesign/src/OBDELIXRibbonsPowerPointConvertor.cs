@@ -65,7 +65,7 @@ namespace ObroVik.VSTO.Design
                     {
                         // Parsing sets only this flag, so bits for other hosts are lost on a round
                         // trip.
-                        if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "POWERPOINTPRESENTATION"))
+                        if (Globals.CompareADXStrings(ribs[i].Trim(), "POWERPOINTPRESENTATION"))
                             result |= OBDELIXRibbons.FromPowerPointPresentation;
 
                     }

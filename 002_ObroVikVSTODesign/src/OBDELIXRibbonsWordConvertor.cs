@@ -66,7 +66,7 @@ namespace ObroVik.VSTO.Design
                     {
                         // Any other ribbon bits already on the property are dropped, because only
                         // this flag is set.
-                        if (Globals.CompareOBDELIXStrings(ribs[i].Trim(), "WORDDOCUMENT"))
+                        if (Globals.CompareADXStrings(ribs[i].Trim(), "WORDDOCUMENT"))
                             result |= OBDELIXRibbons.FromWordDocument;
                     }
                 }

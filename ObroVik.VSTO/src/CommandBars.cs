@@ -138,7 +138,7 @@ namespace ObroVik.VSTO
 	/// A command bar of the host. CommandBarName is the bar's name in the host; CommandBarTag
 	/// tells the add-in's bars apart; a Temporary bar is not kept by the host between sessions.
 	/// </summary>
-	[Designer(Design.Name + "ADXCommandBarDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXCommandBarDesigner" + DesignTypes.Assembly)]
 	[ToolboxItem(false)]
 	public class OBDELIXCommandBar : Component
 	{
@@ -178,8 +178,8 @@ namespace ObroVik.VSTO
 			set { temporary = value; }
 		}
 
-		[Editor(Design.Name + "OBDELIXCommandBarCollectionEditor" + Design.Assembly, Design.UITypeEditor)]
-		[TypeConverter(Design.Name + "OBDELIXCommandBarControlCollectionConverter" + Design.Assembly)]
+		[Editor(DesignTypes.Name + "OBDELIXCommandBarCollectionEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXCommandBarControlCollectionConverter" + DesignTypes.Assembly)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public virtual OBDELIXCommandBarControlCollection Controls
 		{
@@ -209,7 +209,7 @@ namespace ObroVik.VSTO
 		public OBDELIXOlExplorerCommandBar() { }
 		public OBDELIXOlExplorerCommandBar(IContainer container) : base(container) { }
 
-		[TypeConverter(Design.Name + "OBDELIXOlExplorerItemTypesConvertor" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXOlExplorerItemTypesConvertor" + DesignTypes.Assembly)]
 		public OBDELIXOlExplorerItemTypes ItemTypes
 		{
 			get { return itemTypes; }
@@ -227,7 +227,7 @@ namespace ObroVik.VSTO
 		public OBDELIXOlInspectorCommandBar() { }
 		public OBDELIXOlInspectorCommandBar(IContainer container) : base(container) { }
 
-		[TypeConverter(Design.Name + "OBDELIXOlInspectorItemTypesConvertor" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXOlInspectorItemTypesConvertor" + DesignTypes.Assembly)]
 		public OBDELIXOlInspectorItemTypes ItemTypes
 		{
 			get { return itemTypes; }
@@ -243,14 +243,14 @@ namespace ObroVik.VSTO
 		public OBDELIXMainMenu() { }
 		public OBDELIXMainMenu(IContainer container) : base(container) { }
 
-		[Editor(Design.Name + "OBDELIXMainMenuEditor" + Design.Assembly, Design.UITypeEditor)]
+		[Editor(DesignTypes.Name + "OBDELIXMainMenuEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
 		public override string CommandBarName
 		{
 			get { return base.CommandBarName; }
 			set { base.CommandBarName = value; }
 		}
 
-		[Editor(Design.Name + "OBDELIXMainMenuCollectionEditor" + Design.Assembly, Design.UITypeEditor)]
+		[Editor(DesignTypes.Name + "OBDELIXMainMenuCollectionEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
 		public override OBDELIXCommandBarControlCollection Controls
 		{
 			get { return base.Controls; }
@@ -278,14 +278,14 @@ namespace ObroVik.VSTO
 		public OBDELIXContextMenu() { }
 		public OBDELIXContextMenu(IContainer container) : base(container) { }
 
-		[Editor(Design.Name + "OBDELIXContextMenuEditor" + Design.Assembly, Design.UITypeEditor)]
+		[Editor(DesignTypes.Name + "OBDELIXContextMenuEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
 		public override string CommandBarName
 		{
 			get { return base.CommandBarName; }
 			set { base.CommandBarName = value; }
 		}
 
-		[Editor(Design.Name + "OBDELIXContextMenuCollectionEditor" + Design.Assembly, Design.UITypeEditor)]
+		[Editor(DesignTypes.Name + "OBDELIXContextMenuCollectionEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
 		public override OBDELIXCommandBarControlCollection Controls
 		{
 			get { return base.Controls; }
@@ -296,7 +296,7 @@ namespace ObroVik.VSTO
 	/// <summary>
 	/// A control of a command bar or popup. A plain one stands for a built-in Office control.
 	/// </summary>
-	[Designer(Design.Name + "ADXCommandBarControlDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXCommandBarControlDesigner" + DesignTypes.Assembly)]
 	[ToolboxItem(false)]
 	public class OBDELIXCommandBarControl : Component
 	{
@@ -403,7 +403,7 @@ namespace ObroVik.VSTO
 		}
 	}
 
-	[Designer(Design.Name + "ADXCommandBarButtonDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXCommandBarButtonDesigner" + DesignTypes.Assembly)]
 	public class OBDELIXCommandBarButton : OBDELIXCommandBarControl
 	{
 		private int image = -1;
@@ -418,7 +418,7 @@ namespace ObroVik.VSTO
 		/// <summary>
 		/// The index in ImageList, or in the module's Images when ImageList is null; -1 is none.
 		/// </summary>
-		[TypeConverter(Design.Name + "AdvancedImageIndexConverter" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "AdvancedImageIndexConverter" + DesignTypes.Assembly)]
 		[DefaultValue(-1)]
 		public int Image
 		{
@@ -457,7 +457,7 @@ namespace ObroVik.VSTO
 	/// <summary>
 	/// The items of a combo box or drop-down list, one a line as the host's AddItem takes them.
 	/// </summary>
-	[TypeConverter(Design.Name + "OBDELIXStringCollectionConverter" + Design.Assembly)]
+	[TypeConverter(DesignTypes.Name + "OBDELIXStringCollectionConverter" + DesignTypes.Assembly)]
 	public class OBDELIXStringCollection : StringCollection
 	{
 		public override string ToString()
@@ -518,7 +518,7 @@ namespace ObroVik.VSTO
 			set { text = value == null ? string.Empty : value; }
 		}
 
-		[Editor("System.Windows.Forms.Design.StringCollectionEditor, System.Design, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", Design.UITypeEditor)]
+		[Editor("System.Windows.Forms.Design.StringCollectionEditor, System.Design, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", DesignTypes.UITypeEditor)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXStringCollection Items
 		{
@@ -526,21 +526,21 @@ namespace ObroVik.VSTO
 		}
 	}
 
-	[Designer(Design.Name + "ADXCommandBarComboBoxDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXCommandBarComboBoxDesigner" + DesignTypes.Assembly)]
 	public class OBDELIXCommandBarComboBox : OBDELIXCustomCommandBarComboBox
 	{
 		public OBDELIXCommandBarComboBox() { }
 		public OBDELIXCommandBarComboBox(IContainer container) : base(container) { }
 	}
 
-	[Designer(Design.Name + "ADXCommandBarDropDownListDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXCommandBarDropDownListDesigner" + DesignTypes.Assembly)]
 	public class OBDELIXCommandBarDropDownList : OBDELIXCustomCommandBarComboBox
 	{
 		public OBDELIXCommandBarDropDownList() { }
 		public OBDELIXCommandBarDropDownList(IContainer container) : base(container) { }
 	}
 
-	[Designer(Design.Name + "ADXCommandBarEditDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXCommandBarEditDesigner" + DesignTypes.Assembly)]
 	public class OBDELIXCommandBarEdit : OBDELIXCustomCommandBarComboBox
 	{
 		public OBDELIXCommandBarEdit() { }
@@ -550,7 +550,7 @@ namespace ObroVik.VSTO
 	/// <summary>
 	/// A popup menu on a bar, with controls of its own.
 	/// </summary>
-	[Designer(Design.Name + "ADXCommandBarPopupDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXCommandBarPopupDesigner" + DesignTypes.Assembly)]
 	public class OBDELIXCommandBarPopup : OBDELIXCommandBarControl
 	{
 		private OBDELIXCommandBarPopupControlCollection controls;
@@ -565,7 +565,7 @@ namespace ObroVik.VSTO
 			container.Add(this);
 		}
 
-		[TypeConverter(Design.Name + "OBDELIXCommandBarControlCollectionConverter" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXCommandBarControlCollectionConverter" + DesignTypes.Assembly)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXCommandBarPopupControlCollection Controls
 		{
@@ -577,7 +577,7 @@ namespace ObroVik.VSTO
 	/// <summary>
 	/// A bar control that hosts a Windows Forms control.
 	/// </summary>
-	[Designer(Design.Name + "ADXCommandBarAdvancedControlDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXCommandBarAdvancedControlDesigner" + DesignTypes.Assembly)]
 	public class OBDELIXCommandBarAdvancedControl : OBDELIXCommandBarControl
 	{
 		private Control control = null;
@@ -596,7 +596,7 @@ namespace ObroVik.VSTO
 	/// <summary>
 	/// Connects the add-in to a built-in control of the host, optionally on one bar only.
 	/// </summary>
-	[Designer(Design.Name + "ADXBuiltInControlDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXBuiltInControlDesigner" + DesignTypes.Assembly)]
 	[ToolboxItem(false)]
 	public class OBDELIXBuiltInControl : Component
 	{

@@ -12,7 +12,7 @@ namespace ObroVik.VSTO
 	/// controls share, the add-in's registration values, and tells the designer which kinds of
 	/// components the host it is made for can have.
 	/// </summary>
-	[Designer(Design.Name + "AddinModuleDesigner" + Design.Assembly, Design.RootDesigner)]
+	[Designer(DesignTypes.Name + "AddinModuleDesigner" + DesignTypes.Assembly, DesignTypes.RootDesigner)]
 	[ToolboxItem(false)]
 	public class OBDELIXAddinModule : Component
 	{
@@ -52,7 +52,7 @@ namespace ObroVik.VSTO
 			set { description = value == null ? string.Empty : value; }
 		}
 
-		[TypeConverter(Design.Name + "OBDELIXLoadBehaviorConvertor" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXLoadBehaviorConvertor" + DesignTypes.Assembly)]
 		[DefaultValue(OBDELIXLoadBehavior._Connected | OBDELIXLoadBehavior._LoadAtStartup)]
 		public OBDELIXLoadBehavior LoadBehavior
 		{
@@ -151,8 +151,8 @@ namespace ObroVik.VSTO
 		/// <summary>
 		/// The pages the module adds to the Properties dialog of Outlook folders.
 		/// </summary>
-		[Editor(Design.Name + "OBDELIXOlFolderPageCollectionEditor" + Design.Assembly, Design.UITypeEditor)]
-		[TypeConverter(Design.Name + "OBDELIXOlFolderPageCollectionConverter" + Design.Assembly)]
+		[Editor(DesignTypes.Name + "OBDELIXOlFolderPageCollectionEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXOlFolderPageCollectionConverter" + DesignTypes.Assembly)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXOlFolderPageCollection FolderPages
 		{

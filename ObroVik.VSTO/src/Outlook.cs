@@ -22,8 +22,8 @@ namespace ObroVik.VSTO
 			container.Add(this);
 		}
 
-		[Editor(Design.Name + "OBDELIXProgIdEditor" + Design.Assembly, Design.UITypeEditor)]
-		[TypeConverter(Design.Name + "OBDELIXForCheckingPurposesConverter" + Design.Assembly)]
+		[Editor(DesignTypes.Name + "OBDELIXProgIdEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXForCheckingPurposesConverter" + DesignTypes.Assembly)]
 		[DefaultValue("")]
 		public string PageType
 		{
@@ -83,7 +83,7 @@ namespace ObroVik.VSTO
 	/// <summary>
 	/// A keyboard shortcut the add-in handles in the host.
 	/// </summary>
-	[Designer(Design.Name + "ADXShortcutsDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXShortcutsDesigner" + DesignTypes.Assembly)]
 	[ToolboxItem(false)]
 	public class OBDELIXKeyboardShortcut : Component
 	{
@@ -98,7 +98,7 @@ namespace ObroVik.VSTO
 	/// <summary>
 	/// Manages the add-in's groups and shortcuts on the Outlook bar.
 	/// </summary>
-	[Designer(Design.Name + "ADXShortcutsDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXShortcutsDesigner" + DesignTypes.Assembly)]
 	[ToolboxItem(false)]
 	public class OBDELIXOlBarShortcutManager : Component
 	{

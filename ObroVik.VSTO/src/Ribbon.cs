@@ -156,7 +156,7 @@ namespace ObroVik.VSTO
 	/// The base of the ribbon controls. A control that can hold others gets its Controls from
 	/// its class, with the element names it accepts.
 	/// </summary>
-	[Designer(Design.Name + "ADXRibbonComponentDesigner" + Design.Assembly)]
+	[Designer(DesignTypes.Name + "ADXRibbonComponentDesigner" + DesignTypes.Assembly)]
 	[ToolboxItem(false)]
 	public abstract class OBDELIXRibbonCustomControl : Component, IOBDELIXRibbonComponent
 	{
@@ -234,7 +234,7 @@ namespace ObroVik.VSTO
 			return allowed != null && Array.IndexOf(allowed, control.XmlType) >= 0;
 		}
 
-		[TypeConverter(Design.Name + "OBDELIXRibbonControlCollectionConverter" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXRibbonControlCollectionConverter" + DesignTypes.Assembly)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public virtual OBDELIXRibbonControlCollection Controls
 		{
@@ -248,7 +248,7 @@ namespace ObroVik.VSTO
 			get { return controls == null ? 0 : controls.Restricted; }
 		}
 
-		[TypeConverter(Design.Name + "OBDELIXRibbonItemCollectionConverter" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXRibbonItemCollectionConverter" + DesignTypes.Assembly)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXRibbonControlCollection Items
 		{
@@ -281,7 +281,7 @@ namespace ObroVik.VSTO
 		[DefaultValue(true)]
 		public bool Visible { get { return visible; } set { visible = value; } }
 		[DefaultValue(-1)]
-		[TypeConverter(Design.Name + "AdvancedImageIndexConverter" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "AdvancedImageIndexConverter" + DesignTypes.Assembly)]
 		public int Image { get { return image; } set { image = value; } }
 		[DefaultValue(-1)]
 		public int SelectedItemIndex { get { return selectedItemIndex; } set { selectedItemIndex = value; } }
@@ -293,7 +293,7 @@ namespace ObroVik.VSTO
 		[DefaultValue(null)]
 		public ImageList ImageList { get { return imageList; } set { imageList = value; } }
 		public Color ImageTransparentColor { get { return imageTransparentColor; } set { imageTransparentColor = value; } }
-		[TypeConverter(Design.Name + "OBDELIXRibbonsConvertor" + Design.Assembly)]
+		[TypeConverter(DesignTypes.Name + "OBDELIXRibbonsConvertor" + DesignTypes.Assembly)]
 		public OBDELIXRibbons Ribbons { get { return ribbons; } set { ribbons = value; } }
 		[DefaultValue(OBDELIXRibbonXControlSize.Regular)]
 		public OBDELIXRibbonXControlSize Size { get { return size; } set { size = value; } }
@@ -321,7 +321,7 @@ namespace ObroVik.VSTO
 
 		public override string XmlType { get { return "tab"; } }
 
-		[Editor(Design.Name + "OBDELIXRibbonCollectionEditor" + Design.Assembly, Design.UITypeEditor)]
+		[Editor(DesignTypes.Name + "OBDELIXRibbonCollectionEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
 		public override OBDELIXRibbonControlCollection Controls
 		{
 			get { return base.Controls; }
@@ -336,7 +336,7 @@ namespace ObroVik.VSTO
 
 		public override string XmlType { get { return "qat"; } }
 
-		[Editor(Design.Name + "OBDELIXRibbonCollectionEditor" + Design.Assembly, Design.UITypeEditor)]
+		[Editor(DesignTypes.Name + "OBDELIXRibbonCollectionEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
 		public override OBDELIXRibbonControlCollection Controls
 		{
 			get { return base.Controls; }
@@ -351,7 +351,7 @@ namespace ObroVik.VSTO
 
 		public override string XmlType { get { return "officeMenu"; } }
 
-		[Editor(Design.Name + "OBDELIXRibbonCollectionEditor" + Design.Assembly, Design.UITypeEditor)]
+		[Editor(DesignTypes.Name + "OBDELIXRibbonCollectionEditor" + DesignTypes.Assembly, DesignTypes.UITypeEditor)]
 		public override OBDELIXRibbonControlCollection Controls
 		{
 			get { return base.Controls; }

@@ -4,7 +4,7 @@ namespace ObroVik.VSTO
 	/// The design-time types of ObroVik.VSTO.Design, named by string so that this runtime does
 	/// not reference the design assembly: Name + class + Assembly.
 	/// </summary>
-	internal static class Design
+	internal static class DesignTypes
 	{
 		internal const string Name = "ObroVik.VSTO.Design.";
 		internal const string Assembly = ", ObroVik.VSTO.Design";
