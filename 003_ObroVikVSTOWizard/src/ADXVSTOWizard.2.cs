@@ -19,7 +19,7 @@ namespace ObroVik.VSTO.Wizard
             object vstoRefs = null;
             string operand = ((_DTE)this.application).RegistryRoot;
             operand = operand.Remove(0, operand.Length - 3);
-            if (NativeMethods.CompareOBDELIXStrings(operand, "9.0"))
+            if (NativeMethods.CompareADXStrings(operand, "9.0"))
             {
                 if (!this.IsVSTO3AddInProject(projectItems.ContainingProject.FullName))
                 {
@@ -44,10 +44,10 @@ namespace ObroVik.VSTO.Wizard
             {
             }
             string propertyValue = ((string)customParams[0]).Trim();
-            if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = ADXMODULEWIZ"))
+            if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = ADXMODULEWIZ"))
             {
                 string obdelixPath = string.Empty;
-                Type obdelixType = Type.GetTypeFromProgID("ADXNET.ADXVSTOWizard", false);
+                Type obdelixType = Microsoft.VisualBasic.Interaction.CreateObject("ADXNET.ADXVSTOWizard").GetType();
                 if (obdelixType != null)
                 {
                     Uri uri = new Uri(obdelixType.Assembly.CodeBase);
@@ -79,7 +79,7 @@ namespace ObroVik.VSTO.Wizard
                       newItemLocation, projectName, false, sdkRoot, operand), projectItems, string.Empty, string.Empty);
                 }
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -109,7 +109,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateVB(7, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -138,7 +138,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateVB(8, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -168,7 +168,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateVB(9, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -198,7 +198,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateVB(10, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = ADXCLICKONCEMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = ADXCLICKONCEMODULEWIZ"))
             {
                 if (vstoRefs != null)
                 {
@@ -231,7 +231,7 @@ namespace ObroVik.VSTO.Wizard
             object vstoRefs = null;
             string operand = ((_DTE)this.application).RegistryRoot;
             operand = operand.Remove(0, operand.Length - 3);
-            if (NativeMethods.CompareOBDELIXStrings(operand, "9.0"))
+            if (NativeMethods.CompareADXStrings(operand, "9.0"))
             {
                 if (!this.IsVSTO3AddInProject(projectItems.ContainingProject.FullName))
                 {
@@ -256,7 +256,7 @@ namespace ObroVik.VSTO.Wizard
             {
             }
             string propertyValue = ((string)customParams[0]).Trim();
-            if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ"))
+            if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -280,7 +280,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateChrome(24, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -303,7 +303,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateChrome(26, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -327,7 +327,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateChrome(25, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -351,7 +351,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateChrome(27, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = ADXCLICKONCEMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = ADXCLICKONCEMODULEWIZ"))
             {
                 if (!this.IsValidApp(projectItems, "outlook"))
                 {
@@ -374,7 +374,7 @@ namespace ObroVik.VSTO.Wizard
                 return this.AddProjectItem(RenderTemplateChrome(28, "WIZARD_NAME = ADXCLICKONCEMODULEWIZ", newItemName,
                   newItemLocation, projectName, false, sdkRoot, operand, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(propertyValue, "WIZARD_NAME = OUTLOOKFORMREGIONWIZ"))
+            else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = OUTLOOKFORMREGIONWIZ"))
             {
                 string appType = string.Empty;
                 string hostName = string.Empty;
@@ -392,7 +392,7 @@ namespace ObroVik.VSTO.Wizard
                     catch
                     {
                     }
-                    if (!(NativeMethods.CompareOBDELIXStrings(appType, "outlook") == true && f_version >= 12.0))
+                    if (!(NativeMethods.CompareADXStrings(appType, "outlook") == true && f_version >= 12.0))
                     {
                         MessageBox.Show("This item can only be added to the add-in project for Microsoft Outlook 2007 or later.", "ObroVik for VSTO", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         return wizardResult.wizardResultFailure;
@@ -473,17 +473,17 @@ namespace ObroVik.VSTO.Wizard
                     reader.MoveToContent();
                     if (reader.NodeType == XmlNodeType.Element)
                     {
-                        if (NativeMethods.CompareOBDELIXStrings(reader.Name, "ProjectExtensions"))
+                        if (NativeMethods.CompareADXStrings(reader.Name, "ProjectExtensions"))
                         {
                             if (reader.ReadToFollowing("ProjectProperties"))
                             {
                                 hostPackage = reader.GetAttribute("HostPackage");
                                 if (!string.IsNullOrEmpty(hostPackage))
                                 {
-                                    if (NativeMethods.CompareOBDELIXStrings(hostPackage, "{B284B16A-C42C-4438-BDCD-B72F4AC43CFB}") == true ||
-                                      NativeMethods.CompareOBDELIXStrings(hostPackage, "{6CE98B71-D55A-4305-87A8-0D6E368D9600}") == true ||
-                                      NativeMethods.CompareOBDELIXStrings(hostPackage, "{42A976AE-48FF-4603-9794-9AB73A5A4891}") == true ||
-                                      NativeMethods.CompareOBDELIXStrings(hostPackage, "{DF5D6357-F8E9-4257-8E6D-C94FD5C44B29}") == true)
+                                    if (NativeMethods.CompareADXStrings(hostPackage, "{B284B16A-C42C-4438-BDCD-B72F4AC43CFB}") == true ||
+                                      NativeMethods.CompareADXStrings(hostPackage, "{6CE98B71-D55A-4305-87A8-0D6E368D9600}") == true ||
+                                      NativeMethods.CompareADXStrings(hostPackage, "{42A976AE-48FF-4603-9794-9AB73A5A4891}") == true ||
+                                      NativeMethods.CompareADXStrings(hostPackage, "{DF5D6357-F8E9-4257-8E6D-C94FD5C44B29}") == true)
                                       return true;
                                 }
                                 if (reader.ReadToFollowing("Host"))
@@ -503,12 +503,12 @@ namespace ObroVik.VSTO.Wizard
                                 }
                             }
                         }
-                        else if (NativeMethods.CompareOBDELIXStrings(reader.Name, "Import"))
+                        else if (NativeMethods.CompareADXStrings(reader.Name, "Import"))
                         {
                             import_Project = reader.GetAttribute("Project");
                             if (!string.IsNullOrEmpty(import_Project))
                             {
-                                if (NativeMethods.IndexOfOBDELIXString(import_Project, "OfficeTools2") > -1)
+                                if (NativeMethods.IndexOfADXString(import_Project, "OfficeTools2") > -1)
                                     return false;
                             }
                         }
@@ -538,12 +538,12 @@ namespace ObroVik.VSTO.Wizard
                     reader.MoveToContent();
                     if (reader.NodeType == XmlNodeType.Element)
                     {
-                        if (NativeMethods.CompareOBDELIXStrings(reader.Name, "Import"))
+                        if (NativeMethods.CompareADXStrings(reader.Name, "Import"))
                         {
                             import_Project = reader.GetAttribute("Project");
                             if (!string.IsNullOrEmpty(import_Project))
                             {
-                                if (NativeMethods.IndexOfOBDELIXString(import_Project, "OfficeTools2") > -1)
+                                if (NativeMethods.IndexOfADXString(import_Project, "OfficeTools2") > -1)
                                     return true;
                             }
                         }
@@ -574,7 +574,7 @@ namespace ObroVik.VSTO.Wizard
                     reader.MoveToContent();
                     if (reader.NodeType == XmlNodeType.Element)
                     {
-                        if (NativeMethods.CompareOBDELIXStrings(reader.Name, "ProjectExtensions"))
+                        if (NativeMethods.CompareADXStrings(reader.Name, "ProjectExtensions"))
                         {
                             if (reader.ReadToFollowing("ProjectProperties"))
                             {

@@ -217,9 +217,7 @@ namespace ObroVik.VSTO.Wizard {
       System.IO.StreamWriter sw = null;
       object adxTemplateGen = null;
       try {
-        System.Type adxTemplateGenType = System.Type.GetTypeFromProgID("ADXVSTOUtils.TemplateGenerator");
-        if (adxTemplateGenType == null) throw new System.Exception("Class TemplateGenerator is not registered.");
-        adxTemplateGen = System.Activator.CreateInstance(adxTemplateGenType);
+        adxTemplateGen = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTOUtils.TemplateGenerator");
 
         // The namespace falls back to projectName unless the project has a DefaultNamespace
         // property.
@@ -248,14 +246,16 @@ namespace ObroVik.VSTO.Wizard {
           string appStrGuid = string.Empty;
           string productGuid = string.Empty;
           string guidVersion = string.Empty;
+          // the piece that holds the module's last "}", where the ribbon code goes in once
+          int lastBrace = System.Array.FindLastIndex(template_strings, piece => piece.Contains("}"));
 
           for (int i = 0; i < template_strings.Length; i++) {
             switch (templateName) {
               case "WIZARD_NAME = ADXMODULEWIZ":
                 template_strings[i] = template_strings[i].Replace("%SAFE_NAMESPACE_NAME%", nameSpace);
                 template_strings[i] = template_strings[i].Replace("%SAFE_CLASS%", cleanNewItemName);
-                if (GetExtension(this.projectItems.ContainingProject.FullName, out fileExtension, out projectType, 
-                  out appStrGuid, out productGuid, out guidVersion)) {
+                if (GetExtension(this.projectItems.ContainingProject.FullName, ref fileExtension, ref projectType, 
+                  ref appStrGuid, ref productGuid, ref guidVersion)) {
                   if (NativeMethods.CompareADXStrings(fileExtension, "outlook")) {
                     if (NativeMethods.IndexOfADXString(appStrGuid, "application") != -1) {
                       template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXOutlookModule");
@@ -271,11 +271,11 @@ namespace ObroVik.VSTO.Wizard {
                       // is swapped for the ObroVik.VSTO one.
                       if (!IsRibbonSupported(productGuid))
                         ribbonSupportCode = ribbonSupportCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
-                      // The ribbon code goes in just before the last "}" of the piece. It is
+                      // The ribbon code goes in just before the last "}" of the module. It is
                       // inserted before the %SAFE_...% replacements below, so any placeholders
                       // inside it are filled too.
                       int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
-                      if (endPos > 0)
+                      if (endPos >= 0 && i == lastBrace)
                         template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXOutlookAddin");
                     }
@@ -290,7 +290,7 @@ namespace ObroVik.VSTO.Wizard {
                     if (!IsRibbonSupported(productGuid))
                       ribbonSupportCode = ribbonSupportCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
                     int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
-                    if (endPos > 0)
+                    if (endPos >= 0 && i == lastBrace)
                       template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                     template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXExcelAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Excel = Microsoft.Office.Interop.Excel");
@@ -304,7 +304,7 @@ namespace ObroVik.VSTO.Wizard {
                     if (!IsRibbonSupported(productGuid))
                       ribbonSupportCode = ribbonSupportCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
                     int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
-                    if (endPos > 0)
+                    if (endPos >= 0 && i == lastBrace)
                       template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                     template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXWordAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Word = Microsoft.Office.Interop.Word");
@@ -328,7 +328,7 @@ namespace ObroVik.VSTO.Wizard {
                           ribbonSupportCode = ribbonSupportCode.Replace(
                             "Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
                         int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
-                        if (endPos > 0)
+                        if (endPos >= 0 && i == lastBrace)
                           template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       }
                     }
@@ -351,7 +351,7 @@ namespace ObroVik.VSTO.Wizard {
                           ribbonSupportCode = ribbonSupportCode.Replace(
                             "Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
                         int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
-                        if (endPos > 0)
+                        if (endPos >= 0 && i == lastBrace)
                           template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       }
                     }
@@ -374,7 +374,7 @@ namespace ObroVik.VSTO.Wizard {
                           ribbonSupportCode = ribbonSupportCode.Replace(
                             "Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
                         int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
-                        if (endPos > 0)
+                        if (endPos >= 0 && i == lastBrace)
                           template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       }
                     }
@@ -397,7 +397,7 @@ namespace ObroVik.VSTO.Wizard {
                           ribbonSupportCode = ribbonSupportCode.Replace(
                             "Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
                         int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
-                        if (endPos > 0)
+                        if (endPos >= 0 && i == lastBrace)
                           template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       }
                     }
@@ -413,7 +413,7 @@ namespace ObroVik.VSTO.Wizard {
                     if (!IsRibbonSupported(productGuid))
                       ribbonSupportCode = ribbonSupportCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
                     int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
-                    if (endPos > 0)
+                    if (endPos >= 0 && i == lastBrace)
                       template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                     template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXPowerPointAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "PowerPoint = Microsoft.Office.Interop.PowerPoint");
@@ -441,7 +441,8 @@ namespace ObroVik.VSTO.Wizard {
 
                   // projectType picks the host class. appStrGuid decides between ThisApplication
                   // and ThisAddIn for Outlook.
-                  AddConnectionCode(ADXProjectLang.CSharp, projectType, cleanNewItemName, appStrGuid);
+                  if (i == 0)
+                    AddConnectionCode(ADXProjectLang.CSharp, projectType, cleanNewItemName, appStrGuid);
                 }
                 else {
                   // The project type couldn't be read. This exception is caught below and shown as
@@ -462,8 +463,8 @@ namespace ObroVik.VSTO.Wizard {
                 // The ProgID is the project name plus the class, for example
                 // "MyAddin.OptionsPage".
                 template_strings[i] = template_strings[i].Replace("%SAFE_PROGID%", projectName + "." + cleanNewItemName);
-                if (GetExtension(this.projectItems.ContainingProject.FullName, out fileExtension, out projectType,
-                  out appStrGuid, out productGuid, out guidVersion)) {
+                if (GetExtension(this.projectItems.ContainingProject.FullName, ref fileExtension, ref projectType,
+                  ref appStrGuid, ref productGuid, ref guidVersion)) {
                   if (NativeMethods.CompareADXStrings(fileExtension, "outlook")) {
                     // Only the options page wizard sets the project's ComVisible property to true.
                     if (NativeMethods.CompareADXStrings(templateName, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ")) {
@@ -497,8 +498,8 @@ namespace ObroVik.VSTO.Wizard {
               case "WIZARD_NAME = ADXCLICKONCEMODULEWIZ":
                 // The ClickOnce module needs only a readable project type; the host itself isn't
                 // checked.
-                if (GetExtension(this.projectItems.ContainingProject.FullName, out fileExtension, out projectType,
-                  out appStrGuid, out productGuid, out guidVersion)) {
+                if (GetExtension(this.projectItems.ContainingProject.FullName, ref fileExtension, ref projectType,
+                  ref appStrGuid, ref productGuid, ref guidVersion)) {
                   template_strings[i] = template_strings[i].Replace("%SAFE_NAMESPACE_NAME%", nameSpace);
                   template_strings[i] = template_strings[i].Replace("%SAFE_CLASS%", cleanNewItemName);
                 }
@@ -522,18 +523,18 @@ namespace ObroVik.VSTO.Wizard {
           return System.IO.Path.Combine(destdir, newItemName);
         }
         else {
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(adxTemplateGen);
+          NativeMethods.ReleaseComObject(adxTemplateGen);
         }
       }
       catch (ADXUnknownAppTypeException e1) {
         System.Windows.Forms.MessageBox.Show(e1.Message, e1.Source, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
-        if (adxTemplateGen != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(adxTemplateGen);
+        if (adxTemplateGen != null) NativeMethods.ReleaseComObject(adxTemplateGen);
         if (sw != null) sw.Close();
         if (dummy != null) dummy.Close();
       }
       catch (System.Exception e1) {
         NativeMethods.DoError(this, e1);
-        if (adxTemplateGen != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(adxTemplateGen);
+        if (adxTemplateGen != null) NativeMethods.ReleaseComObject(adxTemplateGen);
         if (sw != null) sw.Close();
         if (dummy != null) dummy.Close();
       }
@@ -551,9 +552,7 @@ namespace ObroVik.VSTO.Wizard {
       System.IO.StreamWriter sw = null;
       object adxTemplateGen = null;
       try {
-        System.Type adxTemplateGenType = System.Type.GetTypeFromProgID("ADXVSTOUtils.TemplateGenerator");
-        if (adxTemplateGenType == null) throw new System.Exception("Class TemplateGenerator is not registered.");
-        adxTemplateGen = System.Activator.CreateInstance(adxTemplateGenType);
+        adxTemplateGen = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTOUtils.TemplateGenerator");
 
         string nameSpace = projectName;
         for (int k = 1; k <= this.projectItems.ContainingProject.Properties.Count; k++) {
@@ -606,18 +605,18 @@ namespace ObroVik.VSTO.Wizard {
           return System.IO.Path.Combine(destdir, newItemName);
         }
         else {
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(adxTemplateGen);
+          NativeMethods.ReleaseComObject(adxTemplateGen);
         }
       }
       catch (ADXUnknownAppTypeException e1) {
         System.Windows.Forms.MessageBox.Show(e1.Message, e1.Source, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
-        if (adxTemplateGen != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(adxTemplateGen);
+        if (adxTemplateGen != null) NativeMethods.ReleaseComObject(adxTemplateGen);
         if (sw != null) sw.Close();
         if (dummy != null) dummy.Close();
       }
       catch (System.Exception e1) {
         NativeMethods.DoError(this, e1);
-        if (adxTemplateGen != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(adxTemplateGen);
+        if (adxTemplateGen != null) NativeMethods.ReleaseComObject(adxTemplateGen);
         if (sw != null) sw.Close();
         if (dummy != null) dummy.Close();
       }

@@ -31,8 +31,8 @@ namespace ObroVik.VSTO.Wizard
             bool needSign = true;
             string redistPath = ((_DTE)application).RegistryRoot;
             string redistDir = (string)customParams[3];
-            if (NativeMethods.IndexOfOBDELIXString(redistDir, "WIZARD_INSTALL_PATH =") != -1)
-                redistDir = redistDir.Remove(0, NativeMethods.IndexOfOBDELIXString(redistDir, "WIZARD_INSTALL_PATH =") + 21).Trim();
+            if (NativeMethods.IndexOfADXString(redistDir, "WIZARD_INSTALL_PATH =") != -1)
+                redistDir = redistDir.Remove(0, NativeMethods.IndexOfADXString(redistDir, "WIZARD_INSTALL_PATH =") + 21).Trim();
 
             // Keeps only the last three characters of the registry root, so a root ending in
             // "\9.0" becomes "9.0". This short form is what the UI, IsDeploymentAvailable,
@@ -82,7 +82,7 @@ namespace ObroVik.VSTO.Wizard
 
                 // Under the "8.0" registry root the ProjectApp control is hidden, so whatever it
                 // defaults to is what gets used.
-                if (NativeMethods.CompareOBDELIXStrings(redistPath, "8.0"))
+                if (NativeMethods.CompareADXStrings(redistPath, "8.0"))
                 {
                     wizard.ProjectApp.Visible = false;
                 }
@@ -118,13 +118,6 @@ namespace ObroVik.VSTO.Wizard
                     string itemFile = "";
                     object template = null;
                     wizard.Dispose();
-                    // Passing false means a missing ProgID returns null instead of throwing, so
-                    // the explicit check below decides what message the caller sees.
-                    Type generatorType = Type.GetTypeFromProgID("ADXVSTOUtils.TemplateGenerator", false);
-
-                    if (generatorType == null)
-                        throw new Exception("The TemplateGenerator class is not registered.");
-
                     string hostAssemblyID = string.Empty;
                     string appType = string.Empty;
                     string hostName = string.Empty;
@@ -297,7 +290,7 @@ namespace ObroVik.VSTO.Wizard
                     // releases it even when generation fails partway through.
                     try
                     {
-                        template = Activator.CreateInstance(generatorType);
+                        template = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTOUtils.TemplateGenerator");
 
                         string strProjectMask = "";
                         string solutionFullName = string.Empty;
@@ -614,10 +607,10 @@ namespace ObroVik.VSTO.Wizard
                                     // found, or it sits at index 0, the ribbon code is silently
                                     // left out. The VB branch appends instead, because VB has no
                                     // closing brace.
-                                    int commaPos = NativeMethods.LastIndexOfOBDELIXString(itemString, "}");
+                                    int commaPos = NativeMethods.LastIndexOfADXString(itemString, "}");
                                     if (commaPos > 0)
                                         itemString = itemString.Insert(commaPos, ribbonSupport);
-                                    splitArray = itemString.Split('^');
+                                    splitArray = itemString.Split('\''); // the module's item template, split as the item wizard splits it
 
                                     if (splitArray.Length > 0)
                                         WriteStrings(Path.Combine(newProjectLocation, "OBDELIXModule.cs"), splitArray);
@@ -755,7 +748,7 @@ namespace ObroVik.VSTO.Wizard
                                         new object[] { false });
                                     // The LINQ-related references are added only when the runtime
                                     // version is exactly "3.5".
-                                    if (NativeMethods.CompareOBDELIXStrings(runtimeVersion, "3.5"))
+                                    if (NativeMethods.CompareADXStrings(runtimeVersion, "3.5"))
                                     {
                                         vsProjReference = references.GetType().InvokeMember("Add",
                                             BindingFlags.Default | BindingFlags.InvokeMethod,
@@ -1192,7 +1185,7 @@ namespace ObroVik.VSTO.Wizard
                                         // VB has no closing brace to insert before, so the ribbon
                                         // support code is appended to the end of the module text.
                                         itemString = itemString + ribbonSupport;
-                                        splitArray = itemString.Split('^');
+                                        splitArray = itemString.Split('\''); // the module's item template, split as the item wizard splits it
 
                                         if (splitArray.Length > 0)
                                             WriteStrings(Path.Combine(tmpName, "OBDELIXModule.vb"), splitArray);
@@ -1277,7 +1270,7 @@ namespace ObroVik.VSTO.Wizard
                                             null,
                                             vsProjReference,
                                             new object[] { false });
-                                        if (NativeMethods.CompareOBDELIXStrings(runtimeVersion, "3.5"))
+                                        if (NativeMethods.CompareADXStrings(runtimeVersion, "3.5"))
                                         {
                                             vsProjReference = references.GetType().InvokeMember("Add",
                                                 BindingFlags.Default | BindingFlags.InvokeMethod,
@@ -1773,7 +1766,7 @@ namespace ObroVik.VSTO.Wizard
                                     Reference reference = refs.Add("Accessibility.dll");
 
                                     reference.CopyLocal = false;
-                                    if (NativeMethods.CompareOBDELIXStrings(runtimeVersion, "3.5"))
+                                    if (NativeMethods.CompareADXStrings(runtimeVersion, "3.5"))
                                     {
                                         reference = refs.Add("System.Core.dll");
                                         reference.CopyLocal = false;
@@ -1901,20 +1894,20 @@ namespace ObroVik.VSTO.Wizard
                                 // 32 hex digits with the dashes removed. GUID8, GUID10 and GUID12
                                 // keep the 8-4-4-4-12 grouping with underscores in place of the
                                 // dashes.
-                                itemString = itemString.Replace("%SAFE_GUID1%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID2%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID3%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID4%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID5%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID6%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID7%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID8%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "_")));
-                                itemString = itemString.Replace("%SAFE_GUID9%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID10%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "_")));
-                                itemString = itemString.Replace("%SAFE_GUID11%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID12%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "_")));
-                                itemString = itemString.Replace("%SAFE_GUID13%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID14%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID1%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID2%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID3%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID4%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID5%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID6%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID7%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID8%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "_")));
+                                itemString = itemString.Replace("%SAFE_GUID9%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID10%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "_")));
+                                itemString = itemString.Replace("%SAFE_GUID11%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID12%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "_")));
+                                itemString = itemString.Replace("%SAFE_GUID13%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID14%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
                                 // The version is written as Major.Minor.Build.Revision of the
                                 // wizard assembly itself.
                                 itemString = itemString.Replace("%SAFE_ADXVSTO_VERSION%", GetType().Assembly.GetName().Version.Major.ToString() + "." + GetType().Assembly.GetName().Version.Minor.ToString() + "." + GetType().Assembly.GetName().Version.Build.ToString() + "." + GetType().Assembly.GetName().Version.Revision.ToString());
@@ -1924,36 +1917,36 @@ namespace ObroVik.VSTO.Wizard
                                 // The redistributables folder is the sibling "Redistributables"
                                 // folder next to redistDir, resolved to a full path.
                                 itemString = itemString.Replace("%SAFE_BIN_REDIST%", Path.GetFullPath(Path.Combine(redistDir, "..\\Redistributables")).Replace("\\", "\\\\"));
-                                itemString = itemString.Replace("%SAFE_GUID15%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID16%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID15%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID16%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
                                 // Package, product and upgrade codes keep their dashes and braces.
                                 // A new product and upgrade code on every run means separately
                                 // generated setups never share an upgrade identity.
-                                itemString = itemString.Replace("%SAFE_PACKAGE_CODE%", "{" + NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D")) + "}");
-                                itemString = itemString.Replace("%SAFE_PRODUCT_CODE%", "{" + NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D")) + "}");
-                                itemString = itemString.Replace("%SAFE_UPGRADE_CODE%", "{" + NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D")) + "}");
-                                itemString = itemString.Replace("%SAFE_GUID17%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID18%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID19%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID20%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID21%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID22%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID23%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID24%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID25%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID26%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID27%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID28%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID29%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID30%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID31%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID32%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID33%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID34%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID35%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID36%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID37%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
-                                itemString = itemString.Replace("%SAFE_GUID38%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_PACKAGE_CODE%", "{" + NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D")) + "}");
+                                itemString = itemString.Replace("%SAFE_PRODUCT_CODE%", "{" + NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D")) + "}");
+                                itemString = itemString.Replace("%SAFE_UPGRADE_CODE%", "{" + NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D")) + "}");
+                                itemString = itemString.Replace("%SAFE_GUID17%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID18%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID19%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID20%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID21%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID22%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID23%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID24%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID25%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID26%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID27%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID28%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID29%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID30%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID31%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID32%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID33%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID34%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID35%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID36%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID37%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
+                                itemString = itemString.Replace("%SAFE_GUID38%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString("D").Replace("-", "")));
                                 // The project GUID is read straight from the saved project file,
                                 // since the setup template needs it for %SAFE_PROJECT_GUID%. Any
                                 // read error is ignored, and the GUID is then left empty.
@@ -1981,7 +1974,7 @@ namespace ObroVik.VSTO.Wizard
                                             busy.MoveToContent();
                                             if (busy.NodeType == XmlNodeType.Element)
                                             {
-                                                if (NativeMethods.CompareOBDELIXStrings(busy.Name, "PROJECTGUID"))
+                                                if (NativeMethods.CompareADXStrings(busy.Name, "PROJECTGUID"))
                                                 {
                                                     prjGUID = busy.ReadElementContentAsString();
                                                     break;
@@ -2038,14 +2031,14 @@ namespace ObroVik.VSTO.Wizard
                                             // ObroVik.VSTO.dll entry is marked for removal.
                                             if (prjLang == OBDELIXProjectLang.Chrome)
                                             {
-                                                if (!NativeMethods.CompareOBDELIXStrings(assembly.DisplayName, "OBROVIK.VSTO.DLL"))
+                                                if (!NativeMethods.CompareADXStrings(assembly.DisplayName, "OBROVIK.VSTO.DLL"))
                                                 {
                                                     assembly.Exclude = assembly.IsDependency;
                                                 }
                                             }
                                             else
                                             {
-                                                if (NativeMethods.CompareOBDELIXStrings(assembly.DisplayName, "OBROVIK.VSTO.DLL"))
+                                                if (NativeMethods.CompareADXStrings(assembly.DisplayName, "OBROVIK.VSTO.DLL"))
                                                 {
                                                     if (!assembly.IsDependency)
                                                     {
@@ -2070,13 +2063,13 @@ namespace ObroVik.VSTO.Wizard
                                             // only for languages other than Oxygene.
                                             if (officeVersion.Equals("11"))
                                             {
-                                                if (NativeMethods.CompareOBDELIXStrings(Path.GetExtension(tmp.Name), ".vsto"))
+                                                if (NativeMethods.CompareADXStrings(Path.GetExtension(tmp.Name), ".vsto"))
                                                 {
                                                     mtkFile = tmp;
                                                 }
                                                 if (prjLang != OBDELIXProjectLang.Chrome)
                                                 {
-                                                    if (NativeMethods.CompareOBDELIXStrings(tmp.Name, strProjectName + ".dll.manifest"))
+                                                    if (NativeMethods.CompareADXStrings(tmp.Name, strProjectName + ".dll.manifest"))
                                                     {
                                                         manifestFile = tmp;
                                                     }
@@ -2147,7 +2140,7 @@ namespace ObroVik.VSTO.Wizard
                                 {
                                     for (int idx2 = 1; idx2 <= pi.Count; idx2++)
                                     {
-                                        if (NativeMethods.CompareOBDELIXStrings(pi.Item(idx2).Name, strProjectMask + ".h"))
+                                        if (NativeMethods.CompareADXStrings(pi.Item(idx2).Name, strProjectMask + ".h"))
                                         {
                                             ProjectItem ptProject = pi.Item(idx2);
                                             srcViewWnd = ptProject.Open(EnvDTE.Constants.vsViewKindCode);
@@ -2158,7 +2151,7 @@ namespace ObroVik.VSTO.Wizard
                                 }
                                 else
                                 {
-                                    if (NativeMethods.CompareOBDELIXStrings(Path.GetFileNameWithoutExtension(RootProject.ProjectItems.Item(idx).Name), strProjectMask))
+                                    if (NativeMethods.CompareADXStrings(Path.GetFileNameWithoutExtension(RootProject.ProjectItems.Item(idx).Name), strProjectMask))
                                     {
                                         ProjectItem ptProject = RootProject.ProjectItems.Item(idx);
                                         srcViewWnd = ptProject.Open(EnvDTE.Constants.vsViewKindCode);
@@ -2178,7 +2171,7 @@ namespace ObroVik.VSTO.Wizard
                     {
                         // The generator is released whether generation succeeded or failed.
                         if (template != null)
-                            Marshal.ReleaseComObject(template);
+                            NativeMethods.ReleaseComObject(template);
                     }
                     // Success is returned even when an inner step was reported through DoError.
                     // Only an exception that escapes the catches above stops this return.

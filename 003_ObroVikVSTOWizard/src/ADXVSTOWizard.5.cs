@@ -19,10 +19,9 @@ namespace ObroVik.VSTO.Wizard
         private string GetThisAddInXML(TargetApplications appType, string officeVersion)
         {
             string tmp = string.Empty;
-            // The prefix is three separate chars with code points 239, 187 and 191. Each value is
-            // below 0x10000, so ConvertFromUtf32 gives one char apiece. Every returned string
-            // starts with exactly these three characters, even when appType matches no case.
-            tmp = char.ConvertFromUtf32(239) + char.ConvertFromUtf32(187) + char.ConvertFromUtf32(191);
+            // The prefix is the byte-order mark, one char that the UTF-8 writer turns into the bytes
+            // EF BB BF. Every returned string starts with it, even when appType matches no case.
+            tmp = char.ConvertFromUtf32(0xFEFF);
             // There is no default case. An appType outside the seven listed returns only the
             // three-character prefix and no element.
             switch (appType)

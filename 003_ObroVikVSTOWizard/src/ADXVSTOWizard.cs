@@ -19,7 +19,6 @@ using Microsoft.Build.Utilities;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Permissions;
 using System.Security;
-using dpplg80;
 
 namespace ObroVik.VSTO.Wizard
 {
@@ -32,7 +31,7 @@ namespace ObroVik.VSTO.Wizard
         private EnvDTE.DTE application;
         private ProjectItems projectItems;
         private object[] activeContext;
-        private int owner;
+        private IntPtr owner;
         private bool wizard_UI = false;
         private string officeVersion = string.Empty;
         private string runtimeVersion = string.Empty;
@@ -52,13 +51,13 @@ namespace ObroVik.VSTO.Wizard
         {
             get
             {
-                return new IntPtr(application.MainWindow.HWnd);
+                return application.MainWindow.HWnd;
             }
         }
 
         #endregion
 
-        public void Execute(object Application, int hwndOwner, ref object[] contextParams, ref object[] customParams, ref EnvDTE.wizardResult retval)
+        public void Execute(object Application, IntPtr hwndOwner, ref object[] contextParams, ref object[] customParams, ref EnvDTE.wizardResult retval)
         {
             application = (EnvDTE.DTE)Application;
             activeContext = contextParams;
@@ -129,12 +128,12 @@ namespace ObroVik.VSTO.Wizard
                         bool bBail = (bool)contextParams[6];
                         // In this path customParams must hold at least three entries: [0] picks
                         // the wizard and [2] turns on wizard_UI.
-                        if (NativeMethods.CompareOBDELIXStrings(((string)customParams[2]).Trim(), "WIZARD_UI = TRUE"))
+                        if (NativeMethods.CompareADXStrings(((string)customParams[2]).Trim(), "WIZARD_UI = TRUE"))
                             wizard_UI = true;
                         string setting = ((string)customParams[0]).Trim();
                         // Only this setting creates a project. With any other setting retval stays
                         // as the caller passed it.
-                        if (NativeMethods.CompareOBDELIXStrings(setting, "WIZARD_NAME = ADXVSTOWIZ"))
+                        if (NativeMethods.CompareADXStrings(setting, "WIZARD_NAME = ADXVSTOWIZ"))
                         {
                             retval = NewProject(OBDELIXNewProjectType.Addin, itemName, locationName, productInstallDirectory, runSilent, wizUIsetting, bBail, customParams, sdkInstallRoot, sdkRoot);
                         }
@@ -154,7 +153,7 @@ namespace ObroVik.VSTO.Wizard
                 {
                     // VS 9.0 takes the Windows SDK folder, while any other version takes the .NET
                     // Framework 2.0 SDK root.
-                    if (NativeMethods.CompareOBDELIXStrings(vsVersion, "9.0"))
+                    if (NativeMethods.CompareADXStrings(vsVersion, "9.0"))
                     {
                         using (OBDELIXRegistry vsKey = OBDELIXRegistry.LocalMachine.OpenKey(@"SOFTWARE\Microsoft\Microsoft SDKs\Windows", false))
                         {
@@ -215,7 +214,7 @@ namespace ObroVik.VSTO.Wizard
                     application.SuppressUI = true;
                     // An empty prjKind, left when no project matched projectName, falls to the
                     // default case and throws.
-                    switch (NativeMethods.ToUpperOBDELIXString(prjKind))
+                    switch (NativeMethods.ToUpperADXString(prjKind))
                     {
                         case "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}":
                             retval = AddItemToCSharpProject(projectName, projectItems, locationName, itemName, productInstallDirectory, bBail, customParams, sdkRoot);
@@ -305,7 +304,7 @@ namespace ObroVik.VSTO.Wizard
             {
                 // VS 9.0 and other versions register the tools under different package GUIDs. Both
                 // need a non-empty InprocServer32 value.
-                if (NativeMethods.CompareOBDELIXStrings(vsVersion, "9.0"))
+                if (NativeMethods.CompareADXStrings(vsVersion, "9.0"))
                 {
                     using (OBDELIXRegistry reg = OBDELIXRegistry.LocalMachine.OpenKey(@"Software\Microsoft\VisualStudio\" + vsVersion + @"\Packages\{D26B5834-CA88-4677-912A-EF20D6C4D589}", false))
                     {
@@ -457,7 +456,7 @@ namespace ObroVik.VSTO.Wizard
                         {
                             // Types from ObroVik.VSTO are compared with baseType directly. Any
                             // other base, resolved or not, is searched through its own bases.
-                            if (NativeMethods.IndexOfOBDELIXString(baseClass.FullName, "ObroVik.VSTO") >= 0)
+                            if (NativeMethods.IndexOfADXString(baseClass.FullName, "ObroVik.VSTO") >= 0)
                             {
                                 if (baseClass.IsSubclassOf(baseType) || baseClass.Equals(baseType))
                                 {
@@ -588,7 +587,7 @@ namespace ObroVik.VSTO.Wizard
             // appName.
             if (GetExtension(projectItems.ContainingProject.FullName, ref _projectDir, ref _projectName, ref _RootNamespace, ref _SafePassthroughName, ref _AssemblyFile))
             {
-                if (NativeMethods.CompareOBDELIXStrings(_projectDir, appName))
+                if (NativeMethods.CompareADXStrings(_projectDir, appName))
                 {
                     return true;
                 }
@@ -605,7 +604,7 @@ namespace ObroVik.VSTO.Wizard
             vsVersion = vsVersion.Remove(0, vsVersion.Length - 3);
             // In VS 9.0 the target must be a VSTO 3 add-in project, and in other versions a VSTO 2
             // one.
-            if (NativeMethods.CompareOBDELIXStrings(vsVersion, "9.0"))
+            if (NativeMethods.CompareADXStrings(vsVersion, "9.0"))
             {
                 if (!IsVSTO3AddInProject(projectItems.ContainingProject.FullName))
                 {
@@ -631,10 +630,10 @@ namespace ObroVik.VSTO.Wizard
             catch
             { }
             string setting = ((string)customParams[0]).Trim();
-            if (NativeMethods.CompareOBDELIXStrings(setting, "WIZARD_NAME = ADXMODULEWIZ"))
+            if (NativeMethods.CompareADXStrings(setting, "WIZARD_NAME = ADXMODULEWIZ"))
             {
                 string vstoPath = string.Empty;
-                Type t = Type.GetTypeFromProgID("ADXNET.ADXVSTOWizard", false);
+                Type t = Microsoft.VisualBasic.Interaction.CreateObject("ADXNET.ADXVSTOWizard").GetType();
                 if (t != null)
                 {
                     Uri uri = new Uri(t.Assembly.CodeBase);
@@ -675,7 +674,7 @@ namespace ObroVik.VSTO.Wizard
                     return AddProjectItem(RenderTemplateCSharp(1, "WIZARD_NAME = ADXMODULEWIZ", newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion, null), projectItems, string.Empty, string.Empty);
                 }
             }
-            else if (NativeMethods.CompareOBDELIXStrings(setting, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ"))
+            else if (NativeMethods.CompareADXStrings(setting, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ"))
             {
                 // Option pages and event handlers are for Outlook projects only. The click-once
                 // module has no such check.
@@ -703,7 +702,7 @@ namespace ObroVik.VSTO.Wizard
                 }
                 return AddProjectItem(RenderTemplateCSharp(3, "WIZARD_NAME = OUTLOOKOPTIONSPAGEWIZ", newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(setting, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(setting, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ"))
             {
                 if (!IsValidApp(projectItems, "outlook"))
                 {
@@ -729,7 +728,7 @@ namespace ObroVik.VSTO.Wizard
                 }
                 return AddProjectItem(RenderTemplateCSharp(4, "WIZARD_NAME = OUTLOOKITEMSEVENTSWIZ", newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(setting, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(setting, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ"))
             {
                 if (!IsValidApp(projectItems, "outlook"))
                 {
@@ -755,7 +754,7 @@ namespace ObroVik.VSTO.Wizard
                 }
                 return AddProjectItem(RenderTemplateCSharp(5, "WIZARD_NAME = OUTLOOKFOLDERSEVENTSWIZ", newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(setting, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ"))
+            else if (NativeMethods.CompareADXStrings(setting, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ"))
             {
                 if (!IsValidApp(projectItems, "outlook"))
                 {
@@ -781,7 +780,7 @@ namespace ObroVik.VSTO.Wizard
                 }
                 return AddProjectItem(RenderTemplateCSharp(6, "WIZARD_NAME = OUTLOOKITEMEVENTSWIZ", newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion, null), projectItems, string.Empty, string.Empty);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(setting, "WIZARD_NAME = ADXCLICKONCEMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(setting, "WIZARD_NAME = ADXCLICKONCEMODULEWIZ"))
             {
                 if (objRef != null)
                 {

@@ -232,13 +232,13 @@ namespace ObroVik.VSTO.Wizard
 			// which they are processed.
 			string strVSList = string.Empty;
 
-			if (NativeMethods.CompareOBDELIXStrings(Context.Parameters["VStudio8.0"], "1"))
+			if (NativeMethods.CompareADXStrings(Context.Parameters["VStudio8.0"], "1"))
 			{
 				if (strVSList != string.Empty)
 					strVSList = strVSList + ";";
 				strVSList = strVSList + "8.0";
 			}
-			if (NativeMethods.CompareOBDELIXStrings(Context.Parameters["VStudio9.0"], "1"))
+			if (NativeMethods.CompareADXStrings(Context.Parameters["VStudio9.0"], "1"))
 			{
 				if (strVSList != string.Empty)
 					strVSList = strVSList + ";";
@@ -271,7 +271,7 @@ namespace ObroVik.VSTO.Wizard
 						// Visual Studio 9.0 also needs zip item templates copied under a folder
 						// named after its build number, and the project types listed below must
 						// accept the OBDELIXItems template group.
-						if (NativeMethods.CompareOBDELIXStrings(vsVer, "9.0"))
+						if (NativeMethods.CompareADXStrings(vsVer, "9.0"))
 						{
 							string vsRegBuild = string.Empty;
 							using (OBDELIXRegistry reg = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\VisualStudio\\9.0\\Setup\\VS\\BuildNumber", false))
@@ -361,7 +361,7 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "cs");
 							RenderFile(strOutValue, Path.Combine(strCSharpSharedItemDir, "CSharpADXVSTOItems.vsdir"), new string[] { "%RESOURCES%" },
-																				new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+																				new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 						
 						strOutValue = Convert.ToString(wizardInstaller.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, wizardInstaller, new object[2] { 2, 0 }));
@@ -369,7 +369,7 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "cs");
 							RenderFile(strOutValue, Path.Combine(strCSharpSharedItemDir, @"ObroVikVSTOItems\ObroVikVSTOItems.vsdir"), 
-								new string[] { "%RESOURCES%" },	new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+								new string[] { "%RESOURCES%" },	new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 
 						strOutValue = Convert.ToString(wizardInstaller.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, wizardInstaller, new object[2] { 3, 0 }));
@@ -377,13 +377,13 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "cs");
 							RenderFile(strOutValue, Path.Combine(strCSharpSharedItemDir, @"ObroVikVSTOItems\VSTO\VSTO.vsdir"), 
-								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 					}
 					
 					if (strVBItemDir != string.Empty)
 					{
-						if (NativeMethods.CompareOBDELIXStrings(vsVer, "9.0"))
+						if (NativeMethods.CompareADXStrings(vsVer, "9.0"))
 						{
 							string vsRegBuild = string.Empty;
 							using (OBDELIXRegistry reg = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\VisualStudio\\9.0\\Setup\\VS\\BuildNumber", false))
@@ -461,7 +461,7 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "vb");
 							RenderFile(strOutValue, Path.Combine(strVBItemDir, "vbprojectADXVSTOitems.vsdir"),
-								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 						
 						strOutValue = Convert.ToString(wizardInstaller.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, wizardInstaller, new object[2] { 2, 0 }));
@@ -469,7 +469,7 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "vb");
 							RenderFile(strOutValue, Path.Combine(strVBItemDir, @"ObroVikVSTOItems\ObroVikVSTOItems.vsdir"),
-								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 
 						strOutValue = Convert.ToString(wizardInstaller.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, wizardInstaller, new object[2] { 3, 0 }));
@@ -477,7 +477,7 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "vb");
 							RenderFile(strOutValue, Path.Combine(strVBItemDir, @"ObroVikVSTOItems\VSTO\VSTO.vsdir"),
-								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 					}
 					
@@ -511,7 +511,7 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "pas");
 							RenderFile(strOutValue, Path.Combine(strChromeItemDir, "ADXVSTOItems.vsdir"),
-								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 						
 						strOutValue = Convert.ToString(wizardInstaller.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, wizardInstaller, new object[2] { 2, 0 }));
@@ -519,7 +519,7 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "pas");
 							RenderFile(strOutValue, Path.Combine(strChromeItemDir, @"ObroVikVSTOItems\ObroVikVSTOItems.vsdir"),
-								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 
 						strOutValue = Convert.ToString(wizardInstaller.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, wizardInstaller, new object[2] { 3, 0 }));
@@ -527,11 +527,11 @@ namespace ObroVik.VSTO.Wizard
 						{
 							strOutValue = strOutValue.Replace("%SAFE_EXT%", "pas");
 							RenderFile(strOutValue, Path.Combine(strChromeItemDir, @"ObroVikVSTOItems\VSTO\VSTO.vsdir"),
-								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperOBDELIXString(guid.ToString("B")) });
+								new string[] { "%RESOURCES%" }, new string[] { NativeMethods.ToUpperADXString(guid.ToString("B")) });
 						}
 					}
 					
-					if (NativeMethods.CompareOBDELIXStrings(vsVer, "9.0"))
+					if (NativeMethods.CompareADXStrings(vsVer, "9.0"))
 						if (regFolder != string.Empty)
 						{
 							// Prefers the "Extensibility Projects" folder and falls back to
@@ -553,7 +553,7 @@ namespace ObroVik.VSTO.Wizard
 								// appending the new entries, so a reinstall does not duplicate the
 								// add-in entry.
 								EditVSDIR(strOutValue, Path.Combine(tmpFolder, "VSTO Add-in Projects.vsdir"), "%RESOURCES%", 
-									NativeMethods.ToUpperOBDELIXString(guid.ToString("B")), new string[] { "ADXVSTOAddin.vsz" });
+									NativeMethods.ToUpperADXString(guid.ToString("B")), new string[] { "ADXVSTOAddin.vsz" });
 							}
 						}
 				}
@@ -607,7 +607,7 @@ namespace ObroVik.VSTO.Wizard
 				if (key.CurrentKey != null)
 				{
 					string groupIds = (string)key.CurrentKey.GetValue("TemplateGroupIDs(VsTemplate)", string.Empty);
-					if (!string.IsNullOrEmpty(groupIds) && NativeMethods.IndexOfOBDELIXString(groupIds, "OBDELIXItems") == -1)
+					if (!string.IsNullOrEmpty(groupIds) && NativeMethods.IndexOfADXString(groupIds, "OBDELIXItems") == -1)
 					{
 						groupIds = groupIds + ",OBDELIXItems";
 						key.CurrentKey.SetValue("TemplateGroupIDs(VsTemplate)", groupIds);
@@ -622,7 +622,7 @@ namespace ObroVik.VSTO.Wizard
 				if (key.CurrentKey != null)
 				{
 					string groupIds = (string)key.CurrentKey.GetValue("TemplateGroupIDs(VsTemplate)", string.Empty);
-					if (!string.IsNullOrEmpty(groupIds) && NativeMethods.IndexOfOBDELIXString(groupIds, "OBDELIXItems") >= 0)
+					if (!string.IsNullOrEmpty(groupIds) && NativeMethods.IndexOfADXString(groupIds, "OBDELIXItems") >= 0)
 					{
 						// Removes only the comma-prefixed form that RegisterTemplateGroupId adds.
 						// A value that holds OBDELIXItems without a leading comma is written back
@@ -656,7 +656,7 @@ namespace ObroVik.VSTO.Wizard
 
 					if (strCSharpSharedItemDir != string.Empty)
 					{
-						if (NativeMethods.CompareOBDELIXStrings(vsVer, "9.0"))
+						if (NativeMethods.CompareADXStrings(vsVer, "9.0"))
 						{
 							using (OBDELIXRegistry reg = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\VisualStudio\\9.0", false))
 								if (reg.CurrentKey != null)
@@ -700,7 +700,7 @@ namespace ObroVik.VSTO.Wizard
 					
 					if (strVBItemDir != string.Empty)
 					{
-						if (NativeMethods.CompareOBDELIXStrings(vsVer, "9.0"))
+						if (NativeMethods.CompareADXStrings(vsVer, "9.0"))
 						{
 							using (OBDELIXRegistry reg = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\VisualStudio\\9.0", false))
 								if (reg.CurrentKey != null)
@@ -753,7 +753,7 @@ namespace ObroVik.VSTO.Wizard
 					
 					if (strRegFolder != string.Empty)
 					{
-						if (NativeMethods.CompareOBDELIXStrings(vsVer, "9.0"))
+						if (NativeMethods.CompareADXStrings(vsVer, "9.0"))
 						{
 							string tmpFolder2 = Path.Combine(strRegFolder, "Extensibility Projects");
 							if (!Directory.Exists(tmpFolder2))
@@ -850,7 +850,7 @@ namespace ObroVik.VSTO.Wizard
 							bool write = false;
 							for (int i = 0; i < criteria.Length; i++)
 							{
-								if (NativeMethods.IndexOfOBDELIXString(inText, criteria[i]) >= 0)
+								if (NativeMethods.IndexOfADXString(inText, criteria[i]) >= 0)
 								{
 									write = true;
 									break;
@@ -961,7 +961,7 @@ namespace ObroVik.VSTO.Wizard
 						write = false;
 						for (i = 0; i < criteria.Length; i++)
 						{
-							if (NativeMethods.IndexOfOBDELIXString(inText, criteria[i]) >= 0)
+							if (NativeMethods.IndexOfADXString(inText, criteria[i]) >= 0)
 							{
 								write = true;
 								break;
@@ -1271,7 +1271,7 @@ namespace ObroVik.VSTO.Wizard
 						string[] names = reg.CurrentKey.GetValueNames();
 						for (int i = 0; i < names.Length; i++)
 						{
-							if (NativeMethods.CompareOBDELIXStrings((string)reg.CurrentKey.GetValue(names[i], string.Empty), frameworkVersion))
+							if (NativeMethods.CompareADXStrings((string)reg.CurrentKey.GetValue(names[i], string.Empty), frameworkVersion))
 							{
 								return true;
 							}
@@ -1315,7 +1315,7 @@ namespace ObroVik.VSTO.Wizard
 							if (reg.CurrentKey != null)
 							{
 								tH = (string)reg.CurrentKey.GetValue("", string.Empty);
-								if (NativeMethods.CompareOBDELIXStrings(tH, tProgID))
+								if (NativeMethods.CompareADXStrings(tH, tProgID))
 								{
 									using (OBDELIXRegistry reg2 = OBDELIXRegistry.ClassesRoot.OpenKey("CLSID\\{" + tGUID.ToString() + "}\\InprocServer32", true))
 									{
