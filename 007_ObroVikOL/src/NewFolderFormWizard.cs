@@ -87,7 +87,7 @@ namespace ObroVik.OL
 			get
 			{
 				// The VS main window is used as the owner for dialogs shown by this wizard.
-				return new System.IntPtr(application.MainWindow.HWnd);
+				return application.MainWindow.HWnd;
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace ObroVik.OL
 		
 		#region IDTWizard interface
 		
-		public void Execute(object Application, int hwndOwner, ref object[] ContextParams, ref object[] CustomParams, ref wizardResult retval)
+		public void Execute(object Application, IntPtr hwndOwner, ref object[] ContextParams, ref object[] CustomParams, ref wizardResult retval)
 		{
 			try
 			{
@@ -452,10 +452,6 @@ namespace ObroVik.OL
 						application.SuppressUI = bSaveSuppressUI;
 					}
 
-					// Success is set here even if the language method returned failure, because
-					// the value it returned is overwritten.
-					retval = wizardResult.wizardResultSuccess;
-
 					// The setup reminder appears only the first time the product assembly is
 					// referenced, not on later items.
 					if (isNewAssemblyRef == true)
@@ -504,8 +500,7 @@ namespace ObroVik.OL
 				EnvDTE.ProjectItems internalProjItems = null;
 				Window w = null;
 				// The designer is opened only for an item found either inside a nested project or
-				// at top level of a project item with no children; the match is on the file name
-				// without extension.
+				// at the top level of the project; the match is on the file name without extension.
 				for (int i=1; i<=currentProject.ProjectItems.Count; i++)
 				{
 					internalProjItem = currentProject.ProjectItems.Item(i);
@@ -526,18 +521,16 @@ namespace ObroVik.OL
 								}
 							}
 						}	
-						else
+					}
+					else
+					{
+						if (CompareOBDELIXStrings(Path.GetFileNameWithoutExtension(currentProject.ProjectItems.Item(i).Name), Path.GetFileNameWithoutExtension(_sNewItemName)))
 						{
-							if (CompareOBDELIXStrings(Path.GetFileNameWithoutExtension(currentProject.ProjectItems.Item(i).Name), Path.GetFileNameWithoutExtension(_sNewItemName)))
-							{
-								EnvDTE.ProjectItem projItem = currentProject.ProjectItems.Item(i);
-								w = projItem.Open (EnvDTE.Constants.vsViewKindDesigner);
-								w.Activate();
-								break;
-							}
+							EnvDTE.ProjectItem projItem = currentProject.ProjectItems.Item(i);
+							w = projItem.Open (EnvDTE.Constants.vsViewKindDesigner);
+							w.Activate();
+							break;
 						}
-
-
 					}
 				}
 			}
@@ -768,12 +761,7 @@ namespace ObroVik.OL
 			
 				// create an instance of our class
 				
-				System.Type typeFromProgID = System.Type.GetTypeFromProgID(_sClassName);
-
-				if (typeFromProgID == null)
-					throw(new System.Exception("Class " + _sClassName + " is not registered."));
-
-				obdelixTemplateGeneratorObj = Activator.CreateInstance(typeFromProgID);
+				obdelixTemplateGeneratorObj = Microsoft.VisualBasic.Interaction.CreateObject(_sClassName);
 
 				// determine the namespace for the project
 				// for new FOLDER forms, we should use

@@ -96,7 +96,7 @@ namespace ObroVik.OL
 			/// IEnumerator so foreach works.
 			/// </summary>
 			[DispId(-4)]
-			[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(CustomMarshalers.EnumeratorViaDispIdMarshaler))]
+			[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler))]
 			System.Collections.IEnumerator GetEnumerator();
 			[DispId(5)]
 			[return: MarshalAs(UnmanagedType.Interface)]
