@@ -57,6 +57,14 @@ internal partial class Consts
 	internal static string ADXXNETWDVersionFull = "ObroVik.WD.VSTO.2005, " + currentVersion + ", Culture=neutral, PublicKeyToken=e69a7e0f3592d2b8";
 	internal static string ADXXNETPPVersionFull = "ObroVik.PP.VSTO.2005, " + currentVersion + ", Culture=neutral, PublicKeyToken=e69a7e0f3592d2b8";
 	/// <summary>
+	/// The forms managers of the toolbar controls setup, one assembly per Visual Studio version;
+	/// each names the key that holds its commands under the ObroVik.MSO product key.
+	/// </summary>
+	internal static string ObroVikOL_2003_VersionFull = "ObroVik.OL.2003, Version=" + ProductVersion + ".2003, Culture=neutral, PublicKeyToken=e69a7e0f3592d2b8";
+	internal static string ObroVikOL_2005_VersionFull = "ObroVik.OL.2005, Version=" + ProductVersion + ".2005, Culture=neutral, PublicKeyToken=e69a7e0f3592d2b8";
+	internal static string ObroVikXL_2003_VersionFull = "ObroVik.XL.2003, Version=" + ProductVersion + ".2003, Culture=neutral, PublicKeyToken=e69a7e0f3592d2b8";
+	internal static string ObroVikXL_2005_VersionFull = "ObroVik.XL.2005, Version=" + ProductVersion + ".2005, Culture=neutral, PublicKeyToken=e69a7e0f3592d2b8";
+	/// <summary>
 	/// This is built once from ProductVersion, giving "5.0.1187 Standard". A later assignment to
 	/// ProductVersion does not update it.
 	/// </summary>
@@ -237,6 +245,9 @@ internal partial class Consts
 	internal static string typeObjectAssemblyFolder = "AssemblyFolder";
 	internal static string typeObjectActivation = "Activation";
 	internal static string typeObjectADXUtils = "ADXOLUTILS";
+	internal static string typeObjectRemoveRegKeys = "RemoveRegKeys";
+	internal static string typeObjectGAC = "GAC";
+	internal static string typeObjectToolBox = "ToolBox";
 	internal static string productFullName = "ObroVik .NET Extensions";
 	internal static string OLproductFullName = "ObroVik .NET Extensions for Microsoft Outlook"
 		;
@@ -252,6 +263,7 @@ internal partial class Consts
 	/// </summary>
 	internal static string productADXOlFormsManager = "ADXOLFM";
 	internal static string productADXXlFormsManager = "ADXXLFM";
+	internal static string productOBDELIXXlFormsManager = "ADXXLFM";
 	internal static string productADXWdFormsManager = "ADXWDFM";
 	internal static string productADXPpFormsManager = "ADXPPFM";
 	internal static string recourceADXOlFormsManager = "ObroVik.OL.ADXOlFormsManager";
@@ -278,6 +290,7 @@ internal partial class Consts
 	internal static string msgNotCompatibleVersion_ADXMSO2005 = "ADX Extensions requires ObroVik .NET version {0} or higher installed.";
 	internal static string msgNotCompatibleVersion_ADXMSO2008 = "ADX Extensions requires ObroVik .NET version {0} or higher installed.";
 	internal static string msgNotCompatibleVersion_ADXMSO2005Express = "ADX Extensions (Express Edition) requires ObroVik .NET version {0} or higher installed.";
+	internal static string ExceptionWrongRegCode = "The assembly file is not found. May be you are using the Registration Key of another product.";
 	/// <summary>
 	/// This placeholder is matched as a whole token, including its brackets and percent signs.
 	/// </summary>

@@ -423,6 +423,27 @@ namespace ObroVik.OL
     }
 
     /// <summary>
+    /// The folder of the J# Outlook forms, laid out as the C# one; J# has no shared items
+    /// folder, so there is no total form.
+    /// </summary>
+    public static string JSharpOBDELIXOutlookItemsPath(string vsVersion)
+    {
+      if (JShartItemsTemplatesPath(vsVersion) != string.Empty)
+      {
+        if (vsVersion == "7.1")
+          return Path.Combine(JShartItemsTemplatesPath(vsVersion), Consts.CSharp71ObroVikItemsOutlook);
+        else if (vsVersion == "8.0")
+          return Path.Combine(JShartItemsTemplatesPath(vsVersion), Consts.CSharp80ObroVikItemsOutlook);
+        else
+          return string.Empty;
+      }
+      else
+      {
+        return string.Empty;
+      }
+    }
+
+    /// <summary>
     /// Express editions exist only for "8.0"; every other version gives empty even when the
     /// registry key is there.
     /// </summary>

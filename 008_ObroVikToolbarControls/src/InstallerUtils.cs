@@ -26,13 +26,13 @@ namespace ObroVik.ToolbarControls {
         if(index == Consts.index_2003) {
 			retValue = CheckObroVikMSO_2003_CompatibleVersion();
             if(!retValue)
-                exceptionMessage = Consts.msgNotCompatibleVersion_ADXMSO2003;
+                exceptionMessage = string.Format(Consts.msgNotCompatibleVersion_ADXMSO2003, "2.6.1760");
 			
         }
         if(index == Consts.index_2005) {
 			retValue = CheckObroVikMSO_2005_CompatibleVersion();
 			if(!retValue)
-                exceptionMessage = Consts.msgNotCompatibleVersion_ADXMSO2005;
+                exceptionMessage = string.Format(Consts.msgNotCompatibleVersion_ADXMSO2005, "2.4.1757");
         }
         return retValue;
     }
@@ -298,7 +298,7 @@ namespace ObroVik.ToolbarControls {
             for(int i = 0; i < Name.Length; i++) {
                 // The comma right after the name keeps "ObroVik.MSO.2005," entries from matching
                 // here.
-                if(Name[i].IndexOf("ObroVik.MSO,") > -1) {
+                if(Name[i].IndexOf("ObroVik.MSO,", StringComparison.OrdinalIgnoreCase) > -1) {
                     int MajorVersion,MinorVersion,Revision,BuildNumber;
                     ExtractVersion(Name[i],out MajorVersion,out MinorVersion,out Revision,out BuildNumber);
                     // Picks the highest version by major, minor and revision, ignoring the build
@@ -343,7 +343,7 @@ namespace ObroVik.ToolbarControls {
             string[] Name = mkey.GetSubKeyNames();
             mkey.Close();
             for(int i = 0; i < Name.Length; i++) {
-                if(Name[i].IndexOf("ObroVik.MSO,") > -1) {
+                if(Name[i].IndexOf("ObroVik.MSO,", StringComparison.OrdinalIgnoreCase) > -1) {
                     int MajorVersion,MinorVersion,Revision,BuildNumber;
                     ExtractVersion(Name[i],out MajorVersion,out MinorVersion,out Revision,out BuildNumber);
                     // Same selection rule as above: highest major, minor and revision, with the
@@ -384,7 +384,7 @@ namespace ObroVik.ToolbarControls {
             for(int i = 0; i < Name.Length; i++) {
                 // Only 2005 entries match, because plain "ObroVik.MSO," names lack the ".2005"
                 // part.
-                if(Name[i].IndexOf("ObroVik.MSO.2005,") > -1) {
+                if(Name[i].IndexOf("ObroVik.MSO.2005,", StringComparison.OrdinalIgnoreCase) > -1) {
                     int MajorVersion,MinorVersion,Revision,BuildNumber;
                     ExtractVersion(Name[i],out MajorVersion,out MinorVersion,out Revision,out BuildNumber);
                     System.Diagnostics.Debug.WriteLine(MajorVersion," MajorVersion");
@@ -427,7 +427,7 @@ namespace ObroVik.ToolbarControls {
             string[] Name = mkey.GetSubKeyNames();
             mkey.Close();
             for(int i = 0; i < Name.Length; i++) {
-                if(Name[i].IndexOf("ObroVik.MSO.2005,") > -1) {
+                if(Name[i].IndexOf("ObroVik.MSO.2005,", StringComparison.OrdinalIgnoreCase) > -1) {
                     int MajorVersion,MinorVersion,Revision,BuildNumber;
                     ExtractVersion(Name[i],out MajorVersion,out MinorVersion,out Revision,out BuildNumber);
                     System.Diagnostics.Debug.WriteLine(MajorVersion," MajorVersion");

@@ -16,15 +16,15 @@ namespace ObroVik.ToolbarControls {
 		#endregion Fields
 		#region Constructor
 		public ToolboxIntaller(int version) {
-			Type vsType = null;
+			string vsProgId = null;
 			if (version == 2005) {
-				vsType = Type.GetTypeFromProgID("VisualStudio.DTE.8.0");
+				vsProgId = "VisualStudio.DTE.8.0";
 			} else if (version == 2008) {
-				vsType = Type.GetTypeFromProgID("VisualStudio.DTE.9.0");
+				vsProgId = "VisualStudio.DTE.9.0";
 			}
-			// If the version is neither 2005 nor 2008, vsType stays null and creating the instance
-			// throws.
-			designTimeEnvironment = (EnvDTE.DTE)Activator.CreateInstance(vsType, true /*privateness*/);
+			// If the version is neither 2005 nor 2008, vsProgId stays null and creating the
+			// instance throws.
+			designTimeEnvironment = (EnvDTE.DTE)Microsoft.VisualBasic.Interaction.CreateObject(vsProgId);
 		}
 		#endregion Constructor
 		#region Methods

@@ -121,10 +121,9 @@ namespace ObroVik.ToolbarControls {
 					break;
 			}
 			try {
-				// Passing true throws if the wizard generator ProgID is not registered. The
+				// CreateObject throws if the wizard generator ProgID is not registered. The
 				// exception leaves the method with no files written.
-				Type wizardGeneratorType = Type.GetTypeFromProgID("ADXOLUtils.ADXOLWizardGenerator", true);
-				wizardGenerator = Activator.CreateInstance(wizardGeneratorType);
+				wizardGenerator = Microsoft.VisualBasic.Interaction.CreateObject("ADXOLUtils.ADXOLWizardGenerator");
 				// A result of 2 from IsRegistered means the product is not activated. The user is
 				// told, and the throw stops all file generation.
 				if (Convert.ToInt32(wizardGenerator.GetType().InvokeMember("IsRegistered", BindingFlags.InvokeMethod, null, wizardGenerator, null )) == 2) {
@@ -180,11 +179,11 @@ namespace ObroVik.ToolbarControls {
 					#endregion forms
 				}
 				// J# has no items .vsdir, only the .vsz file and the forms .vsdir.
-				if (VSADXPaths.JSharpItemsTemplatesPath(vsVersion) != string.Empty) {
+				if (VSADXPaths.JShartItemsTemplatesPath(vsVersion) != string.Empty) {
 					// command button
 					dataVSZ = Convert.ToString(wizardGenerator.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, wizardGenerator, new object[] { (6300 + index), 1 }));
 					if (dataVSZ != string.Empty) {
-						RenderFile(dataVSZ, Path.Combine(VSADXPaths.JSharpItemsTemplatesPath(vsVersion), obdelixOLNewFolderForm_vsz_FileName), new string[] {}, new string[] {});
+						RenderFile(dataVSZ, Path.Combine(VSADXPaths.JShartItemsTemplatesPath(vsVersion), obdelixOLNewFolderForm_vsz_FileName), new string[] {}, new string[] {});
 					}
 					#region forms
 					// forms
@@ -222,8 +221,8 @@ namespace ObroVik.ToolbarControls {
 				FileInstaller.DeleteDir(VSADXPaths.VBADXOutlookItemsPath(vsVersion, false));
 				#endregion forms
 			}
-			if (VSADXPaths.JSharpItemsTemplatesPath(vsVersion) != string.Empty) {
-				FileInstaller.DeleteFile(Path.Combine(VSADXPaths.JSharpItemsTemplatesPath(vsVersion), obdelixOLNewFolderForm_vsz_FileName));
+			if (VSADXPaths.JShartItemsTemplatesPath(vsVersion) != string.Empty) {
+				FileInstaller.DeleteFile(Path.Combine(VSADXPaths.JShartItemsTemplatesPath(vsVersion), obdelixOLNewFolderForm_vsz_FileName));
 				#region forms
 				FileInstaller.DeleteFile(Path.Combine(VSADXPaths.JSharpOBDELIXOutlookItemsPath(vsVersion), obdelixOLNewFolderForm_vsdir_FileName));
 				FileInstaller.DeleteDir(VSADXPaths.JSharpOBDELIXOutlookItemsPath(vsVersion));

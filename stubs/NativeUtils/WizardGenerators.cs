@@ -19,4 +19,10 @@ namespace ObroVik.Stubs
     public class OutlookWizardGenerator : WizardGenerator
     {
     }
+
+    /// <summary>The wizard generator of the toolbar controls setup program (008).</summary>
+    [ProgId("ADXOLUtils.ADXOLWizardGenerator")]
+    public class ToolbarControlsWizardGenerator : WizardGenerator
+    {
+    }
 }
