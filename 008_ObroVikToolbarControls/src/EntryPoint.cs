@@ -9,7 +9,7 @@ namespace ObroVik.ToolbarControls {
 	class EntryPoint {
 		#region Methods
 		[STAThread]
-		static int Main(string[] args)
+		internal static int Main(string[] args)
 		{
 			bool isErrors = false;
 		    try {
