@@ -420,31 +420,31 @@ namespace ObroVik.VSTO.Install
 					continue;
 
 				if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
-		    		"ObroVik.VSTO.ADXOutlookModule"))
+		    		"ObroVik.VSTO.OBDELIXOutlookModule"))
 					ohApp = ADXOfficeHostApp.ohaOutlook;
 
 				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
-		    		"ObroVik.VSTO.ADXOutlookAddin"))
+		    		"ObroVik.VSTO.OBDELIXOutlookAddin"))
 					ohApp = ADXOfficeHostApp.ohaOutlook;
 
 				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
-		    		"ObroVik.VSTO.ADXExcelAddin"))
+		    		"ObroVik.VSTO.OBDELIXExcelAddin"))
 					ohApp = ADXOfficeHostApp.ohaExcel;
 
 				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
-		    		"ObroVik.VSTO.ADXWordAddin"))
+		    		"ObroVik.VSTO.OBDELIXWordAddin"))
 					ohApp = ADXOfficeHostApp.ohaWord;
 
 				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
-		    		"ObroVik.VSTO.ADXPowerPointAddin"))
+		    		"ObroVik.VSTO.OBDELIXPowerPointAddin"))
 					ohApp = ADXOfficeHostApp.ohaPowerPoint;
 
 				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
-		    		"ObroVik.VSTO.ADXVisioAddin"))
+		    		"ObroVik.VSTO.OBDELIXVisioAddin"))
 					ohApp = ADXOfficeHostApp.ohaVisio;
 
 				else if (Globals.CompareOBDELIXStrings(types[i].BaseType.FullName, 
-		    		"ObroVik.VSTO.ADXInfoPathAddin"))
+		    		"ObroVik.VSTO.OBDELIXInfoPathAddin"))
 					ohApp = ADXOfficeHostApp.ohaInfoPath;
 				
 				// The first type whose base type matches wins; later matching types are ignored.

@@ -19,15 +19,17 @@ namespace ObroVik.Stubs
         [STAThread]
         public static int Main(string[] args)
         {
-            bool uninstall = args.Any(a => a == "/u" || a == "/uninstall");
-            string path = args.Last(a => !a.StartsWith("/"));
+            // The assembly comes last, after the options (a path on Linux starts with '/' too).
+            string path = args[args.Length - 1];
+            string[] options = args.Take(args.Length - 1).ToArray();
+            bool uninstall = options.Any(a => a == "/u" || a == "/uninstall");
             Assembly assembly = Assembly.LoadFrom(path);
             foreach (Type type in assembly.GetTypes().Where(IsInstaller))
             {
                 Installer installer = (Installer)Activator.CreateInstance(type);
                 installer.Context = new InstallContext(null, new string[0]);
                 installer.Context.Parameters["assemblypath"] = assembly.Location;
-                foreach (string arg in args.Where(a => a.StartsWith("/") && a.Contains("=")))
+                foreach (string arg in options.Where(a => a.StartsWith("/") && a.Contains("=")))
                 {
                     int eq = arg.IndexOf('=');
                     installer.Context.Parameters[arg.Substring(1, eq - 1)] = arg.Substring(eq + 1);
