@@ -35,7 +35,7 @@ namespace ObroVik.VSTO.Wizard {
 		/// </summary>
 		public IntPtr Handle {
 			get {
-				return new IntPtr(application.MainWindow.HWnd);
+				return application.MainWindow.HWnd;
 			}
 		}
 
@@ -145,11 +145,11 @@ namespace ObroVik.VSTO.Wizard {
 				references = references.GetType().InvokeMember("References", BindingFlags.GetProperty, null, references, null);
 				object extensionAssembly = references.GetType().InvokeMember("Find", BindingFlags.InvokeMethod, null, references, new object[] { "ObroVik.VSTO" });
 				// A newly added reference is set not to copy locally and not to bind to a specific
-				// version.
+				// version (001's SolutionManager adds it and unpins the version).
 				if (extensionAssembly == null) {
-					extensionAssembly = references.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, references, new object[] { "ObroVik.VSTO.dll" });
+					SolutionManager.AddReferenceToProject(project.Object, "ObroVik.VSTO.dll", "ObroVik.VSTO");
+					extensionAssembly = references.GetType().InvokeMember("Find", BindingFlags.InvokeMethod, null, references, new object[] { "ObroVik.VSTO" });
 					extensionAssembly.GetType().InvokeMember("CopyLocal", BindingFlags.SetProperty, null, extensionAssembly, new object[] { false });
-					extensionAssembly.GetType().InvokeMember("SpecificVersion", BindingFlags.SetProperty, null, extensionAssembly, new object[] { false });
 				}
 				if (extensionAssembly != null) {
 					extensionPath = Convert.ToString(extensionAssembly.GetType().InvokeMember("Path", BindingFlags.GetProperty, null, extensionAssembly, null));
@@ -194,9 +194,9 @@ namespace ObroVik.VSTO.Wizard {
 				references = references.GetType().InvokeMember("References", BindingFlags.GetProperty, null, references, null);
 				object extensionAssembly = references.GetType().InvokeMember("Find", BindingFlags.InvokeMethod, null, references, new object[] { "ObroVik.VSTO" });
 				if (extensionAssembly == null) {
-					extensionAssembly = references.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, references, new object[] { "ObroVik.VSTO.dll" });
+					SolutionManager.AddReferenceToProject(project.Object, "ObroVik.VSTO.dll", "ObroVik.VSTO");
+					extensionAssembly = references.GetType().InvokeMember("Find", BindingFlags.InvokeMethod, null, references, new object[] { "ObroVik.VSTO" });
 					extensionAssembly.GetType().InvokeMember("CopyLocal", BindingFlags.SetProperty, null, extensionAssembly, new object[] { false });
-					extensionAssembly.GetType().InvokeMember("SpecificVersion", BindingFlags.SetProperty, null, extensionAssembly, new object[] { false });
 				}
 				if (extensionAssembly != null) {
 					extensionPath = Convert.ToString(extensionAssembly.GetType().InvokeMember("Path", BindingFlags.GetProperty, null, extensionAssembly, null));
@@ -357,7 +357,7 @@ namespace ObroVik.VSTO.Wizard {
 				// Loads the referenced library from disk so the code-model bases can be compared
 				// with its real ADXAddinModule type.
 				Assembly _asm = Assembly.LoadFrom(vstoAssembly);
-				Type baseType = _asm.GetType("ObroVik.VSTO.ADXAddinModule", true, true);
+				Type baseType = _asm.GetType("ObroVik.VSTO.OBDELIXAddinModule", true, true);
 				this.ProcessItems(currentProject, baseType, ref found);
 				if (found) {
 					shouldAddProjectItem = false;
@@ -381,10 +381,7 @@ namespace ObroVik.VSTO.Wizard {
 			try {
 				// The generator is a COM class looked up by ProgID. If it is not registered, the
 				// error path is taken and the item is vetoed.
-				Type templateGenerator = Type.GetTypeFromProgID("ADXVSTOUtils.TemplateGenerator");
-				if (templateGenerator == null)
-					throw new Exception("Class TemplateGenerator is not registered.");
-				extGenerator = Activator.CreateInstance(templateGenerator);
+				extGenerator = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTOUtils.TemplateGenerator");
 				// Falls back to the project name when no DefaultNamespace property is present.
 				string namespaceName = currentProject.Name;
 				for (int i = 1; i <= currentProject.Properties.Count; i++) {
@@ -440,7 +437,7 @@ namespace ObroVik.VSTO.Wizard {
 							// Dictionary.Add throws on a repeated key. Each placeholder must
 							// therefore be added at most once per run, or the general handler
 							// vetoes the item.
-							replacementsDictionary.Add("$rootnamespace$", namespaceName);
+							replacementsDictionary["$rootnamespace$"] = namespaceName;
 							replacementsDictionary.Add("$class$", className);
 							if (this.GetExtension(currentProject.FullName, ref appType, ref hostName, ref canonicalName, ref productGuid)) {
 								#region Outlook
@@ -553,7 +550,7 @@ namespace ObroVik.VSTO.Wizard {
 						case (int)ADXProjectTemplates.CSharpOutlookFoldersEvents:
 						case (int)ADXProjectTemplates.CSharpOutlookItemEvents:
 						case (int)ADXProjectTemplates.CSharpClickOnceModule: {
-							replacementsDictionary.Add("$rootnamespace$", namespaceName);
+							replacementsDictionary["$rootnamespace$"] = namespaceName;
 							replacementsDictionary.Add("$class$", className);
 							if (this.GetExtension(currentProject.FullName, ref appType, ref hostName, ref canonicalName, ref productGuid)) {
 								// Outlook options pages need the project's ComVisible property set
@@ -594,19 +591,19 @@ namespace ObroVik.VSTO.Wizard {
 				}
 				// The generator is released on every path: here on success and in each handler on
 				// failure.
-				Marshal.ReleaseComObject(extGenerator);
+				Globals.ReleaseComObject(extGenerator);
 			}
 			catch (ADXUnknownAppTypeException E_) {
 				shouldAddProjectItem = false;
 				MessageBox.Show(E_.Message, E_.Source, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				if (extGenerator != null)
-					Marshal.ReleaseComObject(extGenerator);
+					Globals.ReleaseComObject(extGenerator);
 			}
 			catch (Exception E) {
 				shouldAddProjectItem = false; 
 				ADXVSTO3Wizard.DoError(this, E);
 				if (extGenerator != null)
-					Marshal.ReleaseComObject(extGenerator);
+					Globals.ReleaseComObject(extGenerator);
 			}
 		}
 
@@ -616,10 +613,7 @@ namespace ObroVik.VSTO.Wizard {
 		private void RenderTemplateVB(int template, ref Dictionary<string, string> replacementsDictionary) {
 			object extGenerator = null;
 			try {
-				Type templateGenerator = Type.GetTypeFromProgID("ADXVSTOUtils.TemplateGenerator");
-				if (templateGenerator == null)
-					throw new Exception("Class TemplateGenerator is not registered.");
-				extGenerator = Activator.CreateInstance(templateGenerator);
+				extGenerator = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTOUtils.TemplateGenerator");
 				string namespaceName = currentProject.Name;
 				for (int i = 1; i <= currentProject.Properties.Count; i++) {
 					if (Globals.CompareADXStrings(currentProject.Properties.Item(i).Name, "DefaultNamespace")) {
@@ -764,7 +758,7 @@ namespace ObroVik.VSTO.Wizard {
 						case (int)ADXProjectTemplates.VBOutlookFoldersEvents:
 						case (int)ADXProjectTemplates.VBOutlookItemEvents:
 						case (int)ADXProjectTemplates.VBClickOnceModule: {
-							replacementsDictionary.Add("$rootnamespace$", namespaceName);
+							replacementsDictionary["$rootnamespace$"] = namespaceName;
 							replacementsDictionary.Add("$class$", className);
 							if (this.GetExtension(currentProject.FullName, ref appType, ref hostName, ref canonicalName, ref productGuid)) {
 								if (Globals.CompareADXStrings(appType, "outlook") && template == (int)ADXProjectTemplates.VBOptionsPage) {
@@ -801,19 +795,19 @@ namespace ObroVik.VSTO.Wizard {
 						}
 					}
 				}
-				Marshal.ReleaseComObject(extGenerator);
+				Globals.ReleaseComObject(extGenerator);
 			}
 			catch (ADXUnknownAppTypeException E_) {
 				shouldAddProjectItem = false;
 				MessageBox.Show(E_.Message, E_.Source, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				if (extGenerator != null)
-					Marshal.ReleaseComObject(extGenerator);
+					Globals.ReleaseComObject(extGenerator);
 			}
 			catch (Exception E) {
 				shouldAddProjectItem = false; 
 				ADXVSTO3Wizard.DoError(this, E);
 				if (extGenerator != null)
-					Marshal.ReleaseComObject(extGenerator);
+					Globals.ReleaseComObject(extGenerator);
 			}
 		}
 
