@@ -192,8 +192,8 @@ namespace ObroVik.OL
 				RegistryKey rkInstall = null;
 				bool isEmptyAssemblyKey = false;
 				Assembly _Assembly = null;
-				// The assembly is loaded from bytes into a separate domain so the file is not
-				// locked and the domain can be unloaded at the end.
+				// The assembly is loaded from bytes so the file is not locked (an assembly loaded
+				// in the temporary domain could not be handed back to this one).
 				AppDomain appDomainTemp = System.AppDomain.CreateDomain("TempAssembliesDomain1", null);
 				FileStream fs = null;
 				byte[] assemblyBytes; 
@@ -203,7 +203,7 @@ namespace ObroVik.OL
 					fs = System.IO.File.OpenRead(AssemblyFullName);
 					assemblyBytes = new byte[fs.Length];
 					fs.Read(assemblyBytes, 0, System.Convert.ToInt32(fs.Length));
-					_Assembly = appDomainTemp.Load(assemblyBytes);
+					_Assembly = Assembly.Load(assemblyBytes);
 					fs.Close();
 				}
 				try

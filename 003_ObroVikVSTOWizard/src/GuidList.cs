@@ -1,0 +1,14 @@
+using System;
+
+namespace ObroVik.VSTO.Wizard
+{
+	/// <summary>
+	/// The GUID of the Visual Studio package (ADXVSTOPackage). Its resource package, named in the
+	/// .vsdir files the installer writes, is this GUID with the last byte raised by one.
+	/// </summary>
+	public static class GuidList
+	{
+		public const string guidVSTOPackagePkgString = "3d98cc11-b777-48a8-b8bf-27ec178e7638";
+		public static readonly Guid guidVSTOPackagePkg = new Guid(guidVSTOPackagePkgString);
+	}
+}
