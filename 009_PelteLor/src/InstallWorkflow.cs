@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Globalization;
 using System.Resources;
 using System.Windows.Forms;
-using ADXVSTOUtils;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.Security.Permissions;
@@ -285,7 +284,7 @@ namespace PelteLor
 
 			try 
 			{
-				OBDELIXUninstaller.Wizard3Uninstall(Path.Combine(
+				OBDELIXUninstaller.VSTO3WizardUninstall(Path.Combine(
 					obdelixBinFolder, @"Package\VS2005\ObroVik.VSTO3Wizard.dll"));
 			}
 			catch {}
@@ -331,7 +330,7 @@ namespace PelteLor
 
 						if(tmpTemplatesCsPath != string.Empty)
 						{
-							if(Globals.CompareOBDELIXStrings(vsVersion, "9.0"))
+							if(Globals.CompareADXStrings(vsVersion, "9.0"))
 							{
 								using(OBDELIXRegistry key2 = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\VisualStudio\\9.0", false))			
 									if(key2.CurrentKey != null)
@@ -375,7 +374,7 @@ namespace PelteLor
 
 						if(tmpTemplatesVbPath != string.Empty)
 						{
-							if(Globals.CompareOBDELIXStrings(vsVersion, "9.0"))
+							if(Globals.CompareADXStrings(vsVersion, "9.0"))
 							{
 								using(OBDELIXRegistry key2 = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\VisualStudio\\9.0", false))			
 									if(key2.CurrentKey != null)
@@ -426,7 +425,7 @@ namespace PelteLor
 
 						if(installedVsDir != string.Empty)
 						{
-							if(Globals.CompareOBDELIXStrings(vsVersion, "9.0"))
+							if(Globals.CompareADXStrings(vsVersion, "9.0"))
 							{	
 								string vsolTemplatesPath = Path.Combine(installedVsDir, @"Extensibility Projects");
 								// Falls back to the SolutionTemplates folder when Extensibility
@@ -440,7 +439,8 @@ namespace PelteLor
 											File.Delete(Path.Combine(vsolTemplatesPath, "ADXVSTOAddin.vsz"));
 									}
 									catch {}
-									DeleteFile(Path.Combine(vsolTemplatesPath, "VSTO Add-in Projects.vsdir"));
+									DeleteVSDIR(Path.Combine(vsolTemplatesPath, "VSTO Add-in Projects.vsdir"), new string[]
+									{"ADXVSTOAddin.vsz"});
 								}
 							}
 						}
@@ -511,13 +511,12 @@ namespace PelteLor
 			object obdelix;
 			// Throws if the ProgID is not registered, which aborts the install before any file is
 			// written.
-			Type type = Type.GetTypeFromProgID("ADXVSTOUtils.WizardGenerator", true);
-			obdelix = Activator.CreateInstance(type);
+			obdelix = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTOUtils.WizardGenerator");
 
-			// Only a return value of 2 from IsRegistered counts as activated; any other value
-			// stops the install with an error.
+			// A return value of 2 from IsRegistered means the library is not activated; it stops
+			// the install with an error.
 			if(Convert.ToInt32(obdelix.GetType().InvokeMember("IsRegistered",
-				BindingFlags.InvokeMethod, null, obdelix, null)) != 2)
+				BindingFlags.InvokeMethod, null, obdelix, null)) == 2)
 			{
 				MessageBox.Show("ObroVik library is not activated!", "ObroVik for VSTO",
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -545,7 +544,7 @@ namespace PelteLor
 					string vsVersion = vsInstructions[i];
 					if(!CheckInstalledVSVersion(vsVersion, ref installedVsDir)) continue;
 					{
-						byte[] obdelixPackageGuid = GuidList.guidOBDELIXPackagePkg.ToByteArray();
+						byte[] obdelixPackageGuid = GuidList.guidVSTOPackagePkg.ToByteArray();
 						// The template package GUID is the toolkit package GUID with its last byte
 						// incremented by one; byte 15 wraps from 255 to 0 because byte arithmetic
 						// is unchecked here. For example a GUID ending in ...A7 becomes ...A8.
@@ -560,7 +559,7 @@ namespace PelteLor
 
 						if(tmpTemplatesCsPath != string.Empty)
 						{
-							if(Globals.CompareOBDELIXStrings(vsVersion, "9.0"))
+							if(Globals.CompareADXStrings(vsVersion, "9.0"))
 							{
 								string buildVersion = string.Empty;
 								using(OBDELIXRegistry keyBuild = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\VisualStudio\\9.0" +
@@ -697,7 +696,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "cs");
 								RenderFile(templateData, Path.Combine(tmpTemplatesCsPath, "CSharpADXVSTOItems.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 
 							args[0] = 2;
@@ -710,7 +709,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "cs");
 								RenderFile(templateData, Path.Combine(tmpTemplatesCsPath, @"ObroVikVSTOItems\ObroVikVSTOItems.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 
 							args[0] = 3;
@@ -723,7 +722,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "cs");
 								RenderFile(templateData, Path.Combine(tmpTemplatesCsPath, @"ObroVikVSTOItems\Modules\modules.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 
 							args[0] = 8;
@@ -736,13 +735,13 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "cs");
 								RenderFile(templateData, Path.Combine(tmpTemplatesCsPath, @"ObroVikVSTOItems\Outlook\outlook.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 						}
 
 						if(tmpTemplatesVbPath != string.Empty)
 						{
-							if(Globals.CompareOBDELIXStrings(vsVersion, "9.0"))
+							if(Globals.CompareADXStrings(vsVersion, "9.0"))
 							{
 								string buildVersion = string.Empty;
 								using(OBDELIXRegistry keyBuild = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\Microsoft\\VisualStudio\\9.0" +
@@ -869,7 +868,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "vb");
 								RenderFile(templateData, Path.Combine(tmpTemplatesVbPath, "vbprojectADXVSTOitems.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 
 							args[0] = 2;
@@ -882,7 +881,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "vb");
 								RenderFile(templateData, Path.Combine(tmpTemplatesVbPath, @"ObroVikVSTOItems\ObroVikVSTOItems.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 
 							args[0] = 3;
@@ -895,7 +894,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "vb");
 								RenderFile(templateData, Path.Combine(tmpTemplatesVbPath, @"ObroVikVSTOItems\Modules\modules.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 
 							args[0] = 8;
@@ -908,7 +907,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "vb");
 								RenderFile(templateData, Path.Combine(tmpTemplatesVbPath, @"ObroVikVSTOItems\Outlook\outlook.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 						}
 
@@ -957,7 +956,7 @@ namespace PelteLor
 
 							// The ADXVSTOOFRWiz.vsz wizard, item index 10, is written only for
 							// 9.0.
-							if(Globals.CompareOBDELIXStrings(vsVersion, "9.0"))
+							if(Globals.CompareADXStrings(vsVersion, "9.0"))
 							{
 								args[0] = 10;
 								args[1] = 0;
@@ -980,7 +979,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "pas");
 								RenderFile(templateData, Path.Combine(tmpChromeItemsTemplatesPath, "ADXVSTOItems.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 
 							args[0] = 2;
@@ -993,7 +992,7 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "pas");
 								RenderFile(templateData, Path.Combine(tmpChromeItemsTemplatesPath, @"ObroVikVSTOItems\ObroVikVSTOItems.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 
 							// do not install Module support for the Chrome projects!
@@ -1008,12 +1007,12 @@ namespace PelteLor
 								templateData = templateData.Replace("%SAFE_EXT%", "pas");
 								RenderFile(templateData, Path.Combine(tmpChromeItemsTemplatesPath, @"ObroVikVSTOItems\Outlook\outlook.vsdir"), new string[]
 								{"%RESOURCES%"}, new string[]
-								{Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B"))});
+								{Globals.ToUpperADXString(templatePackageGuid.ToString("B"))});
 							}
 						}
 
 						// VSOl wizards
-						if(Globals.CompareOBDELIXStrings(vsVersion, "9.0") &&
+						if(Globals.CompareADXStrings(vsVersion, "9.0") &&
 							(installedVsDir != string.Empty))
 						{		
 							string vsolTemplatesPath = Path.Combine(installedVsDir, @"Extensibility Projects");
@@ -1041,7 +1040,7 @@ namespace PelteLor
 								// rather than replacing it, which keeps other entries in that
 								// file.
 								EditVSDIR(vsdirData, Path.Combine(vsolTemplatesPath, "VSTO Add-in Projects.vsdir"), "%RESOURCES%",
-									Globals.ToUpperOBDELIXString(templatePackageGuid.ToString("B")), new string[]
+									Globals.ToUpperADXString(templatePackageGuid.ToString("B")), new string[]
 								{"ADXVSTOAddin.vsz"});
 							}	
 						}
@@ -1162,7 +1161,7 @@ namespace PelteLor
 					// The group is appended only when the list is non-empty and does not already
 					// contain it, which keeps the call idempotent across reinstalls. An empty or
 					// missing value is left alone, so no list is created from nothing.
-					if(!string.IsNullOrEmpty(groupIds) && Globals.IndexOfOBDELIXString(groupIds, "OBDELIXItems") == -1)
+					if(!string.IsNullOrEmpty(groupIds) && Globals.IndexOfADXString(groupIds, "OBDELIXItems") == -1)
 					{
 						groupIds += ",OBDELIXItems";
 						key.CurrentKey.SetValue("TemplateGroupIDs(VsTemplate)", groupIds);
@@ -1179,7 +1178,7 @@ namespace PelteLor
 				if(key.CurrentKey != null)
 				{
 					string groupIds = (string) key.CurrentKey.GetValue("TemplateGroupIDs(VsTemplate)", string.Empty);
-					if(!string.IsNullOrEmpty(groupIds) && Globals.IndexOfOBDELIXString(groupIds, "OBDELIXItems") >= 0)
+					if(!string.IsNullOrEmpty(groupIds) && Globals.IndexOfADXString(groupIds, "OBDELIXItems") >= 0)
 					{
 						// Only the ",OBDELIXItems" form with a leading comma is removed, matching
 						// how RegisterTemplateGroupId appends it. The presence test is

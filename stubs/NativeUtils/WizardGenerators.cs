@@ -25,4 +25,10 @@ namespace ObroVik.Stubs
     public class ToolbarControlsWizardGenerator : WizardGenerator
     {
     }
+
+    /// <summary>The wizard generator of the VSTO wizard's installer action (003) and setup program (009).</summary>
+    [ProgId("ADXVSTOUtils.WizardGenerator")]
+    public class VstoWizardGenerator : WizardGenerator
+    {
+    }
 }
