@@ -16,7 +16,8 @@ namespace ObroVik.Tests
     /// </summary>
     internal static class Host
     {
-        internal static readonly string Root = Path.Combine(Path.GetTempPath(), "obrovik-tests-" + Guid.NewGuid().ToString("N"));
+        internal static readonly string Root = AppDomain.CurrentDomain.GetData("ObroVik.Tests.Root") as string
+            ?? Path.Combine(Path.GetTempPath(), "obrovik-tests-" + Guid.NewGuid().ToString("N"));
 
         static Host()
         {
@@ -35,9 +36,10 @@ namespace ObroVik.Tests
 
         /// <summary>
         /// Runs the action on an STA thread; every dialog that opens meanwhile is recorded and
-        /// answered by pressing the button with the given caption (the first button otherwise).
+        /// answered by pressing the button with the given caption (the first button otherwise),
+        /// unless the user given answers it (returns true).
         /// </summary>
-        internal static T Run<T>(Func<T> action, string answer, System.Collections.Generic.List<string> dialogs = null)
+        internal static T Run<T>(Func<T> action, string answer, System.Collections.Generic.List<string> dialogs = null, Func<Form, bool> user = null)
         {
             T result = default(T);
             Exception error = null;
@@ -60,6 +62,7 @@ namespace ObroVik.Tests
                 {
                     form.Invoke(new Action(() =>
                     {
+                        if (user != null && user(form)) return;
                         if (dialogs != null) dialogs.Add(form.Text + ": " + string.Join(" | ", All(form).OfType<TextBoxBase>().Select(t => t.Text)));
                         Button button = All(form).OfType<Button>().Where(b => b.Visible)
                             .OrderBy(b => b.Text.Replace("&", "") == answer ? 0 : 1).First();

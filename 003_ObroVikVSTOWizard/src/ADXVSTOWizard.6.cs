@@ -130,11 +130,11 @@ namespace ObroVik.VSTO.Wizard {
     			Result += "  <Compile Include=\"ThisAddIn.Designer.cs\">^";
     			Result += "     <DependentUpon>ThisAddIn.Designer.xml</DependentUpon>^";
     			Result += "  </Compile>^";
-    			Result += "  <Compile Include=\"ADXModule.cs\">^";
+    			Result += "  <Compile Include=\"OBDELIXModule.cs\">^";
     			// The element is spelled Subtype here, not SubType as on other items; it is
     			// emitted as written.
     			Result += "    <Subtype>Component</Subtype>^";
-    			Result += "    <DesignableClassName>%SAFE_NAMESPACE%.ADXModule</DesignableClassName>^";
+    			Result += "    <DesignableClassName>%SAFE_NAMESPACE%.OBDELIXModule</DesignableClassName>^";
     			Result += "  </Compile>^";
     			// The trailing backslash is escaped twice: the C# literal yields Properties\
     			// followed by a quote.
@@ -282,9 +282,9 @@ namespace ObroVik.VSTO.Wizard {
     			Result += "      <Compile Include=\"ThisAddIn.Designer.cs\">^";
     			Result += "        <DependentUpon>ThisAddIn.Designer.xml</DependentUpon>^";
     			Result += "      </Compile>^";
-    			Result += "      <Compile Include=\"ADXModule.cs\">^";
+    			Result += "      <Compile Include=\"OBDELIXModule.cs\">^";
     			Result += "        <Subtype>Component</Subtype>^";
-    			Result += "        <DesignableClassName>%SAFE_NAMESPACE%.ADXModule</DesignableClassName>^";
+    			Result += "        <DesignableClassName>%SAFE_NAMESPACE%.OBDELIXModule</DesignableClassName>^";
     			Result += "      </Compile>^";
     			// Ribbon files are added only in this layout; in the 2003 layout ribbonSupport is
     			// ignored. MyRibbon.Designer.cs is nested under MyRibbon.cs, so both files must be

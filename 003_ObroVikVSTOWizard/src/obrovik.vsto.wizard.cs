@@ -174,11 +174,11 @@ namespace ObroVik.VSTO.Wizard {
         projectFile += "  <Compile Include=\"ThisAddIn.Designer.vb\">^";
         projectFile += "     <DependentUpon>ThisAddIn.Designer.xml</DependentUpon>^";
         projectFile += "  </Compile>^";
-        // ADXModule.vb is listed in both layouts regardless of ribbonSupport. DesignableClassName
+        // OBDELIXModule.vb is listed in both layouts regardless of ribbonSupport. DesignableClassName
         // must match the namespace and class name that the generated file declares.
-        projectFile += "  <Compile Include=\"ADXModule.vb\">^";
+        projectFile += "  <Compile Include=\"OBDELIXModule.vb\">^";
         projectFile += "    <Subtype>Component</Subtype>^";
-        projectFile += "    <DesignableClassName>%SAFE_NAMESPACE%.ADXModule</DesignableClassName>^";
+        projectFile += "    <DesignableClassName>%SAFE_NAMESPACE%.OBDELIXModule</DesignableClassName>^";
         projectFile += "  </Compile>^";
         // The three backslashes produce My Project\ followed by the closing quote. One backslash
         // goes into the path and one escapes the quote.
@@ -366,9 +366,9 @@ namespace ObroVik.VSTO.Wizard {
         projectFile += "      <Compile Include=\"ThisAddIn.Designer.vb\">^";
         projectFile += "        <DependentUpon>ThisAddIn.Designer.xml</DependentUpon>^";
         projectFile += "      </Compile>^";
-        projectFile += "      <Compile Include=\"ADXModule.vb\">^";
+        projectFile += "      <Compile Include=\"OBDELIXModule.vb\">^";
         projectFile += "        <Subtype>Component</Subtype>^";
-        projectFile += "        <DesignableClassName>%SAFE_NAMESPACE%.ADXModule</DesignableClassName>^";
+        projectFile += "        <DesignableClassName>%SAFE_NAMESPACE%.OBDELIXModule</DesignableClassName>^";
         projectFile += "      </Compile>^";
         // The ribbon items are added only when they are requested, and only in this layout. Both
         // files must then exist in the project, because MyRibbon.Designer.vb is nested under

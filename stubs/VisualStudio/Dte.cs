@@ -7,13 +7,13 @@ using System.Linq;
 namespace ObroVik.Stubs.VisualStudio
 {
     /// <summary>The running Visual Studio, holding one solution.</summary>
-    public class Dte : ComPart
+    public partial class Dte : ComPart
     {
-        public Dte(params Project[] projects) : base(typeof(EnvDTE._DTE))
+        public Dte(params Project[] projects) : base(typeof(EnvDTE._DTE), typeof(EnvDTE.DTE))
         {
             Solution = new Solution(projects);
             SelectedItems = new Collection<SelectedItem>(typeof(EnvDTE.SelectedItems), s => s.Name);
-            MainWindow = new Window("Microsoft Visual Studio");
+            MainWindow = new Window("Microsoft Visual Studio") { Form = new System.Windows.Forms.Form() };
         }
 
         public Solution Solution { get; private set; }
@@ -26,7 +26,7 @@ namespace ObroVik.Stubs.VisualStudio
         public bool SuppressUI { get; set; }
     }
 
-    public class Solution : ComPart
+    public partial class Solution : ComPart
     {
         public Solution(Project[] projects) : base(typeof(EnvDTE.Solution))
         {
@@ -82,7 +82,7 @@ namespace ObroVik.Stubs.VisualStudio
     }
 
     /// <summary>A window; activating it is told on the console.</summary>
-    public class Window : ComPart
+    public partial class Window : ComPart
     {
         public Window(string caption) : base(typeof(EnvDTE.Window))
         {
@@ -93,7 +93,7 @@ namespace ObroVik.Stubs.VisualStudio
 
         public IntPtr HWnd
         {
-            get { return IntPtr.Zero; }
+            get { return Form != null ? Form.Handle : IntPtr.Zero; }
         }
 
         public void Activate()

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 
 namespace ObroVik.Stubs.VisualStudio
 {
-    public class Project : ComPart
+    public partial class Project : ComPart
     {
         private static readonly Dictionary<string, string> kinds = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
@@ -39,6 +39,7 @@ namespace ObroVik.Stubs.VisualStudio
             }
             Properties = new Collection<Property>(typeof(EnvDTE.Properties), p => p.Name);
             Properties.Items.Add(new Property("DefaultNamespace", (string)Xml.Root.Descendants(Ns + "RootNamespace").FirstOrDefault() ?? Name));
+            AddBuildProperties();
             Object = new VsProject(this);
         }
 
@@ -96,7 +97,7 @@ namespace ObroVik.Stubs.VisualStudio
         }
     }
 
-    public class ProjectItems : Collection<ProjectItem>
+    public partial class ProjectItems : Collection<ProjectItem>
     {
         private readonly Project project;
 
@@ -130,7 +131,7 @@ namespace ObroVik.Stubs.VisualStudio
     }
 
     /// <summary>A file of the project.</summary>
-    public class ProjectItem : ComPart
+    public partial class ProjectItem : ComPart
     {
         private readonly string file;
 
@@ -224,7 +225,7 @@ namespace ObroVik.Stubs.VisualStudio
         }
     }
 
-    public class Reference
+    public partial class Reference
     {
         private readonly Project project;
         private readonly XElement item;
