@@ -1,7 +1,8 @@
 // The stand-in Visual Studio's program: runs a wizard as VS does from a .vsz file. It opens the
 // project in the folder (for "Add New Item", with the project selected in Solution Explorer), makes
 // the wizard by its ProgID, calls IDTWizard.Execute with the context VS passes and the .vsz Param=
-// values as custom parameters, then prints the result and what changed in the folder.
+// values as custom parameters, then prints the result and what changed in the folder. A template
+// wizard (.vstemplate) it runs as in ForTemplateWizard.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,21 +11,24 @@ using Microsoft.VisualBasic;
 
 namespace ObroVik.Stubs.VisualStudio
 {
-    public static class Program
+    public static partial class Program
     {
         private const string Usage =
             "usage: ObroVik.Stubs.VisualStudio.exe additem <project folder> <new item name> <wizard ProgID> [param ...]\n" +
-            "       ObroVik.Stubs.VisualStudio.exe newproject <folder> <project name> <wizard ProgID> [param ...]";
+            "       ObroVik.Stubs.VisualStudio.exe newproject <folder> <project name> <wizard ProgID> [param ...]\n" +
+            "       ObroVik.Stubs.VisualStudio.exe addtemplate <project folder> <new item name> <.vstemplate file>";
 
         [STAThread]
         public static int Main(params string[] args)
         {
-            if (args.Length < 4 || (args[0] != "additem" && args[0] != "newproject"))
+            if (args.Length < 4 || (args[0] != "additem" && args[0] != "newproject" && args[0] != "addtemplate"))
             {
                 Console.Error.WriteLine(Usage);
                 return 2;
             }
             string folder = Path.GetFullPath(args[1]) + Path.DirectorySeparatorChar;
+            if (args[0] == "addtemplate")
+                return AddTemplateItem(folder, args[2], args[3]);
             string installDir = AppDomain.CurrentDomain.BaseDirectory;
             Dte dte;
             object[] context;
