@@ -64,16 +64,16 @@ namespace ObroVik.VSTO.Wizard
                             try
                             {
                                 superType = current.BaseType.FullName;
-                                if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXOutlookAddin")) { app = ADXOfficeHostApp.ohaOutlook; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXOutlookModule")) { app = ADXOfficeHostApp.ohaOutlook; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXExcelAddin")) { app = ADXOfficeHostApp.ohaExcel; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXExcelModule")) { app = ADXOfficeHostApp.ohaExcel; noSecurity = true; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXWordAddin")) { app = ADXOfficeHostApp.ohaWord; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXWordModule")) { app = ADXOfficeHostApp.ohaWord; noSecurity = true; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXPowerPointAddin")) { app = ADXOfficeHostApp.ohaPowerPoint; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXVisioAddin")) { app = ADXOfficeHostApp.ohaVisio; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXInfoPathAddin")) { app = ADXOfficeHostApp.ohaInfoPath; }
-                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXMSProjectAddin")) { app = ADXOfficeHostApp.ohaProject; }
+                                if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXOutlookAddin")) { app = ADXOfficeHostApp.ohaOutlook; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXOutlookModule")) { app = ADXOfficeHostApp.ohaOutlook; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXExcelAddin")) { app = ADXOfficeHostApp.ohaExcel; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXExcelModule")) { app = ADXOfficeHostApp.ohaExcel; noSecurity = true; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXWordAddin")) { app = ADXOfficeHostApp.ohaWord; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXWordModule")) { app = ADXOfficeHostApp.ohaWord; noSecurity = true; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXPowerPointAddin")) { app = ADXOfficeHostApp.ohaPowerPoint; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXVisioAddin")) { app = ADXOfficeHostApp.ohaVisio; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXInfoPathAddin")) { app = ADXOfficeHostApp.ohaInfoPath; }
+                                else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXMSProjectAddin")) { app = ADXOfficeHostApp.ohaProject; }
 
                                 // Only the first public class whose base type is recognised gets
                                 // handled. The break after this block ends the type loop.
@@ -307,16 +307,16 @@ namespace ObroVik.VSTO.Wizard
                             // Host codes are Excel 0x0001, Word 0x0002, Outlook 0x0004, PowerPoint
                             // 0x0008, Project 0x0020, Visio 0x0100 and InfoPath 0x0400. Each match
                             // assigns a single code rather than OR-ing codes together.
-                            if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXOutlookAddin")) apps = 0x0004;
-                            if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXOutlookModule")) apps = 0x0004;
-                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXExcelAddin")) apps = 0x0001;
-                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXExcelModule")) apps = 0x0001;
-                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXWordAddin")) apps = 0x0002;
-                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXWordModule")) apps = 0x0002;
-                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXPowerPointAddin")) apps = 0x0008;
-                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXVisioAddin")) apps = 0x0100;
-                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXInfoPathAddin")) apps = 0x0400;
-                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.ADXMSProjectAddin")) apps = 0x0020;
+                            if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXOutlookAddin")) apps = 0x0004;
+                            if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXOutlookModule")) apps = 0x0004;
+                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXExcelAddin")) apps = 0x0001;
+                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXExcelModule")) apps = 0x0001;
+                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXWordAddin")) apps = 0x0002;
+                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXWordModule")) apps = 0x0002;
+                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXPowerPointAddin")) apps = 0x0008;
+                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXVisioAddin")) apps = 0x0100;
+                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXInfoPathAddin")) apps = 0x0400;
+                            else if (NativeMethods.CompareADXStrings(superType, "ObroVik.VSTO.OBDELIXMSProjectAddin")) apps = 0x0020;
                             // The scan stops as soon as apps is non-zero. If the caller passes a
                             // non-zero value in, the scan stops after the first class that has a
                             // base type.

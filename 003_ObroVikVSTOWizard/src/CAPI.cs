@@ -15,6 +15,13 @@ namespace ObroVik.VSTO.Wizard
         internal const string CRYPT32 = "crypt32.dll";
         internal const string KERNEL32 = "kernel32.dll";
 
+        internal const uint PROV_RSA_FULL = 1;
+        internal const uint CRYPT_NEWKEYSET = 0x00000008;
+        internal const uint CRYPT_DELETEKEYSET = 0x00000010;
+        internal const uint CRYPT_MACHINE_KEYSET = 0x00000020;
+        internal const uint LPTR = 0x0040;
+        internal const string szOID_ENHANCED_KEY_USAGE = "2.5.29.37";
+
         [StructLayout(LayoutKind.Sequential)]
         internal struct CRYPTOAPI_BLOB
         {

@@ -769,7 +769,7 @@ namespace ObroVik.VSTO.Wizard {
             this.Controls.Add(this.panel4);
             this.Font = new System.Drawing.Font("Tahoma", 8.150944F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-            this.Icon = ((System.Drawing.Icon)(formResources.GetObject("$this.Icon")));
+            this.Icon = new System.Drawing.Icon(formResources.GetStream("$this.Icon"));
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "DeployForm";

@@ -42,5 +42,26 @@ namespace ObroVik.VSTO.Wizard
                 message = "Error occured in the code of ObroVik 2009 for VSTO Package library. See 'Details' section to get more detailed information about the error.";
             ADXExceptionManager.ShowDialog(string.Format("{0} error: the wizard has fired an exception. ", sender.GetType().FullName), message, e, MessageBoxButtons.OK, MessageBoxIcon.Error, ADXExceptionManager.UserErrorDefaultButton.Default);
         }
+
+        /// <summary>
+        /// The HKCU key under which Office loads the VSTO add-ins of the host (the host's key of
+        /// add-ins for an empty progId).
+        /// </summary>
+        public static string GetVSTORegKey(ADXOfficeHostApp app, string progId)
+        {
+            string host;
+            switch (app)
+            {
+                case ADXOfficeHostApp.ohaExcel: host = @"Office\Excel"; break;
+                case ADXOfficeHostApp.ohaWord: host = @"Office\Word"; break;
+                case ADXOfficeHostApp.ohaOutlook: host = @"Office\Outlook"; break;
+                case ADXOfficeHostApp.ohaPowerPoint: host = @"Office\PowerPoint"; break;
+                case ADXOfficeHostApp.ohaProject: host = @"Office\MS Project"; break;
+                case ADXOfficeHostApp.ohaInfoPath: host = @"Office\InfoPath"; break;
+                case ADXOfficeHostApp.ohaVisio: host = "Visio"; break;
+                default: throw new ArgumentException("No VSTO add-ins for " + app + ".");
+            }
+            return @"Software\Microsoft\" + host + @"\Addins\" + progId;
+        }
     }
 }

@@ -66,7 +66,7 @@ namespace ObroVik.VSTO.Wizard
 				{
 					try
 					{
-						reg.CurrentKey.DeleteSubKeyTree("ObroVik 2007 for VSTO");
+						reg.CurrentKey.DeleteSubKeyTree("ObroVik 2009 for VSTO");
 					}
 					catch
 					{
@@ -85,7 +85,7 @@ namespace ObroVik.VSTO.Wizard
 				{
 					try
 					{
-						reg.CurrentKey.DeleteSubKeyTree("ObroVik 2007 for VSTO");
+						reg.CurrentKey.DeleteSubKeyTree("ObroVik 2009 for VSTO");
 					}
 					catch
 					{
@@ -208,10 +208,9 @@ namespace ObroVik.VSTO.Wizard
 			string strInstallFolder = Context.Parameters["Installation"];
 			string strBinFolder = Path.Combine(strInstallFolder, "Bin");
 			object wizardInstaller = null;
-			// The second argument makes GetTypeFromProgID throw when the ProgID is not registered,
-			// so a missing utility component fails the install here instead of yielding null.
-			Type setup_type = Type.GetTypeFromProgID("ADXVSTOUtils.WizardGenerator", true);
-			wizardInstaller = Activator.CreateInstance(setup_type);
+			// CreateObject throws when the ProgID is not registered, so a missing utility
+			// component fails the install here instead of yielding null.
+			wizardInstaller = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTOUtils.WizardGenerator");
 			// A result of 2 from IsRegistered means the library is not activated. Throwing here
 			// stops AfterInstall before any file or registry change, and the installer framework
 			// then rolls the install back.
@@ -220,9 +219,7 @@ namespace ObroVik.VSTO.Wizard
 				MessageBox.Show("ObroVik library is not activated!", "ObroVik .NET for VSTO", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				throw new System.Exception("ObroVik library is not activated!");
 			}
-			// Only creates the product marker key. The uninstall and rollback handlers delete a
-			// subkey with a different name under the same parent, so this key is left in place on
-			// removal.
+			// Only creates the product marker key; the uninstall and rollback handlers delete it.
 			using (OBDELIXRegistry reg = OBDELIXRegistry.LocalMachine.CreateKey("SOFTWARE\\ObroVik\\InstalledProducts\\ObroVik 2009 for VSTO\\"))
 			{
 			}

@@ -25,4 +25,10 @@ namespace ObroVik.Stubs
     public class ToolbarControlsWizardGenerator : WizardGenerator
     {
     }
+
+    /// <summary>The wizard generator of the VSTO wizards' installer action (003).</summary>
+    [ProgId("ADXVSTOUtils.WizardGenerator")]
+    public class VSTOWizardGenerator : WizardGenerator
+    {
+    }
 }
