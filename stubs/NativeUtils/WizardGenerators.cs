@@ -26,9 +26,9 @@ namespace ObroVik.Stubs
     {
     }
 
-    /// <summary>The wizard generator of the VSTO wizard's installer action (003) and setup program (009).</summary>
+    /// <summary>The wizard generator of the VSTO wizards' installer action (003) and setup program (009).</summary>
     [ProgId("ADXVSTOUtils.WizardGenerator")]
-    public class VstoWizardGenerator : WizardGenerator
+    public class VSTOWizardGenerator : WizardGenerator
     {
     }
 }
