@@ -215,10 +215,11 @@ namespace ObroVik.Stubs.VisualStudio
             return item == null ? null : new Reference(project, item);
         }
 
-        /// <summary>Records a reference to the assembly file; as in VS for a strong-named file, it is held to the file's version.</summary>
+        /// <summary>Records a reference to the assembly file; as in VS for a strong-named file, it is held to the file's version.
+        /// One the project has already is returned as it is.</summary>
         public Reference Add(string path)
         {
-            return new Reference(project, project.Enter(new XElement(project.Ns + "Reference",
+            return Find(Path.GetFileNameWithoutExtension(path)) ?? new Reference(project, project.Enter(new XElement(project.Ns + "Reference",
                 new XAttribute("Include", Path.GetFileNameWithoutExtension(path)),
                 new XElement(project.Ns + "HintPath", path),
                 new XElement(project.Ns + "SpecificVersion", "True"))));

@@ -51,6 +51,71 @@ namespace ObroVik.Tests.Wizard
                 Assert.False(File.Exists(Path.Combine(folder, "MyAddin", "MyAddin.pfx")));
             }
         }
+
+        [Fact]
+        public void Add_item_adds_each_kind_to_an_addin_project_with_the_product_reference()
+        {
+            foreach (string language in new[] { "cs", "vb" })
+            {
+                string folder = AddinProject(language, false);
+                string[] kinds = { "ADXMODULEWIZ", "OUTLOOKOPTIONSPAGEWIZ", "OUTLOOKITEMSEVENTSWIZ", "OUTLOOKFOLDERSEVENTSWIZ", "OUTLOOKITEMEVENTSWIZ", "ADXCLICKONCEMODULEWIZ" };
+                foreach (string kind in kinds)
+                    Assert.Equal(0, Product.Run(new List<string>(), new string[0], "additem", folder, kind + "1." + language, ProgId, "WIZARD_NAME = " + kind, "PROJECT_TYPE = ADDIN"));
+
+                XElement project = XElement.Load(Path.Combine(folder, "Addin." + language + "proj"));
+                foreach (string kind in kinds)
+                {
+                    Assert.Contains(project.Descendants().Where(e => e.Name.LocalName == "Compile"), c => (string)c.Attribute("Include") == kind + "1." + language);
+                    Assert.Contains("class " + kind.ToLowerInvariant() + "1", File.ReadAllText(Path.Combine(folder, kind + "1." + language)).ToLowerInvariant());
+                }
+                XElement reference = project.Descendants().Single(e => e.Name.LocalName == "Reference" && (string)e.Attribute("Include") == "ObroVik.VSTO");
+                Assert.Equal(new[] { "False", "False" }, reference.Elements().Where(e => e.Name.LocalName == "Private" || e.Name.LocalName == "SpecificVersion").Select(e => e.Value));
+                string host = File.ReadAllText(Path.Combine(folder, "ThisAddIn." + language));
+                Assert.Single(host.Split(new[] { "ADXMODULEWIZ1.Initialize(" }, StringSplitOptions.None).Skip(1));
+                Assert.Single(host.Split(new[] { "ADXMODULEWIZ1.Finalize(" }, StringSplitOptions.None).Skip(1));
+                Assert.Contains("ADXMODULEWIZ1.CurrentInstance", File.ReadAllText(Path.Combine(folder, "ADXMODULEWIZ1." + language)));
+            }
+        }
+
+        [Fact]
+        public void Add_item_refuses_a_second_module_a_project_not_for_an_addin_and_a_name_not_of_letters_and_digits()
+        {
+            string withModule = AddinProject("cs", true), plain = Host.NewDir("Library"), named = AddinProject("cs", false);
+            File.WriteAllText(Path.Combine(plain, "Library.csproj"), "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n  <PropertyGroup>\n    <RootNamespace>Library</RootNamespace>\n  </PropertyGroup>\n</Project>\n");
+            foreach (string[] refused in new[] { new[] { withModule, "Module2.cs", "ObroVik 2009 for VSTO" }, new[] { plain, "Module2.cs", "ObroVik for VSTO" }, new[] { named, "My Module.cs", "ObroVik 2009 for VSTO" } })
+            {
+                string before = string.Join("|", Directory.GetFiles(refused[0]).Select(File.ReadAllText));
+                List<string> dialogs = new List<string>();
+
+                Assert.Equal(1, Product.Run(dialogs, new string[0], "additem", refused[0], refused[1], ProgId, "WIZARD_NAME = ADXMODULEWIZ", "PROJECT_TYPE = ADDIN"));
+
+                Assert.Equal(refused[2] + ": ", Assert.Single(dialogs));
+                Assert.Equal(before, string.Join("|", Directory.GetFiles(refused[0]).Select(File.ReadAllText)));
+            }
+        }
+
+        /// <summary>A VSTO 3 add-in project for Outlook 2007 (namespace Contoso.Mail), with or without a module.</summary>
+        private static string AddinProject(string language, bool withModule)
+        {
+            string folder = Host.NewDir("Addin");
+            bool vb = language == "vb";
+            File.WriteAllText(Path.Combine(folder, "ThisAddIn." + language), vb
+                ? "Public Class ThisAddIn\n\n    Private Sub ThisAddIn_Startup(ByVal sender As Object, ByVal e As System.EventArgs) Handles Me.Startup\n    End Sub\n\n    Private Sub ThisAddIn_Shutdown(ByVal sender As Object, ByVal e As System.EventArgs) Handles Me.Shutdown\n    End Sub\n\nEnd Class\n"
+                : "namespace Contoso.Mail\n{\n    public partial class ThisAddIn\n    {\n        private void ThisAddIn_Startup(object sender, System.EventArgs e)\n        {\n        }\n\n        private void ThisAddIn_Shutdown(object sender, System.EventArgs e)\n        {\n        }\n    }\n}\n");
+            if (withModule)
+                File.WriteAllText(Path.Combine(folder, "AddinModule.cs"), "namespace Contoso.Mail\n{\n    public class AddinModule : ObroVik.VSTO.OBDELIXOutlookAddin\n    {\n    }\n}\n");
+            File.WriteAllText(Path.Combine(folder, "Addin." + language + "proj"),
+                "<Project ToolsVersion=\"3.5\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
+                "  <PropertyGroup>\n    <RootNamespace>Contoso.Mail</RootNamespace>\n  </PropertyGroup>\n" +
+                "  <ItemGroup>\n    <Compile Include=\"ThisAddIn." + language + "\" />\n" + (withModule ? "    <Compile Include=\"AddinModule.cs\" />\n" : "") + "  </ItemGroup>\n" +
+                "  <Import Project=\"$(MSBuildExtensionsPath)\\Microsoft\\VisualStudio\\v9.0\\OfficeTools\\Microsoft.VisualStudio.Tools.Office.Office2007.targets\" />\n" +
+                "  <ProjectExtensions>\n    <VisualStudio>\n      <FlavorProperties GUID=\"{BAA0C2D2-18E2-41B9-852F-F413020CAA33}\">\n" +
+                "        <ProjectProperties HostName=\"Outlook\" HostPackage=\"{D2B20FF5-A6E5-47E1-90E8-463C6860CB05}\" OfficeVersion=\"12.0\" ApplicationType=\"Outlook\" />\n" +
+                "        <Host Name=\"Outlook\">\n          <HostItem Name=\"ThisAddIn\" Code=\"ThisAddIn." + language + "\" CanonicalName=\"AddIn\" />\n" +
+                "          <VSTO_CompatibleProducts>\n            <Product Code=\"{XX12XXXX-XXXX-XXXX-X000-X000000FF1CE}\" />\n          </VSTO_CompatibleProducts>\n        </Host>\n" +
+                "      </FlavorProperties>\n    </VisualStudio>\n  </ProjectExtensions>\n</Project>\n");
+            return folder;
+        }
     }
 
     /// <summary>
