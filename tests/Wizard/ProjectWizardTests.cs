@@ -45,6 +45,7 @@ namespace ObroVik.Tests.Wizard
                 string module = File.ReadAllText(Path.Combine(folder, "MyAddin", vb ? "OBDELIXModule.vb" : "OBDELIXModule.cs"));
                 Assert.Contains(vb ? "Inherits OBDELIXExcelAddin" : "public class OBDELIXModule : OBDELIXOutlookAddin", module);
                 Assert.Single(module.ToLowerInvariant().Split(new[] { "class thisaddin" }, StringSplitOptions.None).Skip(1));
+                Assert.DoesNotContain("'", module);
                 Assert.Contains("\"MyAddin\\MyAddin" + (vb ? ".vbproj" : ".csproj") + "\"", File.ReadAllText(Path.Combine(folder, "MyAddin.sln")));
                 // Office 2007 signs its manifests with a certificate that CryptoAPI makes: its message ends that step
                 Assert.Equal(answers[2] == "2007" ? 1 : 0, dialogs.Count);
@@ -73,7 +74,8 @@ namespace ObroVik.Tests.Wizard
                 string host = File.ReadAllText(Path.Combine(folder, "ThisAddIn." + language));
                 Assert.Single(host.Split(new[] { "ADXMODULEWIZ1.Initialize(" }, StringSplitOptions.None).Skip(1));
                 Assert.Single(host.Split(new[] { "ADXMODULEWIZ1.Finalize(" }, StringSplitOptions.None).Skip(1));
-                Assert.Contains("ADXMODULEWIZ1.CurrentInstance", File.ReadAllText(Path.Combine(folder, "ADXMODULEWIZ1." + language)));
+                string module = File.ReadAllText(Path.Combine(folder, "ADXMODULEWIZ1." + language));
+                Assert.Single(module.Split(new[] { "ADXMODULEWIZ1.CurrentInstance" }, StringSplitOptions.None).Skip(1));
             }
         }
 
