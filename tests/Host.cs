@@ -52,11 +52,12 @@ namespace ObroVik.Tests
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
+            var answered = new System.Collections.Generic.HashSet<Form>();
             while (!done)
             {
                 Thread.Sleep(100);
                 Form form = null;
-                try { form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible); } catch { }
+                try { form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !answered.Contains(f)); } catch { }
                 if (form == null) continue;
                 try
                 {
@@ -67,6 +68,7 @@ namespace ObroVik.Tests
                         Button button = All(form).OfType<Button>().Where(b => b.Visible)
                             .OrderBy(b => b.Text.Replace("&", "") == answer ? 0 : 1).First();
                         button.PerformClick();
+                        answered.Add(form);
                         if (form.Visible && form.Modal == false) form.Close();
                     }));
                 }
