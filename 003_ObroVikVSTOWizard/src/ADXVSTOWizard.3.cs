@@ -258,7 +258,7 @@ namespace ObroVik.VSTO.Wizard {
                   ref appStrGuid, ref productGuid, ref guidVersion)) {
                   if (NativeMethods.CompareADXStrings(fileExtension, "outlook")) {
                     if (NativeMethods.IndexOfADXString(appStrGuid, "application") != -1) {
-                      template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXOutlookModule");
+                      template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXOutlookModule");
                     }
                     else {
                       // "[ComVisible(true)]" goes directly before the first "public class". If
@@ -277,7 +277,7 @@ namespace ObroVik.VSTO.Wizard {
                       int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
                       if (endPos >= 0 && i == lastBrace)
                         template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
-                      template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXOutlookAddin");
+                      template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXOutlookAddin");
                     }
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Outlook = Microsoft.Office.Interop.Outlook");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "Outlook._Application");
@@ -292,7 +292,7 @@ namespace ObroVik.VSTO.Wizard {
                     int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
                     if (endPos >= 0 && i == lastBrace)
                       template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXExcelAddin");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXExcelAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Excel = Microsoft.Office.Interop.Excel");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "Excel._Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "ExcelApp");
@@ -306,7 +306,7 @@ namespace ObroVik.VSTO.Wizard {
                     int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
                     if (endPos >= 0 && i == lastBrace)
                       template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXWordAddin");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXWordAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Word = Microsoft.Office.Interop.Word");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "Word._Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "WordApp");
@@ -332,7 +332,7 @@ namespace ObroVik.VSTO.Wizard {
                           template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       }
                     }
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXWordModule");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXWordModule");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Word = Microsoft.Office.Interop.Word");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "Word._Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "WordApp");
@@ -355,7 +355,7 @@ namespace ObroVik.VSTO.Wizard {
                           template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       }
                     }
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXWordModule");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXWordModule");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Word = Microsoft.Office.Interop.Word");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "Word._Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "WordApp");
@@ -378,7 +378,7 @@ namespace ObroVik.VSTO.Wizard {
                           template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       }
                     }
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXExcelModule");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXExcelModule");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Excel = Microsoft.Office.Interop.Excel");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "Excel._Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "ExcelApp");
@@ -401,7 +401,7 @@ namespace ObroVik.VSTO.Wizard {
                           template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
                       }
                     }
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXExcelModule");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXExcelModule");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Excel = Microsoft.Office.Interop.Excel");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "Excel._Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "ExcelApp");
@@ -415,25 +415,25 @@ namespace ObroVik.VSTO.Wizard {
                     int endPos = NativeMethods.LastIndexOfADXString(template_strings[i], "}");
                     if (endPos >= 0 && i == lastBrace)
                       template_strings[i] = template_strings[i].Insert(endPos, ribbonSupportCode);
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXPowerPointAddin");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXPowerPointAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "PowerPoint = Microsoft.Office.Interop.PowerPoint");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "PowerPoint._Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "PowerPointApp");
                   }
                   else if (NativeMethods.CompareADXStrings(fileExtension, "Visio")) {
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXVisioAddin");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXVisioAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "Visio = Microsoft.Office.Interop.Visio");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "Visio.Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "VisioApp");
                   }
                   else if (NativeMethods.CompareADXStrings(fileExtension, "InfoPath")) {
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXInfoPathAddin");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXInfoPathAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "InfoPath = Microsoft.Office.Interop.InfoPath");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "InfoPath._Application3");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "InfoPathApp");
                   }
                   else if (NativeMethods.CompareADXStrings(fileExtension, "MSProject")) {
-                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "ADXMSProjectAddin");
+                    template_strings[i] = template_strings[i].Replace("%SAFE_BASECLASS%", "OBDELIXMSProjectAddin");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PIA%", "MSProject = Microsoft.Office.Interop.MSProject");
                     template_strings[i] = template_strings[i].Replace("%SAFE_APPCLASS%", "MSProject.Application");
                     template_strings[i] = template_strings[i].Replace("%SAFE_PROPERTY%", "ProjectApp");

@@ -1674,7 +1674,7 @@ namespace ObroVik.VSTO.Wizard
                                         case TargetApplications.ohaProject:
                                             // The Project base class name here differs from the
                                             // one used for C# and VB.
-                                            itemString = itemString.Replace("%SAFE_BASE_CLASS%", "ADXMSProjectAddin");
+                                            itemString = itemString.Replace("%SAFE_BASE_CLASS%", "OBDELIXMSProjectAddin");
                                             itemString = itemString.Replace("%SAFE_HOST_ACCESS%", "    property ProjectApp: Microsoft.Office.Interop.MSProject.Application read (self.HostApplication as Microsoft.Office.Interop.MSProject.Application);");
                                             break;
                                         case TargetApplications.ohaVisio:

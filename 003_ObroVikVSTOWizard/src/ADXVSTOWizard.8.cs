@@ -119,17 +119,17 @@ namespace ObroVik.VSTO.Wizard
                         // host kind, base class, interop namespace, application class, property,
                         // and the class that takes the ribbon code (none: no ribbon)
                         string[][] hosts = {
-                            new string[] { "outlook", "ADXOutlookAddin", "Outlook", "Outlook._Application", "OutlookApp", "ThisAddIn" },
-                            new string[] { "excel", "ADXExcelAddin", "Excel", "Excel._Application", "ExcelApp", "ThisAddIn" },
-                            new string[] { "word", "ADXWordAddin", "Word", "Word._Application", "WordApp", "ThisAddIn" },
-                            new string[] { "DOC", "ADXWordModule", "Word", "Word._Application", "WordApp", "ThisDocument" },
-                            new string[] { "DOT", "ADXWordModule", "Word", "Word._Application", "WordApp", "ThisDocument" },
-                            new string[] { "XLS", "ADXExcelModule", "Excel", "Excel._Application", "ExcelApp", "ThisWorkbook" },
-                            new string[] { "XLT", "ADXExcelModule", "Excel", "Excel._Application", "ExcelApp", "ThisWorkbook" },
-                            new string[] { "PowerPoint", "ADXPowerPointAddin", "PowerPoint", "PowerPoint._Application", "PowerPointApp", "ThisAddIn" },
-                            new string[] { "Visio", "ADXVisioAddin", "Visio", "Visio.Application", "VisioApp", null },
-                            new string[] { "InfoPath", "ADXInfoPathAddin", "InfoPath", "InfoPath._Application3", "InfoPathApp", null },
-                            new string[] { "MSProject", "ADXMSProjectAddin", "MSProject", "MSProject.Application", "ProjectApp", null } };
+                            new string[] { "outlook", "OBDELIXOutlookAddin", "Outlook", "Outlook._Application", "OutlookApp", "ThisAddIn" },
+                            new string[] { "excel", "OBDELIXExcelAddin", "Excel", "Excel._Application", "ExcelApp", "ThisAddIn" },
+                            new string[] { "word", "OBDELIXWordAddin", "Word", "Word._Application", "WordApp", "ThisAddIn" },
+                            new string[] { "DOC", "OBDELIXWordModule", "Word", "Word._Application", "WordApp", "ThisDocument" },
+                            new string[] { "DOT", "OBDELIXWordModule", "Word", "Word._Application", "WordApp", "ThisDocument" },
+                            new string[] { "XLS", "OBDELIXExcelModule", "Excel", "Excel._Application", "ExcelApp", "ThisWorkbook" },
+                            new string[] { "XLT", "OBDELIXExcelModule", "Excel", "Excel._Application", "ExcelApp", "ThisWorkbook" },
+                            new string[] { "PowerPoint", "OBDELIXPowerPointAddin", "PowerPoint", "PowerPoint._Application", "PowerPointApp", "ThisAddIn" },
+                            new string[] { "Visio", "OBDELIXVisioAddin", "Visio", "Visio.Application", "VisioApp", null },
+                            new string[] { "InfoPath", "OBDELIXInfoPathAddin", "InfoPath", "InfoPath._Application3", "InfoPathApp", null },
+                            new string[] { "MSProject", "OBDELIXMSProjectAddin", "MSProject", "MSProject.Application", "ProjectApp", null } };
                         string[] host = Array.Find(hosts, h => NativeMethods.CompareADXStrings(h[0], fileExtension));
                         // Document and template projects are rejected under "8.0", and get ribbon
                         // code only for an Office version other than 11.0.
@@ -144,7 +144,7 @@ namespace ObroVik.VSTO.Wizard
                             if (host[0] == "outlook" && NativeMethods.IndexOfADXString(appStrGuid, "application") != -1)
                             {
                                 ribbonClass = null;
-                                host[1] = "ADXOutlookModule";
+                                host[1] = "OBDELIXOutlookModule";
                             }
                             if (ribbonClass != null)
                             {

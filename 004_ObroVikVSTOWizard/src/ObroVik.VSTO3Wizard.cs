@@ -251,7 +251,7 @@ namespace ObroVik.VSTO.Wizard {
 						// resolved as a .NET type name.
 						className = className.Replace("::", ".");
 						// An unqualified base name is assumed to live in the library namespace.
-						// For example, "ADXAddinModule" becomes "ObroVik.VSTO.ADXAddinModule".
+						// For example, "OBDELIXAddinModule" becomes "ObroVik.VSTO.OBDELIXAddinModule".
 						if (className.IndexOf(".") == -1)
 							className = "ObroVik.VSTO." + className;
 						// Resolution tries the loaded types first and then the library assembly,
@@ -355,7 +355,7 @@ namespace ObroVik.VSTO.Wizard {
 				if (vstoAssembly == string.Empty)
 					throw new ApplicationException("The ObroVik.VSTO.dll assembly doesn't exist in the project referencies.");
 				// Loads the referenced library from disk so the code-model bases can be compared
-				// with its real ADXAddinModule type.
+				// with its real OBDELIXAddinModule type.
 				Assembly _asm = Assembly.LoadFrom(vstoAssembly);
 				Type baseType = _asm.GetType("ObroVik.VSTO.OBDELIXAddinModule", true, true);
 				this.ProcessItems(currentProject, baseType, ref found);
@@ -447,7 +447,7 @@ namespace ObroVik.VSTO.Wizard {
 									// override.
 									if (Globals.IndexOfADXString(canonicalName, "application") != -1) {
 										replacementsDictionary.Add("$ribbon_support$", string.Empty);
-										replacementsDictionary.Add("$base_class$", "ADXOutlookModule");
+										replacementsDictionary.Add("$base_class$", "OBDELIXOutlookModule");
 									}
 									else {
 										// When the compatible product code does not pass
@@ -458,7 +458,7 @@ namespace ObroVik.VSTO.Wizard {
 											customCode = customCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
 										}
 										replacementsDictionary.Add("$ribbon_support$", customCode);
-										replacementsDictionary.Add("$base_class$", "ADXOutlookAddin");
+										replacementsDictionary.Add("$base_class$", "OBDELIXOutlookAddin");
 									}
 									replacementsDictionary.Add("$pia$", "Outlook = Microsoft.Office.Interop.Outlook");
 									replacementsDictionary.Add("$app_class$", "Outlook._Application");
@@ -471,7 +471,7 @@ namespace ObroVik.VSTO.Wizard {
 										customCode = customCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
 									}
 									replacementsDictionary.Add("$ribbon_support$", customCode);
-									replacementsDictionary.Add("$base_class$", "ADXExcelAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXExcelAddin");
 									replacementsDictionary.Add("$pia$", "Excel = Microsoft.Office.Interop.Excel");
 									replacementsDictionary.Add("$app_class$", "Excel._Application");
 									replacementsDictionary.Add("$app_property$", "ExcelApp");
@@ -483,7 +483,7 @@ namespace ObroVik.VSTO.Wizard {
 										customCode = customCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
 									}
 									replacementsDictionary.Add("$ribbon_support$", customCode);
-									replacementsDictionary.Add("$base_class$", "ADXWordAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXWordAddin");
 									replacementsDictionary.Add("$pia$", "Word = Microsoft.Office.Interop.Word");
 									replacementsDictionary.Add("$app_class$", "Word._Application");
 									replacementsDictionary.Add("$app_property$", "WordApp");
@@ -511,7 +511,7 @@ namespace ObroVik.VSTO.Wizard {
 										customCode = customCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
 									}
 									replacementsDictionary.Add("$ribbon_support$", customCode);
-									replacementsDictionary.Add("$base_class$", "ADXPowerPointAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXPowerPointAddin");
 									replacementsDictionary.Add("$pia$", "PowerPoint = Microsoft.Office.Interop.PowerPoint");
 									replacementsDictionary.Add("$app_class$", "PowerPoint._Application");
 									replacementsDictionary.Add("$app_property$", "PowerPointApp");
@@ -520,7 +520,7 @@ namespace ObroVik.VSTO.Wizard {
 								#region Visio 2007
 								else if (Globals.CompareADXStrings(appType, "Visio")) {
 									replacementsDictionary.Add("$ribbon_support$", string.Empty);
-									replacementsDictionary.Add("$base_class$", "ADXVisioAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXVisioAddin");
 									replacementsDictionary.Add("$pia$", "Visio = Microsoft.Office.Interop.Visio");
 									replacementsDictionary.Add("$app_class$", "Visio.Application");
 									replacementsDictionary.Add("$app_property$", "VisioApp");
@@ -529,7 +529,7 @@ namespace ObroVik.VSTO.Wizard {
 								#region InfoPath 2007
 								else if (Globals.CompareADXStrings(appType, "InfoPath")) {
 									replacementsDictionary.Add("$ribbon_support$", string.Empty);
-									replacementsDictionary.Add("$base_class$", "ADXInfoPathAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXInfoPathAddin");
 									replacementsDictionary.Add("$pia$", "InfoPath = Microsoft.Office.Interop.InfoPath");
 									replacementsDictionary.Add("$app_class$", "InfoPath._Application3");
 									replacementsDictionary.Add("$app_property$", "InfoPathApp");
@@ -664,14 +664,14 @@ namespace ObroVik.VSTO.Wizard {
 								if (Globals.CompareADXStrings(appType, "outlook")) {
 									if (Globals.IndexOfADXString(canonicalName, "application") != -1) {
 										replacementsDictionary.Add("$ribbon_support$", string.Empty);
-										replacementsDictionary.Add("$base_class$", "ADXOutlookModule");
+										replacementsDictionary.Add("$base_class$", "OBDELIXOutlookModule");
 									}
 									else {
 										if (!this.IsRibbonSupported(productGuid)) {
 											customCode = customCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
 										}
 										replacementsDictionary.Add("$ribbon_support$", customCode);
-										replacementsDictionary.Add("$base_class$", "ADXOutlookAddin");
+										replacementsDictionary.Add("$base_class$", "OBDELIXOutlookAddin");
 									}
 									replacementsDictionary.Add("$pia$", "Outlook = Microsoft.Office.Interop.Outlook");
 									replacementsDictionary.Add("$app_class$", "Outlook._Application");
@@ -684,7 +684,7 @@ namespace ObroVik.VSTO.Wizard {
 										customCode = customCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
 									}
 									replacementsDictionary.Add("$ribbon_support$", customCode);
-									replacementsDictionary.Add("$base_class$", "ADXExcelAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXExcelAddin");
 									replacementsDictionary.Add("$pia$", "Excel = Microsoft.Office.Interop.Excel");
 									replacementsDictionary.Add("$app_class$", "Excel._Application");
 									replacementsDictionary.Add("$app_property$", "ExcelApp");
@@ -696,7 +696,7 @@ namespace ObroVik.VSTO.Wizard {
 										customCode = customCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
 									}
 									replacementsDictionary.Add("$ribbon_support$", customCode);
-									replacementsDictionary.Add("$base_class$", "ADXWordAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXWordAddin");
 									replacementsDictionary.Add("$pia$", "Word = Microsoft.Office.Interop.Word");
 									replacementsDictionary.Add("$app_class$", "Word._Application");
 									replacementsDictionary.Add("$app_property$", "WordApp");
@@ -722,7 +722,7 @@ namespace ObroVik.VSTO.Wizard {
 										customCode = customCode.Replace("Office.IRibbonExtensibility", "ObroVik.VSTO.IRibbonExtensibility");
 									}
 									replacementsDictionary.Add("$ribbon_support$", customCode);
-									replacementsDictionary.Add("$base_class$", "ADXPowerPointAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXPowerPointAddin");
 									replacementsDictionary.Add("$pia$", "PowerPoint = Microsoft.Office.Interop.PowerPoint");
 									replacementsDictionary.Add("$app_class$", "PowerPoint._Application");
 									replacementsDictionary.Add("$app_property$", "PowerPointApp");
@@ -731,7 +731,7 @@ namespace ObroVik.VSTO.Wizard {
 								#region Visio 2007
 								else if (Globals.CompareADXStrings(appType, "Visio")) {
 									replacementsDictionary.Add("$ribbon_support$", string.Empty);
-									replacementsDictionary.Add("$base_class$", "ADXVisioAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXVisioAddin");
 									replacementsDictionary.Add("$pia$", "Visio = Microsoft.Office.Interop.Visio");
 									replacementsDictionary.Add("$app_class$", "Visio.Application");
 									replacementsDictionary.Add("$app_property$", "VisioApp");
@@ -740,7 +740,7 @@ namespace ObroVik.VSTO.Wizard {
 								#region InfoPath 2007
 								else if (Globals.CompareADXStrings(appType, "InfoPath")) {
 									replacementsDictionary.Add("$ribbon_support$", string.Empty);
-									replacementsDictionary.Add("$base_class$", "ADXInfoPathAddin");
+									replacementsDictionary.Add("$base_class$", "OBDELIXInfoPathAddin");
 									replacementsDictionary.Add("$pia$", "InfoPath = Microsoft.Office.Interop.InfoPath");
 									replacementsDictionary.Add("$app_class$", "InfoPath._Application3");
 									replacementsDictionary.Add("$app_property$", "InfoPathApp");

@@ -65,7 +65,7 @@ namespace ObroVik.Tests.TemplateWizard
                     Assert.Equal(0, AddItem(project, "MyItem." + ext, ItemTemplate(kind), dialogs));
 
                     Assert.Empty(dialogs);
-                    Assert.Equal(kind == "ADXModule" ? "Contoso.Addin MyItem ADXOutlookAddin OutlookApp" : "Contoso.Addin MyItem", File.ReadAllText(Path.Combine(project, "MyItem." + ext)));
+                    Assert.Equal(kind == "ADXModule" ? "Contoso.Addin MyItem OBDELIXOutlookAddin OutlookApp" : "Contoso.Addin MyItem", File.ReadAllText(Path.Combine(project, "MyItem." + ext)));
                     Assert.Contains("Include=\"MyItem." + ext + "\"", File.ReadAllText(Path.Combine(project, "Addin." + ext + "proj")));
                     string thisAddIn = File.ReadAllText(Path.Combine(project, "ThisAddIn." + ext));
                     if (kind == "ADXModule")
