@@ -52,28 +52,36 @@ namespace ObroVik.Tests
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            var answered = new System.Collections.Generic.HashSet<Form>();
+            var seen = new System.Collections.Generic.HashSet<Form>();
             while (!done)
             {
                 Thread.Sleep(100);
                 Form form = null;
-                try { form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !answered.Contains(f)); } catch { }
+                try { form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.IsHandleCreated); } catch { }
                 if (form == null) continue;
                 try
                 {
                     form.Invoke(new Action(() =>
                     {
+                        if (!form.Visible) return;
                         if (user != null && user(form)) return;
-                        if (dialogs != null) dialogs.Add(form.Text + ": " + string.Join(" | ", All(form).OfType<TextBoxBase>().Select(t => t.Text)));
+                        // a dialog is recorded once, though it may take more than one press to close
+                        if (!seen.Contains(form))
+                        {
+                            string text = form.Text + ": " + string.Join(" | ", All(form).OfType<TextBoxBase>().Select(t => t.Text));
+                            seen.Add(form);
+                            if (dialogs != null) dialogs.Add(text);
+                        }
                         Button button = All(form).OfType<Button>().Where(b => b.Visible)
                             .OrderBy(b => b.Text.Replace("&", "") == answer ? 0 : 1).First();
                         button.PerformClick();
-                        answered.Add(form);
                         if (form.Visible && form.Modal == false) form.Close();
                     }));
                 }
-                catch (ObjectDisposedException) { }
-                catch (InvalidOperationException) { }
+                catch (Exception)
+                {
+                    // the form was closing or not ready yet: look again
+                }
                 Thread.Sleep(200);
             }
             thread.Join();
