@@ -1,26 +1,27 @@
 using System;
-using System.ComponentModel.Design;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using EnvDTE;
+using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace ObroVik.VSTO.Wizard
 {
     /// <summary>
-    /// The Visual Studio package of the wizards: it loads when a solution is open and puts the
-    /// Publish command on the menu, which opens the publish dialog (DeployForm) for the add-in
-    /// project selected in Solution Explorer. Dialogs it opens belong to the IDE's main window.
+    /// The Visual Studio package of the wizards: it loads when a solution is open and carries out
+    /// the Publish command of its command set, which opens the publish dialog (DeployForm) for the
+    /// add-in project selected in Solution Explorer. Dialogs it opens belong to the IDE's main window.
     /// </summary>
     [Guid(GuidList.guidVSTOPackagePkgString)]
     [ComVisible(true)]
     [ADXRegisterAutoLoad("{f1536ef8-92ec-443c-9ed7-fdadf150da82}")]
-    public sealed class ADXVSTOPackage : IVsPackage, IWin32Window
+    public sealed class ADXVSTOPackage : IVsPackage, IOleCommandTarget, IWin32Window
     {
         /// <summary>The Publish command in the package's command set.</summary>
         public const int cmdidPublish = 0x0100;
         private const int E_NOTIMPL = unchecked((int)0x80004001);
+        private const int OLECMDERR_E_NOTSUPPORTED = unchecked((int)0x80040100);
 
         private ServiceProvider serviceProvider = null;
 
@@ -38,16 +39,28 @@ namespace ObroVik.VSTO.Wizard
             get { return (DTE)serviceProvider.GetService(typeof(DTE)); }
         }
 
-        /// <summary>
-        /// Visual Studio hands the package its service provider once, after creating it; the
-        /// package adds its command to the IDE's command service then.
-        /// </summary>
+        /// <summary>Visual Studio hands the package its service provider once, after creating it.</summary>
         public int SetSite(IOleServiceProvider psp)
         {
             serviceProvider = new ServiceProvider(psp);
-            IMenuCommandService commands = (IMenuCommandService)serviceProvider.GetService(typeof(IMenuCommandService));
-            if (commands != null)
-                commands.AddCommand(new MenuCommand(new EventHandler(PublishCommand), new CommandID(GuidList.guidVSTOPackageCmdSet, cmdidPublish)));
+            return 0;
+        }
+
+        public int QueryStatus(ref Guid pguidCmdGroup, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText)
+        {
+            if (pguidCmdGroup != GuidList.guidVSTOPackageCmdSet)
+                return OLECMDERR_E_NOTSUPPORTED;
+            for (int i = 0; i < cCmds; i++)
+                if (prgCmds[i].cmdID == cmdidPublish)
+                    prgCmds[i].cmdf = (uint)(OLECMDF.OLECMDF_SUPPORTED | OLECMDF.OLECMDF_ENABLED);
+            return 0;
+        }
+
+        public int Exec(ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
+        {
+            if (pguidCmdGroup != GuidList.guidVSTOPackageCmdSet || nCmdID != cmdidPublish)
+                return OLECMDERR_E_NOTSUPPORTED;
+            PublishCommand(this, EventArgs.Empty);
             return 0;
         }
 

@@ -649,7 +649,6 @@ namespace ObroVik.VSTO.Wizard {
             this.tbPassword.CutCopyMaskFormat = System.Windows.Forms.MaskFormat.ExcludePromptAndLiterals;
             this.tbPassword.Location = new System.Drawing.Point(152, 491);
             this.tbPassword.Name = "tbPassword";
-            this.tbPassword.PromptChar = '*';
             this.tbPassword.Size = new System.Drawing.Size(169, 21);
             this.tbPassword.TabIndex = 15;
             this.tbPassword.UseSystemPasswordChar = true;

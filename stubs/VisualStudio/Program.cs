@@ -14,11 +14,14 @@ namespace ObroVik.Stubs.VisualStudio
     {
         private const string Usage =
             "usage: ObroVik.Stubs.VisualStudio.exe additem <project folder> <new item name> <wizard ProgID> [param ...]\n" +
-            "       ObroVik.Stubs.VisualStudio.exe newproject <folder> <project name> <wizard ProgID> [param ...]";
+            "       ObroVik.Stubs.VisualStudio.exe newproject <folder> <project name> <wizard ProgID> [param ...]\n" +
+            "       ObroVik.Stubs.VisualStudio.exe publish <project folder>";
 
         [STAThread]
         public static int Main(params string[] args)
         {
+            if (args.Length == 2 && args[0] == "publish")
+                return Packages.Publish(Path.GetFullPath(args[1]));
             if (args.Length < 4 || (args[0] != "additem" && args[0] != "newproject"))
             {
                 Console.Error.WriteLine(Usage);

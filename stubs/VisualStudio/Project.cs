@@ -40,6 +40,7 @@ namespace ObroVik.Stubs.VisualStudio
             Properties = new Collection<Property>(typeof(EnvDTE.Properties), p => p.Name);
             Properties.Items.Add(new Property("DefaultNamespace", (string)Xml.Root.Descendants(Ns + "RootNamespace").FirstOrDefault() ?? Name));
             AddBuildProperties();
+            AddOutputFileName();
             Object = new VsProject(this);
         }
 
