@@ -22,6 +22,7 @@ namespace ObroVik.VSTO.Wizard
         private Button btnOK = new Button();
         private Button btnCancel = new Button();
         private SortedList products = new SortedList();
+        private ArrayList chosen = new ArrayList();
         private string dteVersion = string.Empty;
 
         public PrerequisitesForm()
@@ -96,8 +97,6 @@ namespace ObroVik.VSTO.Wizard
         {
             return chkCreateSetup.Checked;
         }
-
-        private ArrayList chosen = new ArrayList();
 
         private void chkCreateSetup_CheckedChanged(object sender, EventArgs e)
         {
