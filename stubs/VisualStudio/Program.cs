@@ -16,11 +16,14 @@ namespace ObroVik.Stubs.VisualStudio
         private const string Usage =
             "usage: ObroVik.Stubs.VisualStudio.exe additem <project folder> <new item name> <wizard ProgID> [param ...]\n" +
             "       ObroVik.Stubs.VisualStudio.exe newproject <folder> <project name> <wizard ProgID> [param ...]\n" +
-            "       ObroVik.Stubs.VisualStudio.exe addtemplate <project folder> <new item name> <.vstemplate file>";
+            "       ObroVik.Stubs.VisualStudio.exe addtemplate <project folder> <new item name> <.vstemplate file>\n" +
+            "       ObroVik.Stubs.VisualStudio.exe publish <project folder>";
 
         [STAThread]
         public static int Main(params string[] args)
         {
+            if (args.Length == 2 && args[0] == "publish")
+                return Packages.Publish(Path.GetFullPath(args[1]));
             if (args.Length < 4 || (args[0] != "additem" && args[0] != "newproject" && args[0] != "addtemplate"))
             {
                 Console.Error.WriteLine(Usage);
