@@ -1,7 +1,8 @@
 // The stand-in Visual Studio's program: runs a wizard as VS does from a .vsz file. It opens the
 // project in the folder (for "Add New Item", with the project selected in Solution Explorer), makes
 // the wizard by its ProgID, calls IDTWizard.Execute with the context VS passes and the .vsz Param=
-// values as custom parameters, then prints the result and what changed in the folder.
+// values as custom parameters, then prints the result and what changed in the folder. Its design
+// command opens a new add-in module in the designer host (Designer.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,11 +15,14 @@ namespace ObroVik.Stubs.VisualStudio
     {
         private const string Usage =
             "usage: ObroVik.Stubs.VisualStudio.exe additem <project folder> <new item name> <wizard ProgID> [param ...]\n" +
-            "       ObroVik.Stubs.VisualStudio.exe newproject <folder> <project name> <wizard ProgID> [param ...]";
+            "       ObroVik.Stubs.VisualStudio.exe newproject <folder> <project name> <wizard ProgID> [param ...]\n" +
+            "       ObroVik.Stubs.VisualStudio.exe design [module type, ObroVik.VSTO.OBDELIXAddinModule by default]";
 
         [STAThread]
         public static int Main(params string[] args)
         {
+            if (args.Length > 0 && args[0] == "design")
+                return Design(args.Length > 1 ? args[1] : "ObroVik.VSTO.OBDELIXAddinModule");
             if (args.Length < 4 || (args[0] != "additem" && args[0] != "newproject"))
             {
                 Console.Error.WriteLine(Usage);
@@ -60,6 +64,19 @@ namespace ObroVik.Stubs.VisualStudio
             Console.WriteLine(result);
             PrintChanges(before, Snapshot(folder));
             return result == EnvDTE.wizardResult.wizardResultSuccess ? 0 : 1;
+        }
+
+        /// <summary>Opens a new module of the named type in the designer host until its window is closed.</summary>
+        private static int Design(string moduleType)
+        {
+            Type type = Type.GetType(moduleType.Contains(",") ? moduleType : moduleType + ", ObroVik.VSTO");
+            if (type == null)
+            {
+                Console.Error.WriteLine("The type " + moduleType + " is not found.");
+                return 2;
+            }
+            System.Windows.Forms.Application.Run(new DesignerWindow(type));
+            return 0;
         }
 
         private static Dictionary<string, string> Snapshot(string folder)
