@@ -39,8 +39,24 @@ namespace ObroVik.Tests
         /// </summary>
         internal static T Run<T>(Func<T> action, string answer, System.Collections.Generic.List<string> dialogs = null)
         {
+            return Run(action, form =>
+            {
+                if (dialogs != null) dialogs.Add(form.Text + ": " + string.Join(" | ", All(form).OfType<TextBoxBase>().Select(t => t.Text)));
+                Button button = All(form).OfType<Button>().Where(b => b.Visible)
+                    .OrderBy(b => b.Text.Replace("&", "") == answer ? 0 : 1).First();
+                button.PerformClick();
+                if (form.Visible && form.Modal == false) form.Close();
+            }, forms => forms.FirstOrDefault());
+        }
+
+        /// <summary>
+        /// Runs the action on an STA thread and hands each form that is open meanwhile (the newest
+        /// visible one, unless pick chooses) to the user, on the form's thread, until the action ends.
+        /// </summary>
+        internal static T Run<T>(Func<T> action, Action<Form> user, Func<System.Collections.Generic.IEnumerable<Form>, Form> pick = null)
+        {
             T result = default(T);
-            Exception error = null;
+            Exception error = null, answerError = null;
             bool done = false;
             Thread thread = new Thread(() =>
             {
@@ -54,25 +70,30 @@ namespace ObroVik.Tests
             {
                 Thread.Sleep(100);
                 Form form = null;
-                try { form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible); } catch { }
+                try
+                {
+                    Form[] visible = Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToArray();
+                    form = pick == null ? visible.LastOrDefault() : pick(visible);
+                }
+                catch { }
                 if (form == null) continue;
                 try
                 {
-                    form.Invoke(new Action(() =>
-                    {
-                        if (dialogs != null) dialogs.Add(form.Text + ": " + string.Join(" | ", All(form).OfType<TextBoxBase>().Select(t => t.Text)));
-                        Button button = All(form).OfType<Button>().Where(b => b.Visible)
-                            .OrderBy(b => b.Text.Replace("&", "") == answer ? 0 : 1).First();
-                        button.PerformClick();
-                        if (form.Visible && form.Modal == false) form.Close();
-                    }));
+                    form.Invoke(new Action(() => user(form)));
                 }
                 catch (ObjectDisposedException) { }
                 catch (InvalidOperationException) { }
+                catch (Exception e)
+                {
+                    // the user could not answer the form: it is closed, and the run fails afterwards
+                    answerError = answerError ?? e.GetBaseException();
+                    try { form.Invoke(new Action(form.Close)); } catch { }
+                }
                 Thread.Sleep(200);
             }
             thread.Join();
             if (error != null) throw new Exception(error.Message, error);
+            if (answerError != null) throw new Exception(answerError.Message, answerError);
             return result;
         }
 

@@ -501,7 +501,7 @@ namespace ObroVik.VSTO.Design {
 					MessageBox.Show(e.Message, e.Source, MessageBoxButtons.OK, MessageBoxIcon.Stop);
 					this.topPanel.Visible = false;
 					if(this._commandbarDesigner != null) {
-						Marshal.ReleaseComObject(this._commandbarDesigner);
+						if (Marshal.IsComObject(this._commandbarDesigner)) Marshal.ReleaseComObject(this._commandbarDesigner);
 						this._commandbarDesigner = null;
 					}
 				}
@@ -517,7 +517,7 @@ namespace ObroVik.VSTO.Design {
 			if (this._commandbarDesigner != null) {
 				this._designerEvents.Dispose();
 				this._commandbarDesigner.DestroyCommandBar();
-				Marshal.ReleaseComObject(this._commandbarDesigner);
+				if (Marshal.IsComObject(this._commandbarDesigner)) Marshal.ReleaseComObject(this._commandbarDesigner);
 				this._commandbarDesigner = null;
 			}
 		}

@@ -725,7 +725,7 @@ namespace ObroVik.VSTO.Design
 					leftPanel.Visible = false;
 					if (commandbarDesigner != null) 
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(commandbarDesigner);
+						if (System.Runtime.InteropServices.Marshal.IsComObject(commandbarDesigner)) System.Runtime.InteropServices.Marshal.ReleaseComObject(commandbarDesigner);
 						commandbarDesigner = null;
 					}
 				}
@@ -742,7 +742,7 @@ namespace ObroVik.VSTO.Design
 			{
 				designerEvents.Dispose();
 				commandbarDesigner.DestroyMenu();
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(commandbarDesigner);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(commandbarDesigner)) System.Runtime.InteropServices.Marshal.ReleaseComObject(commandbarDesigner);
 				commandbarDesigner = null;
 			}
 		}

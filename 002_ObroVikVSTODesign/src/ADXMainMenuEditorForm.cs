@@ -543,7 +543,7 @@ namespace ObroVik.VSTO.Design
 					topPanel.Visible = false;
 					if (commandbarDesigner != null)
 					{
-						Marshal.ReleaseComObject(commandbarDesigner);
+						if (Marshal.IsComObject(commandbarDesigner)) Marshal.ReleaseComObject(commandbarDesigner);
 						commandbarDesigner = null;
 					}
 				}
@@ -560,7 +560,7 @@ namespace ObroVik.VSTO.Design
 				// released.
 				designerEvents.Dispose();
 				commandbarDesigner.DestroyCommandBar();
-				Marshal.ReleaseComObject(commandbarDesigner);
+				if (Marshal.IsComObject(commandbarDesigner)) Marshal.ReleaseComObject(commandbarDesigner);
 				commandbarDesigner = null;
 			}
 		}

@@ -826,7 +826,7 @@ namespace ObroVik.VSTO.Design
 					this.topPanel.Visible = false;
 					if (this.ribbonDesigner != null)
 					{
-						Marshal.ReleaseComObject(this.ribbonDesigner);
+						if (Marshal.IsComObject(this.ribbonDesigner)) Marshal.ReleaseComObject(this.ribbonDesigner);
 						this.ribbonDesigner = null;
 					}
 				}
@@ -848,7 +848,7 @@ namespace ObroVik.VSTO.Design
 
 				this.ribbonDesigner.DestroyRibbon();
 
-				Marshal.ReleaseComObject(this.ribbonDesigner);
+				if (Marshal.IsComObject(this.ribbonDesigner)) Marshal.ReleaseComObject(this.ribbonDesigner);
 				this.ribbonDesigner = null;
 			}
 		}

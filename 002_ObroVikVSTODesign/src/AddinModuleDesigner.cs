@@ -650,10 +650,10 @@ namespace ObroVik.VSTO.Design
             base.Initialize(component);
             regMenuGroup = System.Guid.NewGuid();
             instance = component as OBDELIXAddinModule;
-            // Verbs are enabled or hidden by what the module supports, but only when the list
-            // already exists. Indexes 0 to 13 follow the order they were built in Verbs. Index 8,
-            // the shortcut verb, is never changed here.
-            if (verbCollection != null)
+            // Verbs are enabled or hidden by what the module supports; Verbs builds the list.
+            // Indexes 0 to 13 follow the order they were built in Verbs. Index 8, the shortcut
+            // verb, is never changed here.
+            if (Verbs != null)
             {
                 verbCollection[0].Enabled = instance.CanAddCommandBar();
                 verbCollection[0].Visible = verbCollection[0].Enabled;
@@ -782,18 +782,15 @@ namespace ObroVik.VSTO.Design
         string GetTypeName(int index)
         {
             string name = "";
-            Type type = Type.GetTypeFromProgID("ADXVSTOUtils.DTTools", false);
-            if (type == null)
-            {
-                throw new Exception("Class " + "DTTools" + " is not registered.");
-            }
-            object instance = Activator.CreateInstance(type);
+            // CreateObject throws for an unregistered ProgID.
+            object instance = Microsoft.VisualBasic.Interaction.CreateObject("ADXVSTOUtils.DTTools");
             name = Convert.ToString(instance.GetType().InvokeMember("GetTypeName",
                 BindingFlags.InvokeMethod,
                 null,
                 instance,
                 new object[] { index }));
-            Marshal.ReleaseComObject(instance);
+            if (Marshal.IsComObject(instance))
+                Marshal.ReleaseComObject(instance);
             instance = null;
             return name;
         }
