@@ -22,14 +22,14 @@ namespace ObroVik.Tests.Design
                 {
                     window.Show();
                     Application.DoEvents();
-                    return work(window);
+                    try { return work(window); }
+                    finally { window.Close(); }
                 }
             }, form =>
             {
-                if (form is DesignerWindow) return;
                 if (user != null) user(form);
                 else throw new Exception("Unexpected dialog: " + form.Text + ": " + string.Join(" | ", Host.All(form).Select(c => c.Text)));
-            });
+            }, forms => forms.LastOrDefault(f => !(f is DesignerWindow)));
         }
 
         internal static void Verb(DesignerWindow window, string text)
