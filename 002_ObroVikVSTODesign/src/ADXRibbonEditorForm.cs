@@ -1729,12 +1729,12 @@ namespace ObroVik.VSTO.Design
 				if (this.listBox.SelectedNode.PrevNode != null)
 				{
 					this.upButton.Enabled = true;
-					this.contextMenu.MenuItems[19].Enabled = true;
+					this.contextMenu.MenuItems[20].Enabled = true;
 				}
 				if (this.listBox.SelectedNode.NextNode != null)
 				{
 					this.downButton.Enabled = true;
-					this.contextMenu.MenuItems[20].Enabled = true;
+					this.contextMenu.MenuItems[21].Enabled = true;
 				}
 
 				// get Parent Component

@@ -321,6 +321,16 @@ namespace ObroVik.VSTO
 		}
 
 		/// <summary>
+		/// A control destroyed in the designer leaves the bar or popup that holds it.
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && collection != null)
+				collection.Remove(this);
+			base.Dispose(disposing);
+		}
+
+		/// <summary>
 		/// The collection that holds the control, or null.
 		/// </summary>
 		[Browsable(false)]

@@ -201,6 +201,16 @@ namespace ObroVik.VSTO
 				items = new OBDELIXRibbonControlCollection(this, 0);
 		}
 
+		/// <summary>
+		/// A control destroyed in the designer leaves the control that holds it.
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && collection != null)
+				collection.Remove(this);
+			base.Dispose(disposing);
+		}
+
 		[Browsable(false)]
 		public IOBDELIXRibbonComponent AsRibbon
 		{
