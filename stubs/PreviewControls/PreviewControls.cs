@@ -1,7 +1,8 @@
 // Stand-ins for the native preview controls (ADXVSTODesign.AdxCommandBar,
 // AdxVSTODesign.AdxContextMenu, ADXVSTODesign.AdxRibbon) that draw the edited bar, menu or
 // ribbon inside the editor forms of 002. They are renderers: these accept every call and
-// draw nothing. Each takes one event sink through its connection point and raises no event.
+// draw nothing. Each takes one event sink through its connection point and tells it only its
+// empty size.
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
@@ -56,6 +57,10 @@ namespace ObroVik.Stubs
 		{
 			sink = pUnkSink;
 			pdwCookie = 1;
+			// the empty preview tells its size, as the native one does once drawn: no height
+			DesignerEvents events = sink as DesignerEvents;
+			if (events != null)
+				events.BarResize(0, 0);
 		}
 
 		public void Unadvise(int dwCookie)
