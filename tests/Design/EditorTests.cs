@@ -99,22 +99,34 @@ namespace ObroVik.Tests.Design
 
         // ---- the command bar, context menu and main menu editors ----
 
-        [Theory]
-        [InlineData(typeof(OBDELIXAddinModule), "Add CommandBar")]
-        [InlineData(typeof(OBDELIXAddinModule), "Add Context Menu")]
-        [InlineData(typeof(OBDELIXAddinModule), "Add Main Menu")]
-        public void Bar_editor_adds_each_control_type_and_OK_keeps_them(Type module, string verb)
+        /// <summary>Adds a bar by the verb, edits its Controls as the user does, and tells what the bar, its popup and the module hold then.</summary>
+        private static string[] EditBar(string verb, params Action<EditorForm>[] steps)
         {
-            var seen = Designer.Use(module, w =>
+            return Designer.Use(typeof(OBDELIXAddinModule), w =>
             {
                 OBDELIXCommandBar bar = Designer.Add<OBDELIXCommandBar>(w, verb);
                 Designer.Press(w, bar, "Controls");
-                return Tuple.Create(Names(bar.Controls), w.Host.Container.Components.OfType<OBDELIXCommandBarControl>().Count());
-            }, Steps(Click(Root, "Button", "ComboBox", "DropDown", "Edit", "Popup Menu", "Office Control", "Advanced Control"), Press("OK")));
+                OBDELIXCommandBarPopup popup = bar.Controls.OfType<OBDELIXCommandBarPopup>().SingleOrDefault();
+                return new[]
+                {
+                    Names(bar.Controls),
+                    popup == null ? null : Names(popup.Controls) + (popup.Controls.Cast<OBDELIXCommandBarControl>().All(c => c.Collection.Owner == popup) ? "" : " (wrong owner)"),
+                    w.Host.Container.Components.OfType<OBDELIXCommandBarControl>().Count().ToString(),
+                };
+            }, Steps(steps));
+        }
+
+        [Theory]
+        [InlineData("Add CommandBar")]
+        [InlineData("Add Context Menu")]
+        [InlineData("Add Main Menu")]
+        public void Bar_editor_adds_each_control_type_and_OK_keeps_them(string verb)
+        {
+            string[] seen = EditBar(verb, Click(Root, "Button", "ComboBox", "DropDown", "Edit", "Popup Menu", "Office Control", "Advanced Control"), Press("OK"));
 
             Assert.Equal("Button:obdelixCommandBarButton1,ComboBox:obdelixCommandBarComboBox1,DropDownList:obdelixCommandBarDropDownList1,"
-                + "Edit:obdelixCommandBarEdit1,Popup:obdelixCommandBarPopup1,Control:,AdvancedControl:", seen.Item1);
-            Assert.Equal(7, seen.Item2);
+                + "Edit:obdelixCommandBarEdit1,Popup:obdelixCommandBarPopup1,Control:,AdvancedControl:", seen[0]);
+            Assert.Equal("7", seen[2]);
         }
 
         [Theory]
@@ -123,15 +135,9 @@ namespace ObroVik.Tests.Design
         [InlineData("Add Main Menu")]
         public void Bar_editor_cancel_drops_the_edit(string verb)
         {
-            var seen = Designer.Use(typeof(OBDELIXAddinModule), w =>
-            {
-                OBDELIXCommandBar bar = Designer.Add<OBDELIXCommandBar>(w, verb);
-                Designer.Press(w, bar, "Controls");
-                return Tuple.Create(Names(bar.Controls), w.Host.Container.Components.OfType<OBDELIXCommandBarControl>().Count());
-            }, Steps(Click(Root, "Button", "Popup Menu"), Press("Cancel")));
+            string[] seen = EditBar(verb, Click(Root, "Button", "Popup Menu"), Press("Cancel"));
 
-            Assert.Equal("", seen.Item1);
-            Assert.Equal(0, seen.Item2);
+            Assert.Equal(new[] { "", null, "0" }, seen);
         }
 
         [Theory]
@@ -140,23 +146,15 @@ namespace ObroVik.Tests.Design
         [InlineData("Add Main Menu")]
         public void Bar_editor_deletes_and_moves_controls_within_their_parent(string verb)
         {
-            var seen = Designer.Use(typeof(OBDELIXAddinModule), w =>
-            {
-                OBDELIXCommandBar bar = Designer.Add<OBDELIXCommandBar>(w, verb);
-                Designer.Press(w, bar, "Controls");
-                OBDELIXCommandBarPopup popup = bar.Controls.OfType<OBDELIXCommandBarPopup>().Single();
-                return Tuple.Create(Names(bar.Controls), Names(popup.Controls), w.Host.Container.Components.OfType<OBDELIXCommandBarControl>().Count());
-            }, Steps(
+            string[] seen = EditBar(verb,
                 Click(Root, "Button", "Popup Menu", "Edit"),
                 Click(new[] { 1 }, "Button", "ComboBox"),
                 Click(new[] { 2 }, "Move Up"),
                 Click(new[] { 2, 1 }, "Move Up"),
                 Delete(0),
-                Press("OK")));
+                Press("OK"));
 
-            Assert.Equal("Edit:obdelixCommandBarEdit1,Popup:obdelixCommandBarPopup1", seen.Item1);
-            Assert.Equal("ComboBox:obdelixCommandBarComboBox1,Button:obdelixCommandBarButton2", seen.Item2);
-            Assert.Equal(4, seen.Item3);
+            Assert.Equal(new[] { "Edit:obdelixCommandBarEdit1,Popup:obdelixCommandBarPopup1", "ComboBox:obdelixCommandBarComboBox1,Button:obdelixCommandBarButton2", "4" }, seen);
         }
 
         [Theory]
@@ -165,17 +163,9 @@ namespace ObroVik.Tests.Design
         [InlineData("Add Main Menu")]
         public void Bar_editor_drag_changes_the_parent_of_a_control(string verb)
         {
-            var seen = Designer.Use(typeof(OBDELIXAddinModule), w =>
-            {
-                OBDELIXCommandBar bar = Designer.Add<OBDELIXCommandBar>(w, verb);
-                Designer.Press(w, bar, "Controls");
-                OBDELIXCommandBarPopup popup = bar.Controls.OfType<OBDELIXCommandBarPopup>().Single();
-                return Tuple.Create(Names(bar.Controls), Names(popup.Controls), popup.Controls[0].Collection.Owner == popup);
-            }, Steps(Click(Root, "Button", "Popup Menu"), Drag(new[] { 0 }, new[] { 1 }), Press("OK")));
+            string[] seen = EditBar(verb, Click(Root, "Button", "Popup Menu"), Drag(new[] { 0 }, new[] { 1 }), Press("OK"));
 
-            Assert.Equal("Popup:obdelixCommandBarPopup1", seen.Item1);
-            Assert.Equal("Button:obdelixCommandBarButton1", seen.Item2);
-            Assert.True(seen.Item3);
+            Assert.Equal(new[] { "Popup:obdelixCommandBarPopup1", "Button:obdelixCommandBarButton1", "2" }, seen);
         }
 
         // ---- the ribbon editor ----
