@@ -35,14 +35,40 @@ namespace ObroVik.Tests
         }
 
         /// <summary>
-        /// Runs the action on an STA thread; every dialog that opens meanwhile is recorded and
+        /// Runs the action on an STA thread; every dialog that opens meanwhile is recorded once and
         /// answered by pressing the button with the given caption (the first button otherwise),
         /// unless the user given answers it (returns true).
         /// </summary>
         internal static T Run<T>(Func<T> action, string answer, System.Collections.Generic.List<string> dialogs = null, Func<Form, bool> user = null)
         {
+            var seen = new System.Collections.Generic.HashSet<Form>();
+            return Run(action, form =>
+            {
+                if (user != null && user(form)) return;
+                // a dialog is recorded once, though it may take more than one press to close
+                if (!seen.Contains(form))
+                {
+                    string text;
+                    try { text = form.Text + ": " + string.Join(" | ", All(form).OfType<TextBoxBase>().Select(t => t.Text)); }
+                    catch (NullReferenceException) { return; } // not ready yet: look again
+                    seen.Add(form);
+                    if (dialogs != null) dialogs.Add(text);
+                }
+                Button button = All(form).OfType<Button>().Where(b => b.Visible)
+                    .OrderBy(b => b.Text.Replace("&", "") == answer ? 0 : 1).First();
+                button.PerformClick();
+                if (form.Visible && form.Modal == false) form.Close();
+            }, forms => forms.FirstOrDefault(f => f.IsHandleCreated));
+        }
+
+        /// <summary>
+        /// Runs the action on an STA thread and hands each form that is open meanwhile (the newest
+        /// visible one, unless pick chooses) to the user, on the form's thread, until the action ends.
+        /// </summary>
+        internal static T Run<T>(Func<T> action, Action<Form> user, Func<System.Collections.Generic.IEnumerable<Form>, Form> pick = null)
+        {
             T result = default(T);
-            Exception error = null;
+            Exception error = null, answerError = null;
             bool done = false;
             Thread thread = new Thread(() =>
             {
@@ -52,40 +78,34 @@ namespace ObroVik.Tests
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            var seen = new System.Collections.Generic.HashSet<Form>();
             while (!done)
             {
                 Thread.Sleep(100);
                 Form form = null;
-                try { form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.IsHandleCreated); } catch { }
+                try
+                {
+                    Form[] visible = Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToArray();
+                    form = pick == null ? visible.LastOrDefault() : pick(visible);
+                }
+                catch { }
                 if (form == null) continue;
                 try
                 {
-                    form.Invoke(new Action(() =>
-                    {
-                        if (!form.Visible) return;
-                        if (user != null && user(form)) return;
-                        // a dialog is recorded once, though it may take more than one press to close
-                        if (!seen.Contains(form))
-                        {
-                            string text = form.Text + ": " + string.Join(" | ", All(form).OfType<TextBoxBase>().Select(t => t.Text));
-                            seen.Add(form);
-                            if (dialogs != null) dialogs.Add(text);
-                        }
-                        Button button = All(form).OfType<Button>().Where(b => b.Visible)
-                            .OrderBy(b => b.Text.Replace("&", "") == answer ? 0 : 1).First();
-                        button.PerformClick();
-                        if (form.Visible && form.Modal == false) form.Close();
-                    }));
+                    form.Invoke(new Action(() => user(form)));
                 }
-                catch (Exception)
+                catch (ObjectDisposedException) { }
+                catch (InvalidOperationException) { }
+                catch (Exception e)
                 {
-                    // the form was closing or not ready yet: look again
+                    // the user could not answer the form: it is closed, and the run fails afterwards
+                    answerError = answerError ?? e.GetBaseException();
+                    try { form.Invoke(new Action(form.Close)); } catch { }
                 }
                 Thread.Sleep(200);
             }
             thread.Join();
             if (error != null) throw new Exception(error.Message, error);
+            if (answerError != null) throw new Exception(answerError.Message, answerError);
             return result;
         }
 

@@ -826,7 +826,7 @@ namespace ObroVik.VSTO.Design
 					this.topPanel.Visible = false;
 					if (this.ribbonDesigner != null)
 					{
-						Marshal.ReleaseComObject(this.ribbonDesigner);
+						if (Marshal.IsComObject(this.ribbonDesigner)) Marshal.ReleaseComObject(this.ribbonDesigner);
 						this.ribbonDesigner = null;
 					}
 				}
@@ -848,7 +848,7 @@ namespace ObroVik.VSTO.Design
 
 				this.ribbonDesigner.DestroyRibbon();
 
-				Marshal.ReleaseComObject(this.ribbonDesigner);
+				if (Marshal.IsComObject(this.ribbonDesigner)) Marshal.ReleaseComObject(this.ribbonDesigner);
 				this.ribbonDesigner = null;
 			}
 		}
@@ -1729,12 +1729,12 @@ namespace ObroVik.VSTO.Design
 				if (this.listBox.SelectedNode.PrevNode != null)
 				{
 					this.upButton.Enabled = true;
-					this.contextMenu.MenuItems[19].Enabled = true;
+					this.contextMenu.MenuItems[20].Enabled = true;
 				}
 				if (this.listBox.SelectedNode.NextNode != null)
 				{
 					this.downButton.Enabled = true;
-					this.contextMenu.MenuItems[20].Enabled = true;
+					this.contextMenu.MenuItems[21].Enabled = true;
 				}
 
 				// get Parent Component

@@ -2,7 +2,8 @@
 // project in the folder (for "Add New Item", with the project selected in Solution Explorer), makes
 // the wizard by its ProgID, calls IDTWizard.Execute with the context VS passes and the .vsz Param=
 // values as custom parameters, then prints the result and what changed in the folder. A template
-// wizard (.vstemplate) it runs as in ForTemplateWizard.cs.
+// wizard (.vstemplate) it runs as in ForTemplateWizard.cs. Its design command opens a new add-in
+// module in the designer host (Designer.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,11 +18,14 @@ namespace ObroVik.Stubs.VisualStudio
             "usage: ObroVik.Stubs.VisualStudio.exe additem <project folder> <new item name> <wizard ProgID> [param ...]\n" +
             "       ObroVik.Stubs.VisualStudio.exe newproject <folder> <project name> <wizard ProgID> [param ...]\n" +
             "       ObroVik.Stubs.VisualStudio.exe addtemplate <project folder> <new item name> <.vstemplate file>\n" +
-            "       ObroVik.Stubs.VisualStudio.exe publish <project folder>";
+            "       ObroVik.Stubs.VisualStudio.exe publish <project folder>\n" +
+            "       ObroVik.Stubs.VisualStudio.exe design [module type, ObroVik.VSTO.OBDELIXAddinModule by default]";
 
         [STAThread]
         public static int Main(params string[] args)
         {
+            if (args.Length > 0 && args[0] == "design")
+                return Design(args.Length > 1 ? args[1] : "ObroVik.VSTO.OBDELIXAddinModule");
             if (args.Length == 2 && args[0] == "publish")
                 return Packages.Publish(Path.GetFullPath(args[1]));
             if (args.Length < 4 || (args[0] != "additem" && args[0] != "newproject" && args[0] != "addtemplate"))
@@ -67,6 +71,19 @@ namespace ObroVik.Stubs.VisualStudio
             Console.WriteLine(result);
             PrintChanges(before, Snapshot(folder));
             return result == EnvDTE.wizardResult.wizardResultSuccess ? 0 : 1;
+        }
+
+        /// <summary>Opens a new module of the named type in the designer host until its window is closed.</summary>
+        private static int Design(string moduleType)
+        {
+            Type type = Type.GetType(moduleType.Contains(",") ? moduleType : moduleType + ", ObroVik.VSTO");
+            if (type == null)
+            {
+                Console.Error.WriteLine("The type " + moduleType + " is not found.");
+                return 2;
+            }
+            System.Windows.Forms.Application.Run(new DesignerWindow(type));
+            return 0;
         }
 
         private static Dictionary<string, string> Snapshot(string folder)
