@@ -180,7 +180,9 @@ namespace ObroVik.Tests.ToolbarControls
         {
             string dir = Host.NewDir("gac");
             string file = Path.Combine(dir, "MyControls.dll");
-            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "ObroVik.Stubs.NativeUtils.dll"), file);
+            // an assembly of its own: one the tests load elsewhere would be bound from here afterwards
+            Assert.Empty(new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new System.CodeDom.Compiler.CompilerParameters(new[] { "System.dll" }, file), "public class MyControl { }").Errors);
             string fullName = AssemblyName.GetAssemblyName(file).FullName;
             List<string> gac = new List<string>(), com = new List<string>();
 
