@@ -586,7 +586,7 @@ namespace ObroVik.VSTO.Wizard
                                             itemString = itemString.Replace("%SAFE_PROPERTY%", "InfoPathApp");
                                             break;
                                         case TargetApplications.ohaProject:
-                                            itemString = itemString.Replace("%SAFE_BASECLASS%", "OBDELIXProjectAddin");
+                                            itemString = itemString.Replace("%SAFE_BASECLASS%", "OBDELIXMSProjectAddin");
                                             itemString = itemString.Replace("%SAFE_PROPERTY%", "ProjectApp");
                                             break;
                                         case TargetApplications.ohaVisio:
@@ -1169,7 +1169,7 @@ namespace ObroVik.VSTO.Wizard
                                                 itemString = itemString.Replace("%SAFE_PROPERTY%", "InfoPathApp");
                                                 break;
                                             case TargetApplications.ohaProject:
-                                                itemString = itemString.Replace("%SAFE_BASECLASS%", "OBDELIXProjectAddin");
+                                                itemString = itemString.Replace("%SAFE_BASECLASS%", "OBDELIXMSProjectAddin");
                                                 itemString = itemString.Replace("%SAFE_PROPERTY%", "ProjectApp");
                                                 break;
                                             case TargetApplications.ohaVisio:

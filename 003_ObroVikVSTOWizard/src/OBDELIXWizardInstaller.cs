@@ -765,7 +765,7 @@ namespace ObroVik.VSTO.Wizard
 								catch
 								{
 								}
-								DeleteFile(Path.Combine(tmpFolder2, "VSTO Add-in Projects.vsdir"));
+								DeleteVSDIR(Path.Combine(tmpFolder2, "VSTO Add-in Projects.vsdir"), new string[] { "ADXVSTOAddin.vsz" });
 							}
 						}
 					}

@@ -18,8 +18,9 @@ namespace ObroVik.OL
 
     /// <summary>
     /// Built from CompileVersion at type initialization, so this gives
-    /// "ADXOLVSTONewFolderForm.vsz"; CompileVersion must stay declared above these fields, because
-    /// static fields initialize in text order and a later field would still be null here.
+    /// "ADXOLVSTONewFolderForm.vsz"; CompileVersion (Consts.cs) must stay declared above these fields, because
+    /// static fields initialize in text order and a later field would still be null here: the project
+    /// compiles this file after Consts.cs.
     /// </summary>
     static internal string obdelixOLNewFolderForm_vsz_FileName = "ADXOL" + CompileVersion +"NewFolderForm.vsz";
     static internal string obdelixOLNewFolderForm_vsdir_FileName = "ADXOL" + CompileVersion + "NewFolderForm.vsdir";

@@ -176,8 +176,8 @@ namespace ObroVik.ToolbarControls
             bool bDeleteParent = false;
 
             Assembly l_Assembly = null;
-            // The assembly is loaded from its bytes through a temporary domain, which is unloaded
-            // at the end.
+            // The assembly is loaded from its bytes (an assembly loaded in the temporary domain could
+            // not be handed back to this one); the temporary domain is unloaded at the end.
             AppDomain l_AppDomain = AppDomain.CreateDomain("TempAssembliesDomain1", null);
             FileStream fs = null;
             if (File.Exists(AssemblyFullName))
@@ -187,7 +187,7 @@ namespace ObroVik.ToolbarControls
                 byte[] barray = new byte[fs.Length];
                 fs.Read(barray, 0, Convert.ToInt32(fs.Length));
 
-                l_Assembly = l_AppDomain.Load(barray);
+                l_Assembly = Assembly.Load(barray);
 
                 fs.Close();
             }

@@ -25,7 +25,7 @@ namespace ObroVik.Tests.Deploy
         }
 
         [Fact]
-        public void Install_is_refused_at_activation_and_rolled_back_and_uninstall_removes_the_wizards_and_the_product_key()
+        public void Install_is_refused_at_activation_and_rolled_back_and_uninstall_removes_the_wizards_their_vsdir_line_and_the_product_key()
         {
             string dir = Host.NewDir("vsto-setup");
             string wizard = Installed(dir);
@@ -37,9 +37,13 @@ namespace ObroVik.Tests.Deploy
             Assert.Null(Registry.LocalMachine.OpenSubKey(Product));
 
             Installed(dir);
+            string vsdir = Path.Combine(dir, "IDE", "Extensibility Projects", "VSTO Add-in Projects.vsdir");
+            Directory.CreateDirectory(Path.GetDirectoryName(vsdir));
+            File.WriteAllText(vsdir, "Other.vsz|{1}|Other add-in\r\nADXVSTOAddin.vsz|{2}|ObroVik add-in\r\n");
             Assert.Equal(0, Host.Run(() => InstallUtil.Main(new[] { "/u", "/Installation=" + dir, Action }), "OK", dialogs));
             Assert.Single(dialogs);
             Assert.False(File.Exists(wizard));
+            Assert.Equal("Other.vsz|{1}|Other add-in", File.ReadAllText(vsdir).Trim());
             Assert.Null(Registry.LocalMachine.OpenSubKey(Product));
         }
     }

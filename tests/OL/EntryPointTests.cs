@@ -151,6 +151,24 @@ namespace ObroVik.Tests.OL
         }
 
         [Fact]
+        public void Wizards_2005_uninstall_deletes_the_products_files_and_keeps_others()
+        {
+            string items = Host.NewDir("Items"), outlook = Path.Combine(items, "ObroVikVSTOItems", "Outlook");
+            using (RegistryKey cs = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\VisualStudio\8.0\Projects\{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}"))
+                cs.SetValue("ItemTemplatesDir", items);
+            Directory.CreateDirectory(outlook);
+            string[] ours = { Path.Combine(items, "ADXOLVSTONewFolderForm.vsz"), Path.Combine(outlook, "ADXOLVSTONewFolderForm.vsdir"),
+                Path.Combine(items, "ObroVikVSTOItems", "ADXOLVSTOItems.vsdir") };
+            string other = Path.Combine(items, "ADXOLNewFolderForm.vsz");
+            foreach (string file in ours.Append(other))
+                File.WriteAllText(file, "");
+
+            Assert.Equal(0, Main("ANY", "UnInstall", "Wizards", "2005"));
+            Assert.All(ours, file => Assert.False(File.Exists(file)));
+            Assert.True(File.Exists(other));
+        }
+
+        [Fact]
         public void Extract_and_register_commands_end_through_the_error_dialog()
         {
             string target = Path.Combine(Host.NewDir("Bin"), "Encrypt.exe");

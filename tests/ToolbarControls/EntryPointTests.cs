@@ -176,7 +176,7 @@ namespace ObroVik.Tests.ToolbarControls
         }
 
         [Fact]
-        public void GAC_and_Register_run_up_to_the_missing_Windows_libraries_and_a_missing_file_is_refused()
+        public void GAC_and_Register_run_up_to_the_missing_Windows_libraries_a_missing_file_is_refused_and_unregistering_removes_the_product_key()
         {
             string dir = Host.NewDir("gac");
             string file = Path.Combine(dir, "MyControls.dll");
@@ -185,6 +185,10 @@ namespace ObroVik.Tests.ToolbarControls
                 new System.CodeDom.Compiler.CompilerParameters(new[] { "System.dll" }, file), "public class MyControl { }").Errors);
             string fullName = AssemblyName.GetAssemblyName(file).FullName;
             List<string> gac = new List<string>(), com = new List<string>();
+            // first, while this domain has not loaded the file
+            Registry.LocalMachine.CreateSubKey(@"Software\ObroVik\InstalledProducts\" + fullName + @"\" + fullName).Close();
+            Assert.Equal(0, Main("ANY", "UnInstall", "UnRegisterComponent", "2005", file));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\ObroVik\InstalledProducts\" + fullName));
 
             Assert.Equal(1, Main("ANY", "Install", "GAC", "2005", dir, "Missing"));
             Assert.Equal(0, Main(gac, "ANY", "Install", "GAC", "2005", dir, "MyControls"));

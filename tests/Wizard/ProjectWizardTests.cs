@@ -80,11 +80,15 @@ namespace ObroVik.Tests.Wizard
         }
 
         [Fact]
-        public void Add_item_refuses_a_second_module_a_project_not_for_an_addin_and_a_name_not_of_letters_and_digits()
+        public void Add_item_refuses_a_second_module_also_in_a_new_Project_addin_a_project_not_for_an_addin_and_a_name_not_of_letters_and_digits()
         {
             string withModule = AddinProject("cs", true), plain = Host.NewDir("Library"), named = AddinProject("cs", false);
             File.WriteAllText(Path.Combine(plain, "Library.csproj"), "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n  <PropertyGroup>\n    <RootNamespace>Library</RootNamespace>\n  </PropertyGroup>\n</Project>\n");
-            foreach (string[] refused in new[] { new[] { withModule, "Module2.cs", "ObroVik 2009 for VSTO" }, new[] { plain, "Module2.cs", "ObroVik for VSTO" }, new[] { named, "My Module.cs", "ObroVik 2009 for VSTO" } })
+            string project = Host.NewDir("NewProject");
+            Assert.Equal(0, Product.Run(new List<string>(), new[] { "Visual C#", "&Next >", "Project", "2007", "&Next >", "&Finish" },
+                "newproject", project, "MyAddin", ProgId, "WIZARD_NAME = ADXVSTOWIZ", "PROJECT_TYPE = ADDIN", "WIZARD_UI = TRUE", "WIZARD_INSTALL_PATH = " + project));
+            foreach (string[] refused in new[] { new[] { withModule, "Module2.cs", "ObroVik 2009 for VSTO" }, new[] { plain, "Module2.cs", "ObroVik for VSTO" }, new[] { named, "My Module.cs", "ObroVik 2009 for VSTO" },
+                new[] { Path.Combine(project, "MyAddin"), "Module2.cs", "ObroVik 2009 for VSTO" } })
             {
                 string before = string.Join("|", Directory.GetFiles(refused[0]).Select(File.ReadAllText));
                 List<string> dialogs = new List<string>();
