@@ -13,7 +13,9 @@ namespace ObroVik.Stubs.VisualStudio
         {
             Solution = new Solution(projects);
             SelectedItems = new Collection<SelectedItem>(typeof(EnvDTE.SelectedItems), s => s.Name);
-            MainWindow = new Window("Microsoft Visual Studio") { Form = new System.Windows.Forms.Form() };
+            // over the screen's working area, as VS's maximized window is, so that the dialogs centred on it open in view
+            MainWindow = new Window("Microsoft Visual Studio") { Form = new System.Windows.Forms.Form
+                { StartPosition = System.Windows.Forms.FormStartPosition.Manual, Bounds = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea } };
         }
 
         public Solution Solution { get; private set; }

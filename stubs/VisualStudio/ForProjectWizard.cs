@@ -219,11 +219,8 @@ namespace ObroVik.Stubs.VisualStudio
             }
         }
 
-        /// <summary>The items under this one: none in the stand-in.</summary>
-        public Collection<ProjectItem> ProjectItems
-        {
-            get { return new Collection<ProjectItem>(typeof(EnvDTE.ProjectItems), i => i.Name); }
-        }
+        /// <summary>The items under this one: a folder's contents.</summary>
+        public Collection<ProjectItem> ProjectItems { get; private set; }
     }
 
     public partial class Reference

@@ -1,8 +1,8 @@
 // The members of the stand-in Visual Studio that a template wizard (IWizard, 004) needs: "Add New
 // Item" from a .vstemplate whose WizardExtension names the wizard, run as VS runs it (the
 // replacements VS fills, RunStarted with the template's path, ShouldAddProjectItem for each file,
-// the files written with the replacements and added to the project, RunFinished), the projects
-// active in Solution Explorer and the path a reference resolves to.
+// the files written with the replacements and added to the project, RunFinished, the project
+// saved), the projects active in Solution Explorer and the path a reference resolves to.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,6 +57,8 @@ namespace ObroVik.Stubs.VisualStudio
                     wizard.ProjectItemFinishedGenerating((EnvDTE.ProjectItem)project.ProjectItems.AddFromFileCopy(Path.Combine(folder, target)).Com);
                 }
                 wizard.RunFinished();
+                // VS saves the project after adding the item: its build properties, ComVisible in AssemblyInfo
+                project.Save(project.FileName);
             }
             catch (Exception e)
             {

@@ -50,7 +50,8 @@ namespace ObroVik.Stubs.VisualStudio
             else
             {
                 dte = new Dte();
-                context = new object[] { EnvDTE.Constants.vsWizardNewProject, args[2], Path.Combine(folder, args[2]), installDir, true, args[2], false };
+                // as Visual Studio 2008 does, the eighth entry is the framework version chosen in the New Project dialog
+                context = new object[] { EnvDTE.Constants.vsWizardNewProject, args[2], Path.Combine(folder, args[2]), installDir, true, args[2], false, "3.5" };
             }
             object[] custom = args.Skip(4).ToArray<object>();
             Dictionary<string, string> before = Snapshot(folder);

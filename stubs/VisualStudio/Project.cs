@@ -34,14 +34,22 @@ namespace ObroVik.Stubs.VisualStudio
             foreach (XElement item in Xml.Root.Elements(Ns + "ItemGroup").Elements().Where(e => files.Contains(e.Name.LocalName)))
             {
                 string include = (string)item.Attribute("Include");
-                if (include != null && include.IndexOfAny(new[] { '\\', '/' }) < 0)
-                    ProjectItems.Items.Add(new ProjectItem(this, Path.Combine(Directory, include)));
+                if (include != null) Place(ProjectItems, Directory, include);
             }
             Properties = new Collection<Property>(typeof(EnvDTE.Properties), p => p.Name);
             Properties.Items.Add(new Property("DefaultNamespace", (string)Xml.Root.Descendants(Ns + "RootNamespace").FirstOrDefault() ?? Name));
             AddBuildProperties();
             AddOutputFileName();
             Object = new VsProject(this);
+        }
+
+        /// <summary>Enters the file at its path under the folder's items; as in VS, each folder on the way is an item listing what is in it.</summary>
+        private void Place(Collection<ProjectItem> items, string directory, string include)
+        {
+            string[] parts = include.Split(new[] { '\\', '/' }, 2);
+            ProjectItem item = items.Items.FirstOrDefault(i => string.Equals(i.Name, parts[0], StringComparison.OrdinalIgnoreCase));
+            if (item == null) items.Items.Add(item = new ProjectItem(this, Path.Combine(directory, parts[0])));
+            if (parts.Length > 1 && parts[1].Length > 0) Place(item.ProjectItems, Path.Combine(directory, parts[0]), parts[1]);
         }
 
         /// <summary>Opens the one project file in the folder.</summary>
@@ -140,6 +148,7 @@ namespace ObroVik.Stubs.VisualStudio
         {
             ContainingProject = project;
             this.file = file;
+            ProjectItems = new Collection<ProjectItem>(typeof(EnvDTE.ProjectItems), i => i.Name);
         }
 
         public Project ContainingProject { get; private set; }
@@ -216,13 +225,20 @@ namespace ObroVik.Stubs.VisualStudio
             return item == null ? null : new Reference(project, item);
         }
 
-        /// <summary>Records a reference to the assembly file; as in VS for a strong-named file, it is held to the file's version.
-        /// One the project has already is returned as it is.</summary>
+        /// <summary>Records a reference: an assembly name as that name; an assembly file (.dll, .exe) by its name, with its full
+        /// path when it is found (the path given, else in the project's ReferencePath folders or its own folder; one not found, such
+        /// as the framework's, by its name alone). As in VS for a strong-named assembly, it is held to the assembly's version until
+        /// the caller says otherwise. One the project has already is returned as it is.</summary>
         public Reference Add(string path)
         {
-            return Find(Path.GetFileNameWithoutExtension(path)) ?? new Reference(project, project.Enter(new XElement(project.Ns + "Reference",
-                new XAttribute("Include", Path.GetFileNameWithoutExtension(path)),
-                new XElement(project.Ns + "HintPath", path),
+            bool file = new[] { ".dll", ".exe" }.Contains(Path.GetExtension(path).ToLowerInvariant());
+            string name = file ? Path.GetFileNameWithoutExtension(path) : path;
+            string found = !file ? null : ((string)project.Xml.Root.Descendants(project.Ns + "ReferencePath").FirstOrDefault() ?? "")
+                .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Concat(new[] { project.Directory })
+                .Select(folder => Path.Combine(folder, path)).FirstOrDefault(File.Exists);
+            return Find(name) ?? new Reference(project, project.Enter(new XElement(project.Ns + "Reference",
+                new XAttribute("Include", name),
+                found == null ? null : new XElement(project.Ns + "HintPath", Path.GetFullPath(found)),
                 new XElement(project.Ns + "SpecificVersion", "True"))));
         }
     }

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using ObroVik.Stubs.VisualStudio;
 using Xunit;
 
@@ -13,8 +15,9 @@ namespace ObroVik.Tests.TemplateWizard
     {
         private static readonly string[] Kinds = { "ADXModule", "OptionsPage", "OutlookItemsEventsClass", "OutlookFoldersEventsClass", "OutlookItemEventsClass", "ClickOnceModule" };
 
-        /// <summary>An Outlook add-in project in C# or VB (namespace Contoso.Addin) with its ThisAddIn and the reference to ObroVik.VSTO.</summary>
-        private static string AddinProject(string ext, bool addin = true, string module = null)
+        /// <summary>An Outlook add-in project in C# or VB (namespace Contoso.Addin) with its ThisAddIn, AssemblyInfo (not ComVisible) and
+        /// the reference to ObroVik.VSTO, or else that folder as its ReferencePath; the module's text is put at the path given.</summary>
+        private static string AddinProject(string ext, bool addin = true, string module = null, string moduleFile = "OBDELIXModule.cs", bool reference = true)
         {
             string folder = Host.NewDir("VstoAddin");
             bool vb = ext == "vb";
@@ -23,12 +26,16 @@ namespace ObroVik.Tests.TemplateWizard
                   "    Private Sub ThisAddIn_Shutdown(ByVal sender As Object, ByVal e As System.EventArgs) Handles Me.Shutdown\n    End Sub\nEnd Class\n"
                 : "namespace Contoso.Addin\n{\n    public partial class ThisAddIn\n    {\n        private void ThisAddIn_Startup(object sender, System.EventArgs e)\n        {\n        }\n\n" +
                   "        private void ThisAddIn_Shutdown(object sender, System.EventArgs e)\n        {\n        }\n    }\n}\n");
-            if (module != null) File.WriteAllText(Path.Combine(folder, "OBDELIXModule.cs"), module);
+            string vsto = typeof(ObroVik.VSTO.OBDELIXAddinModule).Assembly.Location, moduleAt = Path.Combine(folder, moduleFile.Replace('\\', '/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(moduleAt));
+            if (module != null) File.WriteAllText(moduleAt, module);
+            Directory.CreateDirectory(Path.Combine(folder, vb ? "My Project" : "Properties"));
+            File.WriteAllText(Path.Combine(folder, vb ? "My Project" : "Properties", "AssemblyInfo." + ext), vb ? "<Assembly: ComVisible(False)>\n" : "[assembly: ComVisible(false)]\n");
             File.WriteAllText(Path.Combine(folder, "Addin." + ext + "proj"),
                 "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
-                "  <PropertyGroup>\n    <RootNamespace>Contoso.Addin</RootNamespace>\n  </PropertyGroup>\n" +
-                "  <ItemGroup>\n    <Reference Include=\"ObroVik.VSTO\">\n      <HintPath>" + typeof(ObroVik.VSTO.OBDELIXAddinModule).Assembly.Location + "</HintPath>\n    </Reference>\n  </ItemGroup>\n" +
-                "  <ItemGroup>\n    <Compile Include=\"ThisAddIn." + ext + "\" />\n" + (module != null ? "    <Compile Include=\"OBDELIXModule.cs\" />\n" : "") + "  </ItemGroup>\n" +
+                "  <PropertyGroup>\n    <RootNamespace>Contoso.Addin</RootNamespace>\n" + (reference ? "" : "    <ReferencePath>" + Path.GetDirectoryName(vsto) + "</ReferencePath>\n") + "  </PropertyGroup>\n" +
+                (reference ? "  <ItemGroup>\n    <Reference Include=\"ObroVik.VSTO\">\n      <HintPath>" + vsto + "</HintPath>\n    </Reference>\n  </ItemGroup>\n" : "") +
+                "  <ItemGroup>\n    <Compile Include=\"ThisAddIn." + ext + "\" />\n" + (module != null ? "    <Compile Include=\"" + moduleFile + "\" />\n" : "") + "  </ItemGroup>\n" +
                 (addin ? "  <ProjectExtensions>\n    <VisualStudio>\n      <FlavorProperties GUID=\"{BAA0C2D2-18E2-41B9-852F-F413020CAA33}\">\n" +
                     "        <ProjectProperties HostName=\"Outlook\" OfficeVersion=\"12.0\" ApplicationType=\"Outlook\" />\n" +
                     "        <Host Name=\"Outlook\" GeneratedCodeNamespace=\"Contoso.Addin\">\n          <HostItem Name=\"ThisAddIn\" Code=\"ThisAddIn." + ext + "\" CanonicalName=\"AddIn\" />\n        </Host>\n" +
@@ -72,18 +79,38 @@ namespace ObroVik.Tests.TemplateWizard
                         Assert.Contains(ext == "cs" ? "MyItem.Initialize(this, typeof(MyItem));" : "MyItem.Initialize(Me, System.Type.GetType(\"Addin.MyItem\"))", thisAddIn);
                     else
                         Assert.DoesNotContain("MyItem", thisAddIn);
+                    // an Outlook options page makes the project ComVisible, and that is written
+                    Assert.Contains("ComVisible(" + (kind == "OptionsPage") + ")", File.ReadAllText(Path.Combine(project, ext == "vb" ? "My Project" : "Properties", "AssemblyInfo." + ext)), System.StringComparison.OrdinalIgnoreCase);
                 }
+        }
+
+        [Fact]
+        public void A_module_for_a_project_without_the_product_reference_adds_the_reference_with_the_file_s_full_path()
+        {
+            string project = AddinProject("cs", reference: false);
+
+            Assert.Equal(0, AddItem(project, "MyModule.cs", ItemTemplate("ADXModule"), new List<string>()));
+
+            Assert.True(File.Exists(Path.Combine(project, "MyModule.cs")));
+            XElement reference = XElement.Load(Path.Combine(project, "Addin.csproj")).Descendants().Single(e => e.Name.LocalName == "Reference");
+            Assert.Equal("ObroVik.VSTO", (string)reference.Attribute("Include"));
+            Assert.Equal(typeof(ObroVik.VSTO.OBDELIXAddinModule).Assembly.Location, reference.Elements().Single(e => e.Name.LocalName == "HintPath").Value);
         }
 
         [Fact]
         public void A_second_module_and_an_item_for_a_project_that_is_no_addin_are_refused()
         {
-            string project = AddinProject("cs", module: "using ObroVik.VSTO;\nnamespace Contoso.Addin\n{\n    public class OBDELIXModule : OBDELIXOutlookAddin\n    {\n    }\n}\n");
+            string project;
             List<string> dialogs = new List<string>();
-            Assert.Equal(1, AddItem(project, "MyModule.cs", ItemTemplate("ADXModule"), dialogs));
-            Assert.Equal(new[] { "ObroVik 2009 for VSTO: " }, dialogs);
-            Assert.False(File.Exists(Path.Combine(project, "MyModule.cs")));
-            Assert.DoesNotContain("MyModule", File.ReadAllText(Path.Combine(project, "ThisAddIn.cs")));
+            foreach (string moduleFile in new[] { "OBDELIXModule.cs", @"Modules\OBDELIXModule.cs" })
+            {
+                project = AddinProject("cs", module: "using ObroVik.VSTO;\nnamespace Contoso.Addin\n{\n    public class OBDELIXModule : OBDELIXOutlookAddin\n    {\n    }\n}\n", moduleFile: moduleFile);
+                dialogs.Clear();
+                Assert.Equal(1, AddItem(project, "MyModule.cs", ItemTemplate("ADXModule"), dialogs));
+                Assert.Equal(new[] { "ObroVik 2009 for VSTO: " }, dialogs);
+                Assert.False(File.Exists(Path.Combine(project, "MyModule.cs")));
+                Assert.DoesNotContain("MyModule", File.ReadAllText(Path.Combine(project, "ThisAddIn.cs")));
+            }
 
             project = AddinProject("cs", addin: false);
             dialogs.Clear();

@@ -36,6 +36,9 @@ namespace ObroVik.Tests.Wizard
                 Assert.Equal(answers[2] == "2003" ? "11.0" : "12.0", xml.Descendants().First(e => e.Name.LocalName == "ProjectProperties").Attribute("OfficeVersion").Value);
                 Assert.Contains(xml.Descendants().Where(e => e.Name.LocalName == "Reference"), r => (string)r.Attribute("Include") == "ObroVik.VSTO");
                 Assert.Equal("MyAddin.snk", xml.Descendants().First(e => e.Name.LocalName == "AssemblyOriginatorKeyFile").Value);
+                // the framework version Visual Studio 2008 passes, and the references that come with it
+                Assert.Equal("v3.5", xml.Descendants().First(e => e.Name.LocalName == "TargetFrameworkVersion").Value);
+                Assert.Contains(xml.Descendants().Where(e => e.Name.LocalName == "Reference"), r => (string)r.Attribute("Include") == "System.Core");
                 string[] files = vb ? new[] { "ThisAddIn.vb", "OBDELIXModule.vb", "ThisAddin.Designer.xml", @"My Project/AssemblyInfo.vb", "MyAddin.snk" }
                     : new[] { "ThisAddIn.cs", "OBDELIXModule.cs", "ThisAddin.Designer.xml", @"Properties/AssemblyInfo.cs", "MyAddin.snk" };
                 foreach (string file in files)
@@ -44,6 +47,7 @@ namespace ObroVik.Tests.Wizard
                 Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF, (byte)'<' }, xmlBytes.Take(4).ToArray());
                 string module = File.ReadAllText(Path.Combine(folder, "MyAddin", vb ? "OBDELIXModule.vb" : "OBDELIXModule.cs"));
                 Assert.Contains(vb ? "Inherits OBDELIXExcelAddin" : "public class OBDELIXModule : OBDELIXOutlookAddin", module);
+                if (!vb) Assert.Contains("using Office = Microsoft.Office.Core;", module);
                 Assert.Single(module.ToLowerInvariant().Split(new[] { "class thisaddin" }, StringSplitOptions.None).Skip(1));
                 Assert.DoesNotContain("'", module);
                 Assert.Contains("\"MyAddin\\MyAddin" + (vb ? ".vbproj" : ".csproj") + "\"", File.ReadAllText(Path.Combine(folder, "MyAddin.sln")));
@@ -58,7 +62,7 @@ namespace ObroVik.Tests.Wizard
         {
             foreach (string language in new[] { "cs", "vb" })
             {
-                string folder = AddinProject(language, false);
+                string folder = AddinProject(language);
                 string[] kinds = { "ADXMODULEWIZ", "OUTLOOKOPTIONSPAGEWIZ", "OUTLOOKITEMSEVENTSWIZ", "OUTLOOKFOLDERSEVENTSWIZ", "OUTLOOKITEMEVENTSWIZ", "ADXCLICKONCEMODULEWIZ" };
                 foreach (string kind in kinds)
                     Assert.Equal(0, Product.Run(new List<string>(), new string[0], "additem", folder, kind + "1." + language, ProgId, "WIZARD_NAME = " + kind, "PROJECT_TYPE = ADDIN"));
@@ -82,9 +86,9 @@ namespace ObroVik.Tests.Wizard
         [Fact]
         public void Add_item_refuses_a_second_module_a_project_not_for_an_addin_and_a_name_not_of_letters_and_digits()
         {
-            string withModule = AddinProject("cs", true), plain = Host.NewDir("Library"), named = AddinProject("cs", false);
+            string withModule = AddinProject("cs", "AddinModule.cs"), inFolder = AddinProject("cs", @"Modules\AddinModule.cs"), plain = Host.NewDir("Library"), named = AddinProject("cs");
             File.WriteAllText(Path.Combine(plain, "Library.csproj"), "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n  <PropertyGroup>\n    <RootNamespace>Library</RootNamespace>\n  </PropertyGroup>\n</Project>\n");
-            foreach (string[] refused in new[] { new[] { withModule, "Module2.cs", "ObroVik 2009 for VSTO" }, new[] { plain, "Module2.cs", "ObroVik for VSTO" }, new[] { named, "My Module.cs", "ObroVik 2009 for VSTO" } })
+            foreach (string[] refused in new[] { new[] { withModule, "Module2.cs", "ObroVik 2009 for VSTO" }, new[] { inFolder, "Module2.cs", "ObroVik 2009 for VSTO" }, new[] { plain, "Module2.cs", "ObroVik for VSTO" }, new[] { named, "My Module.cs", "ObroVik 2009 for VSTO" } })
             {
                 string before = string.Join("|", Directory.GetFiles(refused[0]).Select(File.ReadAllText));
                 List<string> dialogs = new List<string>();
@@ -96,20 +100,24 @@ namespace ObroVik.Tests.Wizard
             }
         }
 
-        /// <summary>A VSTO 3 add-in project for Outlook 2007 (namespace Contoso.Mail), with or without a module.</summary>
-        private static string AddinProject(string language, bool withModule)
+        /// <summary>A VSTO 3 add-in project for Outlook 2007 (namespace Contoso.Mail), with or without a module (its path in the project).</summary>
+        private static string AddinProject(string language, string module = null)
         {
             string folder = Host.NewDir("Addin");
             bool vb = language == "vb";
             File.WriteAllText(Path.Combine(folder, "ThisAddIn." + language), vb
                 ? "Public Class ThisAddIn\n\n    Private Sub ThisAddIn_Startup(ByVal sender As Object, ByVal e As System.EventArgs) Handles Me.Startup\n    End Sub\n\n    Private Sub ThisAddIn_Shutdown(ByVal sender As Object, ByVal e As System.EventArgs) Handles Me.Shutdown\n    End Sub\n\nEnd Class\n"
                 : "namespace Contoso.Mail\n{\n    public partial class ThisAddIn\n    {\n        private void ThisAddIn_Startup(object sender, System.EventArgs e)\n        {\n        }\n\n        private void ThisAddIn_Shutdown(object sender, System.EventArgs e)\n        {\n        }\n    }\n}\n");
-            if (withModule)
-                File.WriteAllText(Path.Combine(folder, "AddinModule.cs"), "namespace Contoso.Mail\n{\n    public class AddinModule : ObroVik.VSTO.OBDELIXOutlookAddin\n    {\n    }\n}\n");
+            if (module != null)
+            {
+                string file = Path.Combine(folder, module.Replace('\\', '/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, "namespace Contoso.Mail\n{\n    public class AddinModule : ObroVik.VSTO.OBDELIXOutlookAddin\n    {\n    }\n}\n");
+            }
             File.WriteAllText(Path.Combine(folder, "Addin." + language + "proj"),
                 "<Project ToolsVersion=\"3.5\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
                 "  <PropertyGroup>\n    <RootNamespace>Contoso.Mail</RootNamespace>\n  </PropertyGroup>\n" +
-                "  <ItemGroup>\n    <Compile Include=\"ThisAddIn." + language + "\" />\n" + (withModule ? "    <Compile Include=\"AddinModule.cs\" />\n" : "") + "  </ItemGroup>\n" +
+                "  <ItemGroup>\n    <Compile Include=\"ThisAddIn." + language + "\" />\n" + (module != null ? "    <Compile Include=\"" + module + "\" />\n" : "") + "  </ItemGroup>\n" +
                 "  <Import Project=\"$(MSBuildExtensionsPath)\\Microsoft\\VisualStudio\\v9.0\\OfficeTools\\Microsoft.VisualStudio.Tools.Office.Office2007.targets\" />\n" +
                 "  <ProjectExtensions>\n    <VisualStudio>\n      <FlavorProperties GUID=\"{BAA0C2D2-18E2-41B9-852F-F413020CAA33}\">\n" +
                 "        <ProjectProperties HostName=\"Outlook\" HostPackage=\"{D2B20FF5-A6E5-47E1-90E8-463C6860CB05}\" OfficeVersion=\"12.0\" ApplicationType=\"Outlook\" />\n" +

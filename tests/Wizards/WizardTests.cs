@@ -10,9 +10,9 @@ namespace ObroVik.Tests.Wizards
     /// <summary>The folder-form item wizard (007), run by the stand-in Visual Studio as "Add New Item".</summary>
     public class NewFolderFormWizardTests
     {
-        private static int AddItem(string folder, List<string> dialogs = null)
+        private static int AddItem(string folder, List<string> dialogs = null, string item = "FolderForm1.cs", string wizard = "ADXOLFOLDERFORM")
         {
-            return Host.Run(() => Program.Main("additem", folder, "FolderForm1.cs", "ADXOLVSTO2005.NewFolderFormWizard", "WIZARD_NAME = ADXOLFOLDERFORM"), "OK", dialogs);
+            return Host.Run(() => Program.Main("additem", folder, item, "ADXOLVSTO2005.NewFolderFormWizard", "WIZARD_NAME = " + wizard), "OK", dialogs);
         }
 
         [Fact]
@@ -29,6 +29,22 @@ namespace ObroVik.Tests.Wizards
             Assert.Single(AddinProject.Items(project, "Compile"), c => (string)c.Attribute("Include") == "FolderForm1.cs");
             XElement reference = Assert.Single(AddinProject.Items(project, "Reference"), r => (string)r.Attribute("Include") == "ObroVik.OL.VSTO.2005");
             Assert.Equal("False", reference.Elements().Single(e => e.Name.LocalName == "SpecificVersion").Value);
+        }
+
+        [Fact]
+        public void Each_form_is_written_in_a_VB_project()
+        {
+            foreach (string wizard in new[] { "ADXOLFOLDERFORM", "ADXXXLFORM", "ADXXWDFORM", "ADXXPPFORM" })
+            {
+                string folder = AddinProject.Create(true, "vb");
+
+                Assert.Equal(0, AddItem(folder, null, "Form1.vb", wizard));
+
+                string form = File.ReadAllText(Path.Combine(folder, "Form1.vb"));
+                Assert.Contains("Public Class Form1", form);
+                Assert.Contains(wizard == "ADXOLFOLDERFORM" ? "Inherits ObroVik.OL.OBDELIXOlForm" : "Inherits UserControl", form);
+                Assert.Contains("Include=\"Form1.vb\"", File.ReadAllText(Path.Combine(folder, "Addin.vbproj")));
+            }
         }
 
         [Fact]
@@ -63,19 +79,19 @@ namespace ObroVik.Tests.Wizards
         }
     }
 
-    /// <summary>An add-in project folder: Addin.csproj (namespace Contoso.Addin) with one source file.</summary>
+    /// <summary>An add-in project folder: Addin.csproj or Addin.vbproj (namespace Contoso.Addin) with one source file.</summary>
     internal static class AddinProject
     {
-        internal static string Create(bool referencesProduct)
+        internal static string Create(bool referencesProduct, string language = "cs")
         {
             string folder = Host.NewDir("Addin");
-            File.WriteAllText(Path.Combine(folder, "AddinModule.cs"), "");
-            File.WriteAllText(Path.Combine(folder, "Addin.csproj"),
+            File.WriteAllText(Path.Combine(folder, "AddinModule." + language), "");
+            File.WriteAllText(Path.Combine(folder, "Addin." + language + "proj"),
                 "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
                 "  <PropertyGroup>\n    <RootNamespace>Contoso.Addin</RootNamespace>\n  </PropertyGroup>\n" +
                 "  <ItemGroup>\n" + (referencesProduct ? "    <Reference Include=\"ObroVik.VSTO\" />\n" : "") +
                 "    <Reference Include=\"System\" />\n  </ItemGroup>\n" +
-                "  <ItemGroup>\n    <Compile Include=\"AddinModule.cs\" />\n  </ItemGroup>\n</Project>\n");
+                "  <ItemGroup>\n    <Compile Include=\"AddinModule." + language + "\" />\n  </ItemGroup>\n</Project>\n");
             return folder;
         }
 
