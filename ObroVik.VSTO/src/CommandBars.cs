@@ -53,11 +53,6 @@ namespace ObroVik.VSTO
 			return List.IndexOf(control);
 		}
 
-		public bool Contains(OBDELIXCommandBarControl control)
-		{
-			return List.Contains(control);
-		}
-
 		/// <summary>
 		/// Moves the controls of another collection into this one.
 		/// </summary>
@@ -65,12 +60,6 @@ namespace ObroVik.VSTO
 		{
 			foreach (OBDELIXCommandBarControl control in source)
 				Add(control);
-		}
-
-		protected override void OnValidate(object value)
-		{
-			if (!(value is OBDELIXCommandBarControl))
-				throw new ArgumentException("Only command bar controls can be added to the collection.");
 		}
 
 		protected override void OnInsertComplete(int index, object value)

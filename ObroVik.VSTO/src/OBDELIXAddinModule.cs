@@ -145,7 +145,7 @@ namespace ObroVik.VSTO
 
 		public OBDELIXOutlookModule()
 		{
-			folderPages = new OBDELIXOlFolderPageCollection(this);
+			folderPages = new OBDELIXOlFolderPageCollection();
 		}
 
 		/// <summary>

@@ -34,18 +34,6 @@ namespace ObroVik.VSTO
 
 	public class OBDELIXOlFolderPageCollection : CollectionBase
 	{
-		private OBDELIXOutlookModule owner;
-
-		public OBDELIXOlFolderPageCollection(OBDELIXOutlookModule owner)
-		{
-			this.owner = owner;
-		}
-
-		public OBDELIXOutlookModule Owner
-		{
-			get { return owner; }
-		}
-
 		public OBDELIXOlFolderPage this[int index]
 		{
 			get { return (OBDELIXOlFolderPage)List[index]; }
@@ -54,22 +42,6 @@ namespace ObroVik.VSTO
 		public int Add(OBDELIXOlFolderPage page)
 		{
 			return List.Add(page);
-		}
-
-		public void Remove(OBDELIXOlFolderPage page)
-		{
-			List.Remove(page);
-		}
-
-		public int IndexOf(OBDELIXOlFolderPage page)
-		{
-			return List.IndexOf(page);
-		}
-
-		protected override void OnValidate(object value)
-		{
-			if (!(value is OBDELIXOlFolderPage))
-				throw new ArgumentException("Only folder pages can be added to the collection.");
 		}
 	}
 

@@ -101,11 +101,6 @@ namespace ObroVik.VSTO
 			return List.IndexOf(control);
 		}
 
-		public bool Contains(OBDELIXRibbonCustomControl control)
-		{
-			return List.Contains(control);
-		}
-
 		/// <summary>
 		/// A new collection of the same owner and limit holding the same controls.
 		/// </summary>
@@ -115,12 +110,6 @@ namespace ObroVik.VSTO
 			foreach (OBDELIXRibbonCustomControl control in this)
 				copy.Add(control);
 			return copy;
-		}
-
-		protected override void OnValidate(object value)
-		{
-			if (!(value is OBDELIXRibbonCustomControl))
-				throw new ArgumentException("Only ribbon controls can be added to the collection.");
 		}
 
 		protected override void OnInsertComplete(int index, object value)

@@ -4,7 +4,8 @@
 // stands for the component tray, the PropertyGrid shows the selected component (its converters and
 // the "..." buttons of its editors come from the attributes), and the root designer's verbs are the
 // buttons along the top. The services VS adds to a designer host are here too: type names resolved
-// in the loaded assemblies, and component names made as VS makes them (obdelixCommandBar1).
+// in the loaded assemblies, component names made as VS makes them (obdelixCommandBar1), and the undo
+// engine with its serializer, which rolls back a designer transaction that is cancelled.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -33,9 +34,11 @@ namespace ObroVik.Stubs.VisualStudio
             ServiceContainer vs = new ServiceContainer();
             vs.AddService(typeof(ITypeResolutionService), new TypeResolution());
             vs.AddService(typeof(INameCreationService), new NameCreation());
+            vs.AddService(typeof(ComponentSerializationService), new CodeDomComponentSerializationService(vs));
             Surface = new DesignSurface(vs);
             Surface.BeginLoad(moduleType);
             Host = (IDesignerHost)Surface.GetService(typeof(IDesignerHost));
+            vs.AddService(typeof(UndoEngine), new Undo(Surface));
 
             Text = Host.RootComponent.Site.Name + " [Design] - Microsoft Visual Studio";
             Width = 900;
@@ -130,6 +133,40 @@ namespace ObroVik.Stubs.VisualStudio
             public override string ToString()
             {
                 return Component.Site.Name + "  (" + Component.GetType().FullName + ")";
+            }
+        }
+    }
+
+    /// <summary>VS's undo engine: a designer transaction that closes uncommitted is rolled back.</summary>
+    internal sealed class Undo : UndoEngine
+    {
+        internal Undo(IServiceProvider surface) : base(surface)
+        {
+        }
+
+        protected override void AddUndoUnit(UndoUnit unit)
+        {
+        }
+
+        protected override UndoUnit CreateUndoUnit(string name, bool primary)
+        {
+            return new Unit(this, name);
+        }
+
+        /// <summary>Before a component is removed, records the collections of the others that hold it, so undoing puts it back in them.</summary>
+        private sealed class Unit : UndoUnit
+        {
+            internal Unit(UndoEngine engine, string name) : base(engine, name)
+            {
+            }
+
+            public override void ComponentRemoving(ComponentEventArgs e)
+            {
+                foreach (IComponent owner in ((IDesignerHost)GetService(typeof(IDesignerHost))).Container.Components)
+                    foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(owner))
+                        if (property.SerializationVisibility == DesignerSerializationVisibility.Content && property.GetValue(owner) is IEnumerable items && items.OfType<IComponent>().Contains(e.Component))
+                            ComponentChanging(new ComponentChangingEventArgs(owner, property));
+                base.ComponentRemoving(e);
             }
         }
     }

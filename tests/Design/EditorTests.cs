@@ -168,6 +168,47 @@ namespace ObroVik.Tests.Design
             Assert.Equal(new[] { "Popup:obdelixCommandBarPopup1", "Button:obdelixCommandBarButton1", "2" }, seen);
         }
 
+        // ---- Cancel in each tree editor ----
+
+        /// <summary>The component's name and, in brackets, those of its Controls, as far down as they go.</summary>
+        private static string Sited(IComponent component)
+        {
+            PropertyDescriptor property = TypeDescriptor.GetProperties(component)["Controls"];
+            System.Collections.IEnumerable controls = property == null ? null : property.GetValue(component) as System.Collections.IEnumerable;
+            return (component.Site == null ? "(no site)" : component.Site.Name)
+                + (controls == null ? "" : "(" + string.Join(",", controls.Cast<IComponent>().Select(Sited)) + ")");
+        }
+
+        [Theory]
+        [InlineData("Add CommandBar", "Popup Menu")]
+        [InlineData("Add Context Menu", "Popup Menu")]
+        [InlineData("Add Main Menu", "Popup Menu")]
+        [InlineData("Add Ribbon Tab", "Group")]
+        public void Tree_editor_cancel_puts_back_what_it_added_inside_and_deleted(string verb, string container)
+        {
+            var seen = Designer.Use(typeof(OBDELIXExcelAddin), w =>
+            {
+                Func<string> state = () => Sited(w.Host.Container.Components[1]) + " "
+                    + string.Join(",", w.Host.Container.Components.Cast<IComponent>().Select(c => c.Site.Name).OrderBy(n => n));
+                Designer.Add<IComponent>(w, verb);
+                Designer.Press(w, w.Host.Container.Components[1], "Controls");
+                string kept = state();
+                Designer.Press(w, w.Host.Container.Components[1], "Controls");
+                return Tuple.Create(kept, state());
+            }, Steps(
+                Click(Root, container, container),
+                Click(new[] { 0 }, "Button", "Button"),
+                Press("OK"),
+                Click(Root, container),
+                Click(new[] { 2 }, "Button"),
+                Delete(0, 1),
+                Delete(1),
+                Press("Cancel")));
+
+            Assert.Contains("Button2),", seen.Item1);
+            Assert.Equal(seen.Item1, seen.Item2);
+        }
+
         // ---- the ribbon editor ----
 
         private static string Tree(IOBDELIXRibbonComponent control)
