@@ -78,7 +78,7 @@ namespace ObroVik.VSTO.Design
 		{
 			// Changes to the Controls collection are excluded, so only edits to the bar's own
 			// properties bump UpdateCounter.
-			if (commandBar == e.Component && !Globals.CompareADXStrings(e.Member.Name, "Controls"))
+			if (commandBar == e.Component && (e.Member == null || !Globals.CompareADXStrings(e.Member.Name, "Controls")))
 				commandBar.UpdateCounter++; 
 		}
 
