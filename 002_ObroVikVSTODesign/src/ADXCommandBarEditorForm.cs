@@ -1184,7 +1184,7 @@ namespace ObroVik.VSTO.Design {
 				try {
 					this.listBox.BeginUpdate();
 
-					// Controls created in this session are only destroyed and untracked. Existing
+					// Controls created in this session are destroyed, untracked and dropped from Items. Existing
 					// ones must pass CanRemoveInstance, and a failure is reported through
 					// DisplayError.
 					if (this.createdItems != null && this.createdItems.Contains(listItem.Value)) {
@@ -1192,6 +1192,12 @@ namespace ObroVik.VSTO.Design {
 						this.createdItems.Remove(listItem.Value);
 						this.listBox.SelectedNode.Remove();
 						this.listBox.SelectedNode = null;
+
+						object[] newItems = new object[this.listBox.Nodes[0].Nodes.Count];
+						for(int j = 0; j < newItems.Length; j++) {
+							newItems[j] = ((ListItem) this.listBox.Nodes[0].Nodes[j].Tag).Value;
+						}
+						this.Items = newItems;
 					}
 					else {
 						try {
