@@ -99,7 +99,7 @@ namespace ObroVik.VSTO.Design
 		{
 			// Edits to the Controls collection itself are ignored; only changes to the popup's own
 			// properties increment UpdateCounter.
-			if (commandBarPopup == e.Component && !Globals.CompareADXStrings(e.Member.Name, "Controls"))
+			if (commandBarPopup == e.Component && (e.Member == null || !Globals.CompareADXStrings(e.Member.Name, "Controls")))
                 commandBarPopup.UpdateCounter++; 
 		}
 
