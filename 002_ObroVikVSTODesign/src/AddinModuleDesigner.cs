@@ -1665,7 +1665,7 @@ namespace ObroVik.VSTO.Design
         {
             bool found = false;
 
-            if (e.Component is ImageList)
+            if (e.Component is ImageList || e.Component is Control)
             {
                 for (int i = 0; i < instance.Container.Components.Count; i++)
                 {
