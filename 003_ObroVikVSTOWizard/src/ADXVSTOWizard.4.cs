@@ -316,8 +316,8 @@ namespace ObroVik.VSTO.Wizard
                             if (exclusiveProject)
                             {
                                 // solutionFullName is set only when a solution is created here.
-                                // Otherwise it stays empty and is passed as-is to the SaveAs at
-                                // the end.
+                                // Otherwise it stays empty and the SaveAs at the end is
+                                // skipped.
                                 solutionFullName = Path.Combine(newProjectLocation, newSolutionName + ".sln");
                                 ((_Solution)currSolution).Create(newProjectLocation, newSolutionName);
                             }
@@ -1851,7 +1851,8 @@ namespace ObroVik.VSTO.Wizard
                                 }
                             }
                             #endregion
-                            ((_Solution)currSolution).SaveAs(solutionFullName);
+                            if (!string.IsNullOrEmpty(solutionFullName))
+                                ((_Solution)currSolution).SaveAs(solutionFullName);
                         }
                         catch (Exception ex)
                         {
@@ -2011,13 +2012,14 @@ namespace ObroVik.VSTO.Wizard
                                     IVsdDeployable deployable = PrjSetup.Object as IVsdDeployable;
                                     IVsdProductPlugIn product = deployable.PlugIns.Item("Product") as IVsdProductPlugIn;
                                     // DisableUAC.exe is looked up two directories above the folder
-                                    // that holds this wizard assembly. It runs after each setup
-                                    // build with UAC set to off.
+                                    // that holds this wizard assembly. When the UAC option is
+                                    // chosen, it runs after each setup build with UAC set to off.
                                     Uri uriCodeBase = new Uri(GetType().Assembly.CodeBase);
                                     string directoryName = Path.GetDirectoryName(uriCodeBase.LocalPath);
                                     directoryName = Path.GetFullPath(Path.Combine(directoryName, "..\\..\\"));
                                     string DisableUACExe = Path.Combine(directoryName, "DisableUAC.exe");
-                                    product.PostBuildEvent = "\"" + DisableUACExe + "\" \"$(BuiltOuputPath)\" /UAC=Off";
+                                    if (supportUACAnswer)
+                                        product.PostBuildEvent = "\"" + DisableUACExe + "\" \"$(BuiltOuputPath)\" /UAC=Off";
                                     IVsdFilePlugIn filePlugIn = deployable.PlugIns.Item("File") as IVsdFilePlugIn;
                                     foreach (object file in filePlugIn.Items)
                                     {
