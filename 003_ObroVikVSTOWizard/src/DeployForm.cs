@@ -1206,7 +1206,7 @@ namespace ObroVik.VSTO.Wizard {
         /// The menu opens at the position stored by MouseDown, which fires before this click event.
         /// </summary>
         private void dataGrid_CellMouseClick(object sender, DataGridViewCellMouseEventArgs e) {
-            if (e.Button == MouseButtons.Right) {
+            if (e.Button == MouseButtons.Right && e.RowIndex >= 0) {
                 dataGrid.ClearSelection();
                 dataGrid.Rows[e.RowIndex].Selected = true;
                 contextMenu.Show(dataGrid, x_click, y_click);
@@ -2482,8 +2482,8 @@ namespace ObroVik.VSTO.Wizard {
             }
 
             /// <summary>
-            /// Returns 1 if the file loads as a reflection-only assembly. Any failure, native DLLs
-            /// included, gives 0.
+            /// Returns 1 if the file loads as a reflection-only assembly, 2 if it loads only as a
+            /// native module. Any other failure gives 0.
             /// </summary>
             public int GetFileType(string filePath) {
                 int retVal = 0;
@@ -2491,6 +2491,14 @@ namespace ObroVik.VSTO.Wizard {
                     Assembly asm = Assembly.ReflectionOnlyLoadFrom(filePath);
                     if (asm != null) retVal = 1;
                 } catch {
+                    try {
+                        IntPtr hModule = LoadLibraryEx(filePath, IntPtr.Zero, 0x00000002 /* LOAD_LIBRARY_AS_DATAFILE */);
+                        if (hModule != IntPtr.Zero) {
+                            FreeLibrary(hModule);
+                            retVal = 2;
+                        }
+                    } catch {
+                    }
                 }
                 return retVal;
             }
@@ -2702,8 +2710,8 @@ namespace ObroVik.VSTO.Wizard {
                                 if (!string.IsNullOrEmpty(comlibs[i].Trim())) {
                                     string filePath = Path.GetFullPath(Path.Combine(appDir, comlibs[i].Trim()));
                                     fileType = fc.Run(filePath);
-                                    // 1 means a managed assembly. No shown code returns 2, and a 0
-                                    // result adds no entry.
+                                    // 1 means a managed assembly and 2 a native DLL. A 0 result
+                                    // adds no entry.
                                     if (fileType == 1) {
                                         sElem = doc.CreateElement("assembly");
                                         sElem.AppendChild(doc.CreateTextNode(comlibs[i].Trim()));
