@@ -80,6 +80,7 @@ namespace ObroVik.VSTO.Wizard {
 						// saved value afterwards.
 						bool saveValue = application.SuppressUI;
 						application.SuppressUI = true;
+						try {
 						// The project kind GUID decides which language path renders the item; any
 						// other kind throws and ends in the error dialog.
 						switch (Globals.ToUpperADXString(currentProject.Kind)) {
@@ -97,7 +98,10 @@ namespace ObroVik.VSTO.Wizard {
 								throw new Exception("Unsupported project type.");
 							}
 						}
-						application.SuppressUI = saveValue;
+						}
+						finally {
+							application.SuppressUI = saveValue;
+						}
 					}
 				}
 				else {
@@ -631,7 +635,7 @@ namespace ObroVik.VSTO.Wizard {
 				customCode += "\t\t\tDim types As Type() = Me.GetType().Assembly.GetTypes()\r\n";
 				customCode += "\t\t\r\n";
 				customCode += "\t\t\tFor i As Integer = 0 To types.Length - 1\r\n";
-				customCode += "\t\t\t\tIf (types(i).IsClass And types(i).BaseType.FullName.Equals(\"Microsoft.Office.Tools.Ribbon.OfficeRibbon\")) Then\r\n";
+				customCode += "\t\t\t\tIf (types(i).IsClass AndAlso types(i).BaseType.FullName.Equals(\"Microsoft.Office.Tools.Ribbon.OfficeRibbon\")) Then\r\n";
 				customCode += "\t\t\t\t\tuseMSORibbon = True\r\n";
 				customCode += "\t\t\t\t\tExit For\r\n";
 				customCode += "\t\t\t\tEnd If\r\n";
