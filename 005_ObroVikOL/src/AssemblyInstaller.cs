@@ -344,8 +344,16 @@ namespace ObroVik.OL
 					if (regService.RegisterAssembly(_Assembly, AssemblyRegistrationFlags.SetCodeBase))
 					{
 						SetFullPathForMscoree(_Assembly, regService, string.Empty);
-						RegistryKey rkInstall = Registry.LocalMachine.CreateSubKey(Consts.SWKey)
-							.OpenSubKey(Consts.CompanyName).OpenSubKey(Consts.InsProdKey).OpenSubKey(_Assembly.FullName).OpenSubKey(_Assembly.FullName);
+						RegistryKey rkInstall = null;
+						try
+						{
+							rkInstall = Registry.LocalMachine.CreateSubKey(Consts.SWKey)
+								.OpenSubKey(Consts.CompanyName).OpenSubKey(Consts.InsProdKey).OpenSubKey(_Assembly.FullName).OpenSubKey(_Assembly.FullName);
+						}
+						catch
+						{
+							rkInstall = null;
+						}
 						if(rkInstall != null)
 						{
 							if (installPath != "")
