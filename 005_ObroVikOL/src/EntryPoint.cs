@@ -192,10 +192,13 @@ namespace ObroVik.OL
               bool bAX = sParams.ToUpper().IndexOf("OBDELIX;") >= 0;
               bool bInstall = sParams.ToUpper().IndexOf("ADXINSTALLDIR;") >= 0;
               string reason = "";
-              // Unlike RegisterComponent, the result and reason are dropped here, so a failed
-              // registration still returns 0.
-              ObroVik.OL.AssemblyInstaller.RegisterComponent(vsVersion, installFolder, bGac, bCom, bMscoree, bTypeLib,
-                                                                  bCodeBase, bAX, bInstall, out reason);
+              // As with RegisterComponent, a failed registration is shown and returns 1.
+              if (!ObroVik.OL.AssemblyInstaller.RegisterComponent(vsVersion, installFolder, bGac, bCom, bMscoree, bTypeLib,
+                                                                  bCodeBase, bAX, bInstall, out reason))
+              {
+                showMessageException = true;
+                throw new Exception(reason);
+              }
             }
 
             if (args[2].ToUpper() == Consts.typeObjectADXMSOCommand.ToUpper())
