@@ -1864,8 +1864,8 @@ namespace ObroVik.OL
 						OpenSubKey(Consts.ADXXOLProductName);
 
 					key = Registry.LocalMachine.OpenSubKey(Consts.SWKey, true).
-						OpenSubKey(Consts.CompanyName, true).OpenSubKey(Consts.InsProdKey, true).OpenSubKey(Consts.ObroVikKey).
-						OpenSubKey(Consts.PluginsKey).OpenSubKey(Consts.ADXXOLProductName);
+						OpenSubKey(Consts.CompanyName, true).OpenSubKey(Consts.InsProdKey, true).OpenSubKey(Consts.ObroVikKey, true).
+						OpenSubKey(Consts.PluginsKey, true).OpenSubKey(Consts.ADXXOLProductName, true);
 				}
 				catch
 				{
