@@ -55,6 +55,14 @@ namespace ObroVik.OL
                     rkBDS.Close();
                     if (strRootDir != string.Empty)
                     {
+                        rkBDS = Registry.CurrentUser.OpenSubKey(@"Software\Borland\BDS\3.0\Known IDE Assemblies", true);
+                        if (rkBDS != null)
+                        {
+                            foreach (string valueName in rkBDS.GetValueNames())
+                                if (Consts.ADXXName.Equals(rkBDS.GetValue(valueName)))
+                                    rkBDS.DeleteValue(valueName, false);
+                            rkBDS.Close();
+                        }
                         rkBDS = Registry.CurrentUser.OpenSubKey(@"Software\Borland\BDS\3.0\AssemblyFolders", true);
                         if (rkBDS != null)
                         {
