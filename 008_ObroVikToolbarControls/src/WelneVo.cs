@@ -241,6 +241,10 @@ namespace ObroVik.ToolbarControls {
     /// </summary>
     internal static void AddADXMSO_2003_OL_Command() {
       RegistryKey key = null;
+      string versionFull = AddADXMSO_2003_LastInstalledVersionFull();
+      if (versionFull == String.Empty) {
+        return;
+      }
       try {
         key =
           Registry.LocalMachine.OpenSubKey(
@@ -250,7 +254,7 @@ namespace ObroVik.ToolbarControls {
         ).OpenSubKey(
           "InstalledProducts", true
         ).OpenSubKey(
-          AddADXMSO_2003_LastInstalledVersionFull(), true
+          versionFull, true
         );
       }
       catch {
