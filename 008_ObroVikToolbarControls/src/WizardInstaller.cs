@@ -52,6 +52,13 @@ namespace ObroVik.ToolbarControls {
 					rootDir = (string)keyIde.GetValue("RootDir", string.Empty);
 					keyIde.Close();
 					if (rootDir != string.Empty) {
+						keyIde = Registry.CurrentUser.OpenSubKey("Software\\Borland\\BDS\\3.0\\Known IDE Assemblies", true);
+						if (keyIde != null) {
+							foreach (string valueName in keyIde.GetValueNames()) {
+								if (Consts.ADXXName.Equals(keyIde.GetValue(valueName))) keyIde.DeleteValue(valueName, false);
+							}
+							keyIde.Close();
+						}
 						keyIde = Registry.CurrentUser.OpenSubKey("Software\\Borland\\BDS\\3.0\\AssemblyFolders", true);
 						if (keyIde != null) {
 							keyIde.DeleteSubKeyTree(Consts.ADXXName);
