@@ -1421,7 +1421,7 @@ namespace ObroVik.VSTO.Design {
 			}
 			// The text is refreshed on the selected node, which is taken to be the component being
 			// edited in the grid.
-			if (e.Component is ADXCommandBar) {
+			if (e.Member != null && e.Component is ADXCommandBar) {
 				if (Globals.CompareADXStrings(e.Member.Name, "CommandBarName")
                     || Globals.CompareADXStrings(e.Member.Name, "Name")) {
 					if (this.listBox.SelectedNode != null) {
@@ -1435,7 +1435,7 @@ namespace ObroVik.VSTO.Design {
 					}
 				}
 			}
-			else if (e.Component is ADXCommandBarControl) {
+			else if (e.Member != null && e.Component is ADXCommandBarControl) {
 				if (Globals.CompareADXStrings(e.Member.Name, "Caption") || Globals.CompareADXStrings(e.Member.Name, "Name")) {
 					if (this.listBox.SelectedNode != null) {
 						ADXCommandBarControl ctr = ((ListItem)this.listBox.SelectedNode.Tag).Value as ADXCommandBarControl;

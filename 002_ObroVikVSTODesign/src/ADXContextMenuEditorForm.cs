@@ -1837,7 +1837,7 @@ namespace ObroVik.VSTO.Design
 					}
 				}
 			}
-			if (e.Component is ADXCommandBar)
+			if (e.Member != null && e.Component is ADXCommandBar)
 			{
 				if (Globals.CompareADXStrings(e.Member.Name, "CommandBarName") ||
 					Globals.CompareADXStrings(e.Member.Name, "Name"))
@@ -1859,7 +1859,7 @@ namespace ObroVik.VSTO.Design
 					}
 				}
 			}
-            else if (e.Component is ADXCommandBarControl)
+            else if (e.Member != null && e.Component is ADXCommandBarControl)
             {
                 if (Globals.CompareADXStrings(e.Member.Name, "Caption") ||
                     Globals.CompareADXStrings(e.Member.Name, "Name"))
