@@ -27,7 +27,7 @@ namespace ObroVik.VSTO.Wizard
                 code += "\t\t\tDim types As Type() = Me.GetType().Assembly.GetTypes()\r\n";
                 code += "\t\t\r\n";
                 code += "\t\t\tFor i As Integer = 0 To types.Length - 1\r\n";
-                code += "\t\t\t\tIf (types(i).IsClass And types(i).BaseType.FullName.Equals(\"Microsoft.Office.Tools.Ribbon.OfficeRibbon\")) Then\r\n";
+                code += "\t\t\t\tIf (types(i).IsClass AndAlso types(i).BaseType.FullName.Equals(\"Microsoft.Office.Tools.Ribbon.OfficeRibbon\")) Then\r\n";
                 code += "\t\t\t\t\tuseMSORibbon = True\r\n";
                 code += "\t\t\t\t\tExit For\r\n";
                 code += "\t\t\t\tEnd If\r\n";
