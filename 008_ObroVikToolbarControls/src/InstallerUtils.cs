@@ -75,24 +75,25 @@ namespace ObroVik.ToolbarControls {
 
     /// <summary>
     /// A null product throws from ToUpper. The index checks are separate ifs, so an unknown index
-    /// adds nothing.
+    /// adds nothing. Nor does a runtime that the first location does not list: an empty version
+    /// name would open InstalledProducts itself. Removal is guarded the same way.
     /// </summary>
     internal static void AddADXMSOCommand(string product,string index) {
        // add OBDELIX OLFormsManager 
         if(product.ToUpper() == Consts.productOBDELIXOlFormsManager) {
-            if(index == Consts.index_2003) {
+            if(index == Consts.index_2003 && AddADXMSO_2003_LastInstalledVersionFull() != string.Empty) {
 				AddADXMSO_2003_OL_Command();
             }
-            if(index == Consts.index_2005) {
+            if(index == Consts.index_2005 && AddADXMSO_2005_LastInstalledVersionFull() != string.Empty) {
 				AddADXMSO_2005_OL_Command();
             }
         }
         // add OBDELIX XLFormsManager
         if(product.ToUpper() == Consts.productOBDELIXXlFormsManager) {
-            if(index == Consts.index_2003) {
+            if(index == Consts.index_2003 && AddADXMSO_2003_LastInstalledVersionFull() != string.Empty) {
 				AddADXMSO_2003_XL_Command();
             }
-            if(index == Consts.index_2005) {
+            if(index == Consts.index_2005 && AddADXMSO_2005_LastInstalledVersionFull() != string.Empty) {
 				AddADXMSO_2005_XL_Command();
             }
         }
@@ -101,19 +102,19 @@ namespace ObroVik.ToolbarControls {
 	internal static void DeleteADXMSOCommand(string product,string index) {
 		// remove OBDELIX OLFormsManager 
 		if(product.ToUpper() == Consts.productOBDELIXOlFormsManager.ToUpper()) {
-			if(index == Consts.index_2003) {
+			if(index == Consts.index_2003 && AddADXMSO_2003_LastInstalledVersionFull() != string.Empty) {
 				DeleteADXMSO_2003_OL_Command();
             }
-            if(index == Consts.index_2005) {
+            if(index == Consts.index_2005 && AddADXMSO_2005_LastInstalledVersionFull() != string.Empty) {
 				DeleteADXMSO_2005_OL_Command();
             }
         }
         // remove OBDELIX XLFormsManager
         if(product.ToUpper() == Consts.productOBDELIXXlFormsManager.ToUpper()) {
-            if(index == Consts.index_2003) {
+            if(index == Consts.index_2003 && AddADXMSO_2003_LastInstalledVersionFull() != string.Empty) {
 				DeleteADXMSO_2003_XL_Command();
             }
-            if(index == Consts.index_2005) {
+            if(index == Consts.index_2005 && AddADXMSO_2005_LastInstalledVersionFull() != string.Empty) {
 				DeleteADXMSO_2005_XL_Command();
             }
         }

@@ -102,15 +102,15 @@ namespace ObroVik.ToolbarControls {
         if (index == Consts.index_2003) {
           AddADXMSO_2003_OL_Command();
         }
-        if (index == Consts.index_2005) {
+        if (index == Consts.index_2005 && AddADXMSO_2005_LastInstalledVersionFull() != String.Empty) {
           AddADXMSO_2005_OL_Command();
         }
       }
       if (product.ToUpper() == Consts.productADXXlFormsManager) {
-        if (index == Consts.index_2003) {
+        if (index == Consts.index_2003 && AddADXMSO_2003_LastInstalledVersionFull() != String.Empty) {
           AddADXMSO_2003_XL_Command();
         }
-        if (index == Consts.index_2005) {
+        if (index == Consts.index_2005 && AddADXMSO_2005_LastInstalledVersionFull() != String.Empty) {
           AddADXMSO_2005_XL_Command();
         }
       }
@@ -118,18 +118,18 @@ namespace ObroVik.ToolbarControls {
 
     internal static void DeleteADXMSOCommand(string product, string index) {
       if (product.ToUpper() == Consts.productADXOlFormsManager.ToUpper()) {
-        if (index == Consts.index_2003) {
+        if (index == Consts.index_2003 && AddADXMSO_2003_LastInstalledVersionFull() != String.Empty) {
           DeleteADXMSO_2003_OL_Command();
         }
-        if (index == Consts.index_2005) {
+        if (index == Consts.index_2005 && AddADXMSO_2005_LastInstalledVersionFull() != String.Empty) {
           DeleteADXMSO_2005_OL_Command();
         }
       }
       if (product.ToUpper() == Consts.productADXXlFormsManager.ToUpper()) {
-        if (index == Consts.index_2003) {
+        if (index == Consts.index_2003 && AddADXMSO_2003_LastInstalledVersionFull() != String.Empty) {
           DeleteADXMSO_2003_XL_Command();
         }
-        if (index == Consts.index_2005) {
+        if (index == Consts.index_2005 && AddADXMSO_2005_LastInstalledVersionFull() != String.Empty) {
           DeleteADXMSO_2005_XL_Command();
         }
       }
