@@ -135,18 +135,21 @@ namespace ObroVik.Tests.Design
         }
 
         [Fact]
-        public void Removing_a_bar_clears_the_link_of_its_built_in_control()
+        public void Removing_a_bar_or_a_hosted_control_clears_the_link_to_it()
         {
-            var link = Designer.Use(typeof(OBDELIXAddinModule), w =>
+            var links = Designer.Use(typeof(OBDELIXAddinModule), w =>
             {
                 var bar = Designer.Add<OBDELIXCommandBar>(w, "Add CommandBar");
                 var control = Designer.Add<OBDELIXBuiltInControl>(w, "Add Built-in Control Connector");
                 control.CommandBar = bar;
                 w.Host.DestroyComponent(bar);
-                return control.CommandBar;
+                var advanced = (OBDELIXCommandBarAdvancedControl)w.Host.CreateComponent(typeof(OBDELIXCommandBarAdvancedControl));
+                advanced.Control = (Control)w.Host.CreateComponent(typeof(TextBox));
+                w.Host.DestroyComponent(advanced.Control);
+                return new object[] { control.CommandBar, advanced.Control };
             });
 
-            Assert.Null(link);
+            Assert.Equal(new object[] { null, null }, links);
         }
 
         [Fact]

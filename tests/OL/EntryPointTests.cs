@@ -108,6 +108,7 @@ namespace ObroVik.Tests.OL
 
             Assert.Equal(0, Main("ANY", "UnInstall", "Wizards", "D9"));
             Assert.Null(Registry.CurrentUser.OpenSubKey(folders));
+            Assert.Null(Value(Registry.CurrentUser, @"Software\Borland\BDS\3.0\Known IDE Assemblies", wizard));
         }
 
         [Fact]
@@ -179,6 +180,8 @@ namespace ObroVik.Tests.OL
             string dll = typeof(Globals).Assembly.Location;
             Assert.Equal(0, Main("ANY", "Install", "Register", "2005", dll, "GAC;COM;TYPELIB;"));
             Assert.True(dialogs.Count > 1);
+
+            Assert.Equal(1, Main("ANY", "Install", "Register", "2005", Path.Combine(Host.Root, "none.dll"), "COM;"));
         }
 
         [Fact]

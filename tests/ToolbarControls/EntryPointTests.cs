@@ -69,11 +69,15 @@ namespace ObroVik.Tests.ToolbarControls
         [Fact]
         public void ADXMSOCommand_adds_the_forms_manager_command_under_the_installed_runtime_and_uninstall_removes_it()
         {
-            Registry.LocalMachine.CreateSubKey(@"Software\Pelnonia\InstalledProducts\" + Mso2005).Close();
             Registry.LocalMachine.CreateSubKey(@"Software\ObroVik\InstalledProducts\" + Mso2005).Close();
             string product = @"Software\ObroVik\InstalledProducts\" + Mso2005 + @"\" + Consts.ObroVikOL_2005_VersionFull;
             try
             {
+                // no runtime listed: nothing is written beside the runtimes
+                Assert.Equal(0, Main("ADXOLFM", "Install", "ADXMSOCommand", "2005"));
+                Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\ObroVik\InstalledProducts\" + Consts.ObroVikOL_2005_VersionFull));
+
+                Registry.LocalMachine.CreateSubKey(@"Software\Pelnonia\InstalledProducts\" + Mso2005).Close();
                 Assert.Equal(0, Main("ADXOLFM", "Install", "ADXMSOCommand", "2005"));
                 Assert.Equal("ObroVik.OL.OBDELIXOlFormsManager", Value(Registry.LocalMachine, product + @"\Commands\Add Outlook Forms Manager"));
 
@@ -122,6 +126,7 @@ namespace ObroVik.Tests.ToolbarControls
 
             Assert.Equal(0, Main("ANY", "UnInstall", "Wizards", "D9"));
             Assert.Null(Registry.CurrentUser.OpenSubKey(folder));
+            Assert.Null(Value(Registry.CurrentUser, @"Software\Borland\BDS\3.0\Known IDE Assemblies", wizard));
         }
 
         [Fact]
