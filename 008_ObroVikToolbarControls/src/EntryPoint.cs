@@ -125,8 +125,8 @@ namespace ObroVik.ToolbarControls {
 							string thefile = args[4];
 							AssemblyInstaller.RegisterAssembly(theindex, thefile);
 						}
-						// This branch uses the same flags as RegisterComponent, but its result and
-						// error are discarded, so a failure here never stops setup.
+						// This branch uses the same flags as RegisterComponent, and as there a
+						// failed registration aborts the setup with exit code 1.
 						if (args[2].ToUpper() == Consts.typeObjectRegister.ToUpper()) {
 							string tempstring = args[0];
 							tempstring = args[1];
@@ -142,7 +142,10 @@ namespace ObroVik.ToolbarControls {
 							bool isOBDELIXInstallDir = registercode.ToUpper().IndexOf("ADXINSTALLDIR;") >= 0 ? true : false;
 
 							string error = "";
-							AssemblyInstaller.RegisterComponent(theindex, thefile, isGAC, isCOM, isMscoree, isTypeLib, isCodeBase, isADXMSO, isOBDELIXInstallDir, out error);
+							if (!AssemblyInstaller.RegisterComponent(theindex, thefile, isGAC, isCOM, isMscoree, isTypeLib, isCodeBase, isADXMSO, isOBDELIXInstallDir, out error)) {
+								isErrors = true;
+								throw new Exception(error);
+							}
 						}
 						if (args[2].ToUpper() == Consts.typeObjectADXMSOCommand.ToUpper()) {
 							string tempstring = args[0];

@@ -196,6 +196,7 @@ namespace ObroVik.Tests.ToolbarControls
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\ObroVik\InstalledProducts\" + fullName));
 
             Assert.Equal(1, Main("ANY", "Install", "GAC", "2005", dir, "Missing"));
+            Assert.Equal(1, Main("ANY", "Install", "Register", "2005", Path.Combine(dir, "Missing.dll"), "COM;"));
             Assert.Equal(0, Main(gac, "ANY", "Install", "GAC", "2005", dir, "MyControls"));
             Assert.Contains("fusion.dll", gac[0]);
             Assert.Equal(0, Main(com, "ANY", "Install", "RegisterComponent", "2005", file, "COM;CODEBASE;"));
