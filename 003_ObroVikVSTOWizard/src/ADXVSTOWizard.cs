@@ -121,6 +121,8 @@ namespace ObroVik.VSTO.Wizard
                         // project has been created.
                         bool suppressUI = application.SuppressUI;
                         application.SuppressUI = true;
+                        try
+                        {
                         string locationName = (string)contextParams[2];
                         string productInstallDirectory = (string)contextParams[3];
                         bool runSilent = (bool)contextParams[4];
@@ -141,7 +143,11 @@ namespace ObroVik.VSTO.Wizard
                         // back-out it is left unsaved.
                         if (retval == wizardResult.wizardResultSuccess)
                             SaveSolution();
-                        application.SuppressUI = suppressUI;
+                        }
+                        finally
+                        {
+                            application.SuppressUI = suppressUI;
+                        }
                     }
                 }
             }
@@ -212,6 +218,8 @@ namespace ObroVik.VSTO.Wizard
                     // added.
                     bool suppressUI = application.SuppressUI;
                     application.SuppressUI = true;
+                    try
+                    {
                     // An empty prjKind, left when no project matched projectName, falls to the
                     // default case and throws.
                     switch (NativeMethods.ToUpperADXString(prjKind))
@@ -237,7 +245,11 @@ namespace ObroVik.VSTO.Wizard
                         ModifySetupProject(projectName, projectItems.Parent as Project);
                         SaveSolution();
                     }
-                    application.SuppressUI = suppressUI;
+                    }
+                    finally
+                    {
+                        application.SuppressUI = suppressUI;
+                    }
                 }
                 else
                 {
