@@ -1574,15 +1574,22 @@ namespace ObroVik.VSTO.Design
 				try
 				{
 					listBox.BeginUpdate();
-					// Controls created during this session are simply destroyed. Controls that
-					// already existed must first pass CanRemoveInstance, and if they do not, an
-					// error is shown instead.
+					// Controls created during this session are destroyed and dropped from Items.
+					// Controls that already existed must first pass CanRemoveInstance, and if they
+					// do not, an error is shown instead.
 					if (createdItems != null && createdItems.Contains(item.Value))
 					{
 						DestroyInstance(item.Value);
 						createdItems.Remove(item.Value);
 						listBox.SelectedNode.Remove();
 						listBox.SelectedNode = null;
+
+						object[] items = new object[listBox.Nodes[0].Nodes.Count];
+						for (int i = 0; i < items.Length; i++)
+						{
+							items[i] = ((ListItem)listBox.Nodes[0].Nodes[i].Tag).Value;
+						}
+						Items = items;
 					}
 					else
 					{

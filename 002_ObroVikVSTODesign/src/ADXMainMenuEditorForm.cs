@@ -1436,6 +1436,13 @@ namespace ObroVik.VSTO.Design
 
 						listBox.SelectedNode.Remove();
 						listBox.SelectedNode = null;
+
+						object[] values = new object[listBox.Nodes[0].Nodes.Count];
+						for (int i = 0; i < values.Length; i++)
+						{
+							values[i] = ((ListItem)listBox.Nodes[0].Nodes[i].Tag).Value;
+						}
+						Items = values;
 					}				
 					else
 					{

@@ -2068,14 +2068,21 @@ namespace ObroVik.VSTO.Design
 				try
 				{
 					this.listBox.BeginUpdate();
-					// A control created during this session is destroyed and dropped. An existing
-					// control must pass CanRemoveInstance first.
+					// A control created during this session is destroyed and dropped from Items. An
+					// existing control must pass CanRemoveInstance first.
 					if (this.createdItems != null && this.createdItems.Contains(item.Value) == true)
 					{
 						this.DestroyInstance(item.Value);
 						this.createdItems.Remove(item.Value);
 						this.listBox.SelectedNode.Remove();
 						this.listBox.SelectedNode = null;
+
+						object[] values = new Object[this.listBox.Nodes[0].Nodes.Count];
+						for (int i=0; i<values.Length; i++)
+						{
+							values[i] = ((ListItem) this.listBox.Nodes[0].Nodes[i].Tag).Value;
+						}
+						this.Items = values;
 					}
 					else
 					{
