@@ -1184,7 +1184,7 @@ namespace ObroVik.VSTO.Design {
 				try {
 					this.listBox.BeginUpdate();
 
-					// Controls created in this session are only destroyed and untracked. Existing
+					// Controls created in this session are destroyed, untracked and dropped from Items. Existing
 					// ones must pass CanRemoveInstance, and a failure is reported through
 					// DisplayError.
 					if (this.createdItems != null && this.createdItems.Contains(listItem.Value)) {
@@ -1192,6 +1192,12 @@ namespace ObroVik.VSTO.Design {
 						this.createdItems.Remove(listItem.Value);
 						this.listBox.SelectedNode.Remove();
 						this.listBox.SelectedNode = null;
+
+						object[] newItems = new object[this.listBox.Nodes[0].Nodes.Count];
+						for(int j = 0; j < newItems.Length; j++) {
+							newItems[j] = ((ListItem) this.listBox.Nodes[0].Nodes[j].Tag).Value;
+						}
+						this.Items = newItems;
 					}
 					else {
 						try {
@@ -1415,7 +1421,7 @@ namespace ObroVik.VSTO.Design {
 			}
 			// The text is refreshed on the selected node, which is taken to be the component being
 			// edited in the grid.
-			if (e.Component is ADXCommandBar) {
+			if (e.Member != null && e.Component is ADXCommandBar) {
 				if (Globals.CompareADXStrings(e.Member.Name, "CommandBarName")
                     || Globals.CompareADXStrings(e.Member.Name, "Name")) {
 					if (this.listBox.SelectedNode != null) {
@@ -1429,7 +1435,7 @@ namespace ObroVik.VSTO.Design {
 					}
 				}
 			}
-			else if (e.Component is ADXCommandBarControl) {
+			else if (e.Member != null && e.Component is ADXCommandBarControl) {
 				if (Globals.CompareADXStrings(e.Member.Name, "Caption") || Globals.CompareADXStrings(e.Member.Name, "Name")) {
 					if (this.listBox.SelectedNode != null) {
 						ADXCommandBarControl ctr = ((ListItem)this.listBox.SelectedNode.Tag).Value as ADXCommandBarControl;

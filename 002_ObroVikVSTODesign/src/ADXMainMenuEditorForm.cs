@@ -1436,6 +1436,13 @@ namespace ObroVik.VSTO.Design
 
 						listBox.SelectedNode.Remove();
 						listBox.SelectedNode = null;
+
+						object[] values = new object[listBox.Nodes[0].Nodes.Count];
+						for (int i = 0; i < values.Length; i++)
+						{
+							values[i] = ((ListItem)listBox.Nodes[0].Nodes[i].Tag).Value;
+						}
+						Items = values;
 					}				
 					else
 					{
@@ -1702,7 +1709,7 @@ namespace ObroVik.VSTO.Design
 				}
 			}
             
-			if (e.Component is ADXCommandBar)
+			if (e.Member != null && e.Component is ADXCommandBar)
 			{
 				if (Globals.CompareADXStrings(e.Member.Name, "CommandBarName") || Globals.CompareADXStrings(e.Member.Name, "Name"))
 				{
@@ -1722,7 +1729,7 @@ namespace ObroVik.VSTO.Design
 					}
 				}
 			}
-			else if (e.Component is ADXCommandBarControl)
+			else if (e.Member != null && e.Component is ADXCommandBarControl)
 			{
 				if (Globals.CompareADXStrings(e.Member.Name, "Caption") || Globals.CompareADXStrings(e.Member.Name, "Name"))
 				{
