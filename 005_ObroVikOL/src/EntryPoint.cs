@@ -75,8 +75,6 @@ namespace ObroVik.OL
               // Old activation data is removed before the version check, so it is gone even if the
               // check then fails.
               InstallerUtils.DeleteActivationOldVersion();
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string sObroVikVersion = args[4];
               string reason = "";
@@ -89,34 +87,28 @@ namespace ObroVik.OL
 
             if(args[2].ToUpper()==Consts.typeObjectDeleteFile.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string fileName = args[3];
               ObroVik.OL.FileInstaller.DeleteFile(fileName);
             }
 
             if(args[2].ToUpper()==Consts.typeObjectExtractFile.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
+              string product = args[0];
               string vsVersion = args[3];
               string theRepositoryFileName = args[4];
-              ObroVik.OL.FileInstaller.ExtractFile(tmpIndexProduct, vsVersion, theRepositoryFileName);
+              ObroVik.OL.FileInstaller.ExtractFile(product, vsVersion, theRepositoryFileName);
             }
             if (args[2].ToUpper() == Consts.typeObjectExtractCryptFile.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
+              string product = args[0];
               string vsVersion = args[3];
               string theRepositoryFileName = args[4];
               string key = args[5];
-              ObroVik.OL.FileInstaller.ExtractCryptFile(tmpIndexProduct, vsVersion, theRepositoryFileName, key);
+              ObroVik.OL.FileInstaller.ExtractCryptFile(product, vsVersion, theRepositoryFileName, key);
             }
 
             if (args[2].ToUpper() == Consts.typeObjectUncryptFiles.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string cryptFileName = args[3];
               string key = args[4];
               string targetFileName = args[5];
@@ -125,8 +117,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectUncryptDirectory.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string cryptFileName = args[3];
               string key = args[4];
               ObroVik.OL.FileInstaller.UncryptDirectory(cryptFileName, key);
@@ -134,8 +124,6 @@ namespace ObroVik.OL
 
             if(args[2].ToUpper()==Consts.typeObjectWizards.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string targetFolder = args[4];
               string targetIDEFolder = args[5];
@@ -150,8 +138,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectRegisterComponent.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string installFolder = args[4];
               string currentFramework =  args[5];
@@ -167,8 +153,6 @@ namespace ObroVik.OL
             }
             if (args[2].ToUpper() == Consts.typeObjectRegisterAssembly.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string installFolder = args[4];
               ObroVik.OL.AssemblyInstaller.RegisterAssembly(vsVersion, installFolder);
@@ -176,8 +160,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectRegister.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string installFolder = args[4];
               string sParams = args[5];
@@ -203,8 +185,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectADXMSOCommand.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion =args[3];
               string addinProgId = args[4];
               ObroVik.OL.InstallerUtils.AddADXOlFormsManagerCommandToAddinModule(vsVersion, addinProgId);
@@ -212,8 +192,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectRegisterPackage.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string targetFileName = args[4];
               string CommandsKey = args[5];
@@ -222,8 +200,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectAssemblyFolder.ToUpper()) 
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string assemblyName = args[4];
               string installFolder = args[5];
@@ -232,8 +208,6 @@ namespace ObroVik.OL
 
             if(args[2].ToUpper()==Consts.typeObjectOBDELIXUtils.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               UtilsParams param = new UtilsParams();
               ObroVik.OL.InstallerUtils.RegisterADXUtils(vsVersion, param);
@@ -246,23 +220,17 @@ namespace ObroVik.OL
           {
             if(args[2].ToUpper()==Consts.typeObjectDeleteFile.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string fileName = args[3];
               ObroVik.OL.FileInstaller.DeleteFile(fileName);
             }
             if(args[2].ToUpper()==Consts.typeObjectDeleteDir.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string dirName = args[3];
               ObroVik.OL.FileInstaller.DeleteDirWithFiles(dirName);
             }
 
             if(args[2].ToUpper()==Consts.typeObjectWizards.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               // On uninstall the wizards are removed first and then the Express command, the
               // reverse of the install order.
@@ -275,8 +243,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectUnRegisterComponent.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string installFolder = args[4];
               ObroVik.OL.AssemblyInstaller.UnRegisterComponent(vsVersion, installFolder);
@@ -284,8 +250,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectUnRegisterAssembly.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string installFolder = args[4];
               ObroVik.OL.AssemblyInstaller.UnRegisterAssembly(vsVersion, installFolder);
@@ -293,16 +257,12 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectADXMSOCommand.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion =args[3];
               ObroVik.OL.InstallerUtils.DeleteADXOlFormsManagerCommand(vsVersion);
             }
 
             if (args[2].ToUpper() == Consts.typeObjectRegisterPackage.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string targetFileName = args[4];
               string CommandsKey = args[5];
@@ -311,8 +271,6 @@ namespace ObroVik.OL
 
             if (args[2].ToUpper() == Consts.typeObjectAssemblyFolder.ToUpper()) 
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               string assemblyName = args[4];
               string installFolder = args[5];
@@ -324,8 +282,6 @@ namespace ObroVik.OL
             }
             if(args[2].ToUpper()==Consts.typeObjectOBDELIXUtils.ToUpper())
             {
-              string tmpIndexProduct = args[0];
-              string tmpIndexOperation = args[1];
               string vsVersion = args[3];
               UtilsParams param = new UtilsParams();
               ObroVik.OL.InstallerUtils.UnregisterADXUtils(param);

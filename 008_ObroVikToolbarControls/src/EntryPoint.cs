@@ -47,8 +47,6 @@ namespace ObroVik.ToolbarControls {
 							}
 						}
 						if (args[2].ToUpper() == Consts.typeObjectCheckADXMSOVersion.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string error = "";
 							if (!InstallerUtils.CheckObroVikMSOCompatibleVersion(theindex, out error)) {
@@ -57,45 +55,35 @@ namespace ObroVik.ToolbarControls {
 							}
 						}
 						if (args[2].ToUpper() == Consts.typeObjectDeleteFile.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string thefile = args[3];
 							FileInstaller.DeleteFile(thefile);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectExtractFile.ToUpper()) {
-							string tempstring = args[0];
-							string operation = args[1];
+							string theproduct = args[0];
 							string theindex = args[3];
 							string theresourcename = args[4];
-							FileInstaller.ExtractFile(tempstring, theindex, theresourcename);
+							FileInstaller.ExtractFile(theproduct, theindex, theresourcename);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectExtractCryptFile.ToUpper()) {
-							string tempstring = args[0];
-							string operation = args[1];
+							string theproduct = args[0];
 							string theindex = args[3];
 							string theresourcename = args[4];
 							string thekeyfile = args[5];
-							FileInstaller.ExtractCryptFile(tempstring, theindex, theresourcename, thekeyfile);
+							FileInstaller.ExtractCryptFile(theproduct, theindex, theresourcename, thekeyfile);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectUncryptFiles.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string thekeyfile = args[3];
 							string thesourceDir = args[4];
 							string thedestDir = args[5];
 							FileInstaller.UncryptFiles(thekeyfile, thesourceDir, thedestDir);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectWizards.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string theresourcename = args[4];
 							Debug.WriteLine("Before ", "WizardInstaller.CreateWizards(index, wizarduifile)");
 							WizardInstaller.CreateWizards(theindex, theresourcename);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectRegisterComponent.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string thefile = args[4];
 							string registercode = args[5];
@@ -119,8 +107,6 @@ namespace ObroVik.ToolbarControls {
 							}
 						}
 						if (args[2].ToUpper() == Consts.typeObjectRegisterAssembly.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string thefile = args[4];
 							AssemblyInstaller.RegisterAssembly(theindex, thefile);
@@ -128,8 +114,6 @@ namespace ObroVik.ToolbarControls {
 						// This branch uses the same flags as RegisterComponent, and as there a
 						// failed registration aborts the setup with exit code 1.
 						if (args[2].ToUpper() == Consts.typeObjectRegister.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string thefile = args[4];
 							string registercode = args[5];
@@ -148,30 +132,23 @@ namespace ObroVik.ToolbarControls {
 							}
 						}
 						if (args[2].ToUpper() == Consts.typeObjectADXMSOCommand.ToUpper()) {
-							string tempstring = args[0];
-							string operation = args[1];
+							string theproduct = args[0];
 							string theindex = args[3];
-							InstallerUtils.AddADXMSOCommand(tempstring, theindex);
+							InstallerUtils.AddADXMSOCommand(theproduct, theindex);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectRegisterPackage.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string thefile = args[4];
 							string guid = args[5];
 							InstallerUtils.RegisrtyPackage(theindex, guid, thefile);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectAssemblyFolder.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string theassemblyname = args[4];
 							string assemblyfolder = args[5];
 							InstallerUtils.RegistryAssemblyFolder(theindex, theassemblyname, assemblyfolder);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectToolBox.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string toolboxtabname = args[4];
 							string assemblyfolder = args[5];
@@ -190,62 +167,45 @@ namespace ObroVik.ToolbarControls {
 							InstallerUtils.AssemblyUninstall(thefile);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectDeleteFile.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string thefile = args[3];
 							FileInstaller.DeleteFile(thefile);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectDeleteDir.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string thedir = args[3];
 							FileInstaller.DeleteDirWithFiles(thedir);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectWizards.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							WizardInstaller.DeleteWizards(theindex);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectUnRegisterComponent.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string thefile = args[4];
 							AssemblyInstaller.UnRegisterComponent(theindex, thefile);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectUnRegisterAssembly.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string thefile = args[4];
 							AssemblyInstaller.UnRegisterAssembly(theindex, thefile);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectADXMSOCommand.ToUpper()) {
-							string tempstring = args[0];
-							string operation = args[1];
+							string theproduct = args[0];
 							string theindex = args[3];
-							InstallerUtils.DeleteADXMSOCommand(tempstring, theindex);
+							InstallerUtils.DeleteADXMSOCommand(theproduct, theindex);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectRegisterPackage.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string thefile = args[4];
 							string guid = args[5];
 							InstallerUtils.UnRegisrtyPackage(theindex, guid, thefile);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectAssemblyFolder.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string theassemblyname = args[4];
 							string assemblyfolder = args[5];
 							InstallerUtils.UnRegistryAssemblyFolder(theindex, theassemblyname, assemblyfolder);
 						}
 						if (args[2].ToUpper() == Consts.typeObjectToolBox.ToUpper()) {
-							string tempstring = args[0];
-							tempstring = args[1];
 							string theindex = args[3];
 							string toolboxtabname = args[4];
 							string assemblyfolder = args[5];
