@@ -1528,12 +1528,12 @@ namespace ObroVik.VSTO.Design
                             // The change only matters when the edited ImageList is the module's
                             // shared one. Another ImageList in the container says nothing about a
                             // control that uses the shared list.
-                            if (e.Component.Equals((object)instance.Images) && button.Image >= (e.Component as ImageList).Images.Count)
+                            if (e.Component.Equals(instance.Images) && button.Image >= (e.Component as ImageList).Images.Count)
                             {
                                 button.Image = -1;
                             }
                         }
-                        else if (e.Component.Equals((object)button.ImageList) && button.Image >= button.ImageList.Images.Count)
+                        else if (e.Component.Equals(button.ImageList) && button.Image >= button.ImageList.Images.Count)
                         {
                             button.Image = -1;
                         }
@@ -1546,12 +1546,12 @@ namespace ObroVik.VSTO.Design
                         {
                             // This mirrors the button case. A ribbon control without its own list
                             // tracks only the module's Images list.
-                            if (e.Component.Equals((object)instance.Images) && ribbonControl.Image >= (e.Component as ImageList).Images.Count)
+                            if (e.Component.Equals(instance.Images) && ribbonControl.Image >= (e.Component as ImageList).Images.Count)
                             {
                                 ribbonControl.Image = -1;
                             }
                         }
-                        else if (e.Component.Equals((object)ribbonControl.ImageList) && ribbonControl.Image >= ribbonControl.ImageList.Images.Count)
+                        else if (e.Component.Equals(ribbonControl.ImageList) && ribbonControl.Image >= ribbonControl.ImageList.Images.Count)
                         {
                             ribbonControl.Image = -1;
                         }
@@ -1679,13 +1679,13 @@ namespace ObroVik.VSTO.Design
                             // removed. The found flag then clears the module's Images reference
                             // after the loop, because clearing it inside the loop would change
                             // what later items compare against.
-                            if (e.Component.Equals((object)instance.Images))
+                            if (e.Component.Equals(instance.Images))
                             {
                                 found = true;
                                 button.Image = -1;
                             }
                         }
-                        else if (e.Component.Equals((object)button.ImageList))
+                        else if (e.Component.Equals(button.ImageList))
                         {
                             button.ImageList = null;
                         }
@@ -1696,7 +1696,7 @@ namespace ObroVik.VSTO.Design
                         // An advanced control whose hosted Control is the component being removed
                         // has that reference cleared, so it does not keep a component that is
                         // leaving the container.
-                        if (ac.Control != null && e.Component.Equals((object)ac.Control))
+                        if (ac.Control != null && e.Component.Equals(ac.Control))
                         {
                             ac.Control = null;
                         }
@@ -1709,13 +1709,13 @@ namespace ObroVik.VSTO.Design
                         IADXRibbonComponent ribbonControl = component as IADXRibbonComponent;
                         if (ribbonControl.ImageList == null)
                         {
-                            if (e.Component.Equals((object)instance.Images))
+                            if (e.Component.Equals(instance.Images))
                             {
                                 found = true;
                                 ribbonControl.Image = -1;
                             }
                         }
-                        else if (e.Component.Equals((object)ribbonControl.ImageList))
+                        else if (e.Component.Equals(ribbonControl.ImageList))
                         {
                             ribbonControl.ImageList = null;
                         }
@@ -1804,7 +1804,7 @@ namespace ObroVik.VSTO.Design
                 {
                     component = instance.Container.Components[i];
                     if (component is OBDELIXCommandBar &&
-                        !component.Equals((object)bar) &&
+                        !component.Equals(bar) &&
                         Globals.CompareADXStrings(tag, (component as OBDELIXCommandBar).CommandBarTag))
                     {
                         bar.CommandBarTag = System.Guid.NewGuid().ToString();
@@ -1824,7 +1824,7 @@ namespace ObroVik.VSTO.Design
                 {
                     component_ = instance.Container.Components[i];
                     if (component_ is OBDELIXCommandBarControl &&
-                        !component_.Equals((object)ctrl) &&
+                        !component_.Equals(ctrl) &&
                         Globals.CompareADXStrings(tag, (component_ as OBDELIXCommandBarControl).ControlTag))
                     {
                         ctrl.ControlTag = System.Guid.NewGuid().ToString();
