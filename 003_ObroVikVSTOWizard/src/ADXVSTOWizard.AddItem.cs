@@ -353,11 +353,6 @@ namespace ObroVik.VSTO.Wizard
             }
             else if (NativeMethods.CompareADXStrings(propertyValue, "WIZARD_NAME = ADXCLICKONCEMODULEWIZ"))
             {
-                if (!this.IsValidApp(projectItems, "outlook"))
-                {
-                    MessageBox.Show("This item can only be added to the Microsoft Outlook add-in project.", "ObroVik for VSTO", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                    return wizardResult.wizardResultFailure;
-                }
                 if (vstoRefs != null)
                 {
                     try
